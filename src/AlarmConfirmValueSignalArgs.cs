@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+
+namespace ObbeNia
+{
+    /// <summary>
+    /// Carries alarm confirmation entries together with the device session they belong to.
+    /// </summary>
+    class AlarmConfirmValueSignalArgs:System.EventArgs
+    {
+        public AlarmConfirmValueSignalArgs(int boxSessionId, List<BoxAlarmConfirmEntity> alarmList)
+        {
+            BoxSessionId = boxSessionId;
+            AlarmList = alarmList;
+        }
+
+        public int BoxSessionId { get; set; }
+        public List<BoxAlarmConfirmEntity> AlarmList { get; set; }
+
+    }
+}

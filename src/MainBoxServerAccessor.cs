@@ -1,0 +1,128 @@
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading;
+using System.Threading.Tasks;
+using ObbeNia.NetHttp;
+using Microsoft.Extensions.Logging;
+using Newtonsoft.Json;
+
+namespace ObbeNia
+{
+    /// <summary>
+    /// Sends requests to the main service, retrying with a fresh bearer token after each 401.
+    /// </summary>
+    class MainBoxServerAccessor
+    {
+        private readonly string _boxMainUrl;
+
+        private readonly TokenManager _tokenManager;
+
+
+        private readonly ILogger<MainBoxServerAccessor> _logger;
+
+        private string _accessToken;
+
+        private readonly HttpClient _httpClient = new HttpClient();
+
+        private readonly FakeHttpClient _fakeHttpClient = new FakeHttpClient();
+
+        public MainBoxServerAccessor(TokenManager tokenManager, string boxMainUrl, ILoggerFactory loggerFactory)
+        {
+            _logger = loggerFactory.CreateLogger<MainBoxServerAccessor>();
+            _tokenManager = tokenManager;
+            _boxMainUrl = boxMainUrl;
+
+            _httpClient.BaseAddress = new Uri(_boxMainUrl);
+        }
+
+        /// <summary>
+        /// Typed wrapper that boxes the argument and casts it back inside the request builder.
+        /// </summary>
+        public async Task<HttpResponseMessage> CallServer1<T>(Func<FakeHttpClient, T, FakeHttpResponseMessage> fun, T d, int? sessionId = null)
+        {
+            return await CallServer((h, o) => fun(h, (T)o), d, sessionId);
+        }
+
+        public async Task<HttpResponseMessage> CallServer(Func<FakeHttpClient, FakeHttpResponseMessage> fun, int? sessionId = null)
+        {
+            return await CallServer((h, o) => fun(h), null, sessionId);
+        }
+
+        /// <summary>
+        /// Deserializes the body as JSON whatever the status code, so an error body is parsed as
+        /// TResult.
+        /// </summary>
+        public async Task<TResult> CallServer<TResult>(Func<FakeHttpClient, FakeHttpResponseMessage> fun, int? sessionId = null)
+        {
+            return JsonConvert.DeserializeObject<TResult>(await (await CallServer((h, o) => fun(h), null, sessionId)).Content.ReadAsStringAsync());
+        }
+        /// <summary>
+        /// Loops until a response other than 401 arrives. Other statuses are returned unchanged and
+        /// the cancellation token only reaches SendAsync.
+        /// </summary>
+        public async Task<HttpResponseMessage> CallServer(Func<FakeHttpClient, object, FakeHttpResponseMessage> fun, object d, int? sessionId = null, CancellationToken ct = default)
+        {
+            while (true)
+            {
+                try
+                {
+                    var req = fun(_fakeHttpClient, d);
+
+                    var request = new HttpRequestMessage(req.Method, req.Url);
+                    if (sessionId.HasValue)
+                    {
+                        request.Headers.Add("X-BrivaFen-Session", sessionId.ToString());
+                    }
+                    request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", _accessToken ?? (_accessToken = await _tokenManager.GetToken(_accessToken)));
+
+                    // Prebuilt content takes priority over Args. When both are set, Args is
+                    // ignored.
+                    if (req.HttpContent != null)
+                    {
+                        request.Content = req.HttpContent;
+                    }
+                    else if (req.Args != null)
+                    {
+                        if (req.ArgsType == null)
+                        {
+                            throw new NotSupportedException();
+                        }
+
+                        request.Content = new ObjectContent(req.ArgsType, req.Args, new JsonMediaTypeFormatter());
+                    }
+                    else
+                    {
+                        request.Content = null;
+                    }
+
+                    var r = await _httpClient.SendAsync(request, ct);
+
+                    if (r.StatusCode == HttpStatusCode.Unauthorized)
+                    {
+                        // A two-second pause before each token refresh limits how fast repeated
+                        // 401s can loop.
+                        await Task.Delay(new TimeSpan(0, 0, 0, 2)).ConfigureAwait(false);
+                        _accessToken = await _tokenManager.GetToken(_accessToken);
+                        continue;
+                    }
+
+                    return r;
+                }
+                catch (LoginFailedException)
+                {
+                    throw;
+                }
+                catch (Exception e)
+                {
+                    _logger.LogError("MainBoxServerAccessor:" + e.Message);
+                    // Exceptions other than LoginFailedException are logged and rewrapped with the
+                    // full text.
+                    throw new Exception($"{nameof(BoxServerAccessor)}:{e}");
+                }
+            }
+        }
+
+    }
+}
