@@ -38,7 +38,7 @@ namespace ObbeNia
         /// </summary>
         /// <param name="e"></param>
         /// <returns></returns>
-        public static DateTime FromJsEpochTime(long e)
+        public static DateTime FromJsEpochTime(this long e)
         {
             // The result has DateTimeKind.Utc; for example 1500 gives 1970-01-01 00:00:01.5 UTC.
             return _epoch.AddMilliseconds(e);

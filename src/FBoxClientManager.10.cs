@@ -1,5 +1,4 @@
 using ObbeNia.Contract;
-using ObbeNia.SignalR;
 using Microsoft.AspNet.SignalR.Client;
 using Microsoft.AspNet.SignalR.Client.Http;
 using Microsoft.CSharp.RuntimeBinder;

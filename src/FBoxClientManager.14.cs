@@ -30,7 +30,7 @@ namespace ObbeNia
         throw new ObbeNia.BoxException(args.BoxNo, "Box is offine");
       }
       response.EnsureSuccessStatusCode();
-      object group = await ObbeNia.NetHttp.HttpContentExtensions.ReadAsAsync<object>(response.Content).ConfigureAwait(false);
+      object group = await System.Net.Http.HttpContentExtensions.ReadAsAsync<object>(response.Content).ConfigureAwait(false);
       // A JSON null body yields a null group, and the method returns null instead of an empty
       // group; callers must handle both.
       if ((dynamic)group == null)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
-using FBoxCliApi.Collections.Generic;
 using ObbeNia.Contract;
 using ObbeNia.NetHttp;
 #pragma warning disable 1591
@@ -42,7 +41,7 @@ namespace ObbeNia
             response.EnsureSuccessStatusCode();
             await response.Content.ReadAsStringAsync();
 
-            var m = await ObbeNia.NetHttp.HttpContentExtensions.ReadAsAsync<IList<DMonEntry>>(response.Content).ConfigureAwait(false);
+            var m = await response.Content.ReadAsAsync<IList<DMonEntry>>().ConfigureAwait(false);
             // Entries that are null stay in the list unchanged; only non-null ones get BoxNo
             // filled in from their BoxId.
             foreach (var mag in m)
@@ -84,7 +83,7 @@ namespace ObbeNia
         {
             var response = await _mainBoxServerAccessor.CallServer(_boxProcessHelper.GetDevicePlcByBoxType, boxType).ConfigureAwait(false);
             response.EnsureSuccessStatusCode();
-            return await ObbeNia.NetHttp.HttpContentExtensions.ReadAsAsync<IList<PlcDevice>>(response.Content).ConfigureAwait(false);
+            return await response.Content.ReadAsAsync<IList<PlcDevice>>().ConfigureAwait(false);
         }
     }
 }

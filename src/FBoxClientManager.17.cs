@@ -25,7 +25,7 @@ namespace ObbeNia
         {
             // Asks the gateway server for the configured controllers and reads the reply as a
             // dynamic JSON value, so every field below is bound only when it is used.
-            var response = await _mainBoxServerAccessor.CallServer(_boxProcessHelper.GetPlcs );
+            var response = await _mainBoxServerAccessor.CallServer(_boxProcessHelper.GetPlcs, null);
             // A non-success status throws here, so the cache is never touched on a failed call.
             response.EnsureSuccessStatusCode();
             dynamic plcsResp = await response.Content.ReadAsAsync<dynamic>().ConfigureAwait(false);

@@ -15,7 +15,7 @@ namespace ObbeNia
         /// </summary>
         public async Task<IList<ObbeNia.Contract.DeviceSpecification>> GetDeviceSpecifications()
         {
-            var response = await _mainBoxServerAccessor.CallServer(_boxProcessHelper.GetBoxDeviceSpecList).ConfigureAwait(false);
+            var response = await _mainBoxServerAccessor.CallServer(_boxProcessHelper.GetBoxDeviceSpecList, null).ConfigureAwait(false);
 
             // The body is read as dynamic, so a missing or mistyped field only fails at runtime,
             // during the assignments below, not here.

@@ -1,6 +1,5 @@
 using ObbeNia.Contract;
 using ObbeNia.NetHttp;
-using ObbeNia.SignalRClient;
 using System;
 using System.Collections.Generic;
 using System.Net;

@@ -327,12 +327,6 @@ namespace ObbeNia
             BoxServerSignalRDisconnect?.Invoke(sender, e);
         }
 
-        public SignalRTransportType SignalRTransports
-        {
-            get;
-            set;
-        }
-
         private void Client_DebugMessageEvent(object sender, string e)
         {
             // The sender is replaced with null before the message is passed on.
@@ -426,7 +420,7 @@ namespace ObbeNia
         {
             Task.Factory.StartNew(() =>
             {
-                var args = new BoxLocationEventArgs(e.BoxId, e.BoxNo, e.Latitude, e.Longitude, e.Radius, e.Address); 
+                var args = new BoxLocationArgs(e.BoxId, e.BoxNo, e.Latitude, e.Longitude, e.Radius, e.Address); 
                 OnBoxLocationChanged?.Invoke(null, args);
             }
             );

@@ -13,7 +13,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using ObbeNia.Contract;
 using ObbeNia.NetHttp;
-using ObbeNia.Utilities;
 using LogSource = Microsoft.Extensions.Logging.ILogger;
 
 namespace ObbeNia

@@ -36,5 +36,11 @@ namespace ObbeNia
                 observer.OnError(exc);
             }
         }
+
+        private async Task<IEnumerable<BoxAlarmMonitoringInfo>> GetBoxAlarmMonitoringInfoAsync(BoxArgs args)
+        {
+            var definitions = await GetAlarmMonitorDefintions(args).ConfigureAwait(false);
+            return definitions.Select(x => new BoxAlarmMonitoringInfo { AlarmState = x.State, Uid = x.AlarmDefinitionId, Name = x.AlarmDefinitionName });
+        }
     }
 }

@@ -10,7 +10,6 @@ using Microsoft.AspNet.SignalR.Client;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
-using HttpMethod = ObbeNia.Contract.HttpMethod;
 
 namespace ObbeNia
 {
@@ -81,7 +80,7 @@ namespace ObbeNia
         public async Task<IList<BoxGroup>> GetBoxGroups()
         {
             IList<BoxGroup> boxGroups = new List<BoxGroup>();
-            var             response = await _mainBoxServerAccessor.CallServer(_boxProcessHelper.GetBoxGroup)
+            var             response = await _mainBoxServerAccessor.CallServer(_boxProcessHelper.GetBoxGroup, null)
                                                        .ConfigureAwait(false);
 
             response.EnsureSuccessStatusCode();

@@ -26,7 +26,7 @@ namespace ObbeNia
         /// </summary>
         public async Task<IList<Box>> GetBoxs()
         {
-            var response = await _mainBoxServerAccessor.CallServer(_boxProcessHelper.GetBoxs).ConfigureAwait(false);
+            var response = await _mainBoxServerAccessor.CallServer(_boxProcessHelper.GetBoxs, null).ConfigureAwait(false);
             response.EnsureSuccessStatusCode();
             await response.Content.ReadAsStringAsync();
 
@@ -89,7 +89,7 @@ namespace ObbeNia
             // any value the caller set is replaced.
             args.BoxId = c.BoxUid;
 
-            var response = await accessor.CallServer(_boxProcessHelper.AddBoxAlarmGroups, args).ConfigureAwait(false);
+            var response = await accessor.CallServer1(_boxProcessHelper.AddBoxAlarmGroups, args).ConfigureAwait(false);
 
             // A 400 carries a server error code in the body; it is turned into a BoxException with
             // its description before EnsureSuccessStatusCode, which would otherwise throw a
@@ -116,7 +116,7 @@ namespace ObbeNia
             // from the caller.
             args.BoxId = c.BoxUid;
 
-            var response = await accessor.CallServer(_boxProcessHelper.UpdateBoxAlarmGroups, args).ConfigureAwait(false);
+            var response = await accessor.CallServer1(_boxProcessHelper.UpdateBoxAlarmGroups, args).ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
@@ -140,7 +140,7 @@ namespace ObbeNia
             // from the caller.
             args.BoxId = c.BoxUid;
 
-            var response = await accessor.CallServer(_boxProcessHelper.RemoveBoxAlarmGroups, args).ConfigureAwait(false);
+            var response = await accessor.CallServer1(_boxProcessHelper.RemoveBoxAlarmGroups, args).ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
@@ -169,7 +169,7 @@ namespace ObbeNia
             var accessor1 = GetBoxServerAccessor(processUrl);
             if (accessor1 == null) throw new ArgumentNullException(nameof(accessor));
 
-            var response = await accessor1.CallServer(_boxProcessHelper.GetContacts).ConfigureAwait(false);
+            var response = await accessor1.CallServer(_boxProcessHelper.GetContacts, null).ConfigureAwait(false);
 
             response.EnsureSuccessStatusCode();
             return await response.Content.ReadAsAsync<IList<AlarmContactDto>>();
@@ -187,7 +187,7 @@ namespace ObbeNia
             var accessor1 = GetBoxServerAccessor(processUrl);
             if (accessor1 == null) throw new ArgumentNullException(nameof(accessor));
 
-            var response = await accessor1.CallServer(_boxProcessHelper.AddContacts, args).ConfigureAwait(false);
+            var response = await accessor1.CallServer1(_boxProcessHelper.AddContacts, args).ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
@@ -212,7 +212,7 @@ namespace ObbeNia
             var accessor1 = GetBoxServerAccessor(processUrl);
             if (accessor1 == null) throw new ArgumentNullException(nameof(accessor));
 
-            var response = await accessor1.CallServer(_boxProcessHelper.UpdateContacts, args).ConfigureAwait(false);
+            var response = await accessor1.CallServer1(_boxProcessHelper.UpdateContacts, args).ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
@@ -235,7 +235,7 @@ namespace ObbeNia
             var accessor1 = GetBoxServerAccessor(processUrl);
             if (accessor1 == null) throw new ArgumentNullException(nameof(accessor));
 
-            var response = await accessor1.CallServer(_boxProcessHelper.DeleteContact, args).ConfigureAwait(false);
+            var response = await accessor1.CallServer1(_boxProcessHelper.DeleteContact, args).ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
@@ -253,7 +253,7 @@ namespace ObbeNia
         /// </summary>
         private async Task<string> GetCommServerUrl()
         {
-            var r = await _mainBoxServerAccessor.CallServer(_boxProcessHelper.GetCommserverUrl);
+            var r = await _mainBoxServerAccessor.CallServer(_boxProcessHelper.GetCommserverUrl, null);
 
             r.EnsureSuccessStatusCode();
             return await r.Content.ReadAsStringAsync();
@@ -274,7 +274,7 @@ namespace ObbeNia
 
             // Unlike the alarm group calls, the original args are passed through unchanged, so the
             // server receives the box number rather than the uid.
-            var response = await accessor.CallServer(_boxProcessHelper.GetDeviceTagResultsByBox, args, c.CurrentSessionId).ConfigureAwait(false);
+            var response = await accessor.CallServer1(_boxProcessHelper.GetDeviceTagResultsByBox, args, c.CurrentSessionId).ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {

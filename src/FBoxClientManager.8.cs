@@ -1,9 +1,5 @@
-using Collector.Lib;
 using ObbeNia.Contract;
 using ObbeNia.NetHttp;
-using ObbeNia.Request;
-using ObbeNia.Response;
-using ObbeNia.SignalR;
 using IdentityModel.Client;
 using Microsoft.AspNet.SignalR.Client;
 using Newtonsoft.Json;
@@ -45,7 +41,7 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(accessor));
             }
             var response = await accessor
-                .CallServer(_boxProcessHelper.AddDeviceTagList, args, boxEntity.CurrentSessionId)
+                .CallServer1(_boxProcessHelper.AddDeviceTagList, args, boxEntity.CurrentSessionId)
                 .ConfigureAwait(false);
             // The 400 and 429 checks must come before EnsureSuccessStatusCode. That way callers
             // get a BoxException carrying the server's error description, or a plain Exception for
@@ -96,7 +92,7 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(accessor));
             }
             var response = await accessor
-                .CallServer(_boxProcessHelper.UpdateDeviceTagList, args, boxEntity.CurrentSessionId)
+                .CallServer1(_boxProcessHelper.UpdateDeviceTagList, args, boxEntity.CurrentSessionId)
                 .ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
@@ -127,7 +123,7 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(accessor));
             }
             var response = await accessor
-                .CallServer(_boxProcessHelper.RemoveDeviceTagList, args, boxEntity.CurrentSessionId)
+                .CallServer1(_boxProcessHelper.RemoveDeviceTagList, args, boxEntity.CurrentSessionId)
                 .ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
@@ -158,7 +154,7 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(accessor));
             }
             var response = await accessor
-                .CallServer(_boxProcessHelper.SyncDeviceTag, args, boxEntity.CurrentSessionId)
+                .CallServer1(_boxProcessHelper.SyncDeviceTag, args, boxEntity.CurrentSessionId)
                 .ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
@@ -352,7 +348,7 @@ namespace ObbeNia
             // The BoxUid from the entity identifies the box to the server. BoxNo is used only for
             // the local lookup and for the exception message.
             var responseMessage = await accessor
-                .CallServer(_boxProcessHelper.StartBoxMonitorEntries, boxEntity.BoxUid, boxEntity.CurrentSessionId)
+                .CallServer1(_boxProcessHelper.StartBoxMonitorEntries, boxEntity.BoxUid, boxEntity.CurrentSessionId)
                 .ConfigureAwait(false);
             if ((int)responseMessage.StatusCode == 425)
             {
@@ -396,7 +392,7 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(accessor));
             }
             var responseMessage = await accessor
-                .CallServer(_boxProcessHelper.StopBoxMonitorEntries, boxEntity.BoxUid, boxEntity.CurrentSessionId)
+                .CallServer1(_boxProcessHelper.StopBoxMonitorEntries, boxEntity.BoxUid, boxEntity.CurrentSessionId)
                 .ConfigureAwait(false);
             if ((int)responseMessage.StatusCode == 425)
             {
@@ -497,7 +493,7 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(accessor));
             }
             var responseMessage = await accessor
-                .CallServer(_boxProcessHelper.StartDmonItemByNames, args, boxEntity.CurrentSessionId);
+                .CallServer1(_boxProcessHelper.StartDmonItemByNames, args, boxEntity.CurrentSessionId);
 
             // Status 421 means the server has no push client registered for this session. It is
             // surfaced as ClientNotFound rather than as an offline box.
@@ -532,7 +528,7 @@ namespace ObbeNia
             }
 
             var responseMessage = await accessor
-                .CallServer(_boxProcessHelper.StopDmonItemByNames, args, boxEntity.CurrentSessionId);
+                .CallServer1(_boxProcessHelper.StopDmonItemByNames, args, boxEntity.CurrentSessionId);
             if ((int)responseMessage.StatusCode == 421)
             {
                 throw new BoxException(args.BoxNo, ExceptionConstants.ClientNotFound);

@@ -10,6 +10,7 @@ using ObbeNia.NetHttp;
 using Microsoft.Extensions.Logging;
 using Nito.AsyncEx;
 using NodaTime;
+using NodaTime.Extensions;
 
 namespace ObbeNia
 {
@@ -296,7 +297,7 @@ namespace ObbeNia
         public event EventHandler<IList<BoxConnectionStateItem>> BoxConnectStateChanged;
 
         /// <inheritdoc/>
-        public event EventHandler<SignalREventArgs.BoxLocationEventArgs> OnBoxLocationChanged;
+        public event EventHandler<SignalREventArgs.BoxLocationArgs> OnBoxLocationChanged;
 
         /// <summary>
         /// Occurs when [multi write result changed].
@@ -336,7 +337,7 @@ namespace ObbeNia
                         var changedItem = new BoxStateChangedEvent
                         {
                             BoxNo = item.BoxNo,
-                            ConnectState = item.ConnectState,
+                            ConnectState = item.NewState,
                             Date = SystemClock.Instance.InTzdbSystemDefaultZone().GetCurrentZonedDateTime().ToDateTimeOffset()
                         };
 

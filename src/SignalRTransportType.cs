@@ -8,6 +8,8 @@ namespace ObbeNia
     [Flags]
     public enum SignalRTransportType
     {
+        AutoNegotiate = 0,
+        Auto = AutoNegotiate,
         //
         // 摘要:
         //     通过长轮询传输SignalR数据。
@@ -15,6 +17,6 @@ namespace ObbeNia
         //
         // 摘要:
         //     通过服务器发送的事件（Server_Sent Event）传输SignalR数据。
-        ServerSentEvent = 2
+        ServerSentEvents = 2
     }
 }

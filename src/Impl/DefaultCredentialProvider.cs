@@ -62,7 +62,7 @@ namespace ObbeNia.Impl
             ClientId = clientId;
             ClientSecret = clientSecret;
             // Client grant: UserName and Password stay null.
-            GrantType = GrantType.Client;
+            GrantType = GrantType.ClientCredentials;
         }
 
         /// <summary>

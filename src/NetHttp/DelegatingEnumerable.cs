@@ -1,4 +1,5 @@
 using System.Collections;
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -28,7 +29,7 @@ namespace ObbeNia.NetHttp {
     public DelegatingEnumerable(IEnumerable<T> source) {
       // A null source is rejected here, so _source is never null.
       if (source == null) {
-        throw Error.ArgumentNull("source");
+        throw new ArgumentNullException("source");
       }
       _source = source;
     }

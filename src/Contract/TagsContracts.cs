@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+
+namespace ObbeNia.Contract
+{
+    public class AddAddressTagArgs
+    {
+        public string BoxNo { get; set; }
+        public IList<AddressTagResult> AddressTags { get; set; }
+    }
+
+    public class AddDeviceTagArgs
+    {
+        public string BoxNo { get; set; }
+        public IList<DeviceTagResult> AddDeviceTagDtos { get; set; }
+    }
+
+    public class AddExecutePlanArgs
+    {
+        public string BoxNo { get; set; }
+    }
+
+    public class AddMacroScriptArgs
+    {
+        public string BoxNo { get; set; }
+    }
+
+    public class AddressTagResult
+    {
+    }
+
+    public class DeviceTagResult
+    {
+    }
+
+    public class GetSingleAddressTagArgs
+    {
+        public string BoxNo { get; set; }
+    }
+
+    public class GetSingleExecutePlanArgs
+    {
+        public string BoxNo { get; set; }
+    }
+
+    public class GetSingleMacroScriptArgs
+    {
+        public string BoxNo { get; set; }
+    }
+
+    public class MacroExecutePlan
+    {
+    }
+
+    public class MacroScript
+    {
+    }
+
+    public class RemoveAddressTagArgs
+    {
+        public string BoxNo { get; set; }
+    }
+
+    public class RemoveDeviceTagArgs
+    {
+        public string BoxNo { get; set; }
+        public IList<long> Uids { get; set; }
+    }
+
+    public class RemoveExecutePlanArgs
+    {
+        public string BoxNo { get; set; }
+    }
+
+    public class RemoveMacroScriptArgs
+    {
+        public string BoxNo { get; set; }
+    }
+
+    public class SyncMacroExecutePlanArgs
+    {
+        public string BoxNo { get; set; }
+    }
+
+    public class UpdateAddressTagArgs
+    {
+        public string BoxNo { get; set; }
+        public IList<AddressTagResult> UpdateAddressTags { get; set; }
+    }
+
+    public class UpdateDeviceTagArgs
+    {
+        public string BoxNo { get; set; }
+        public IList<DeviceTagResult> UpdateDeviceTagDtos { get; set; }
+    }
+
+    public class UpdateExecutePlanArgs
+    {
+        public string BoxNo { get; set; }
+    }
+
+    public class UpdateMacroScriptArgs
+    {
+        public string BoxNo { get; set; }
+    }
+}
