@@ -185,4 +185,17 @@ namespace ObbeNia.Contract
         public long Uid { get; set; }
         public string Name { get; set; }
     }
+
+    public enum AlarmState
+    {
+        Trigger = 0,
+        Recover = 1,
+        AlarmConfirmed = 2
+    }
+
+    public enum BoxAlarmActiveState
+    {
+        Active = 0,
+        ReturnToNormal = 1
+    }
 }

@@ -237,4 +237,22 @@ namespace ObbeNia.Contract
     {
         public string Name { get; set; }
     }
+
+    public enum BoxConnectionState
+    {
+        Online = 1
+    }
+
+    public enum BoxTypes
+    {
+        RK9738 = 0
+    }
+
+    public enum NetworkTypes
+    {
+    }
+
+    public enum BoxSettingType
+    {
+    }
 }

@@ -238,4 +238,12 @@ namespace ObbeNia.Contract
         public string BoxNo { get; set; }
         public IList<DmonItemDtoV2> UpdateDmonList { get; set; }
     }
+
+    public enum DMonStatus
+    {
+    }
+
+    public enum PrivilegeType
+    {
+    }
 }

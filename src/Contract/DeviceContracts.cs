@@ -219,4 +219,30 @@ namespace ObbeNia.Contract
         public int Port { get; set; }
         public string Token { get; set; }
     }
+
+    public enum AddressRadixType
+    {
+    }
+
+    public enum ParityType
+    {
+    }
+
+    public enum PlcType
+    {
+        无PLC = 0
+    }
+
+    public enum RetryType
+    {
+    }
+
+    public enum WorkModel
+    {
+    }
+
+    public enum DataWidth
+    {
+        byte_ignored = 1
+    }
 }

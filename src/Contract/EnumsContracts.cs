@@ -3,41 +3,6 @@ using System.Collections.Generic;
 
 namespace ObbeNia.Contract
 {
-    public enum AddressRadixType
-    {
-    }
-
-    public enum AlarmState
-    {
-        Trigger = 0,
-        Recover = 1,
-        AlarmConfirmed = 2
-    }
-
-    public enum BoxAlarmActiveState
-    {
-        Active = 0,
-        ReturnToNormal = 1
-    }
-
-    public enum BoxConnectionState
-    {
-        Online = 1
-    }
-
-    public enum BoxSettingType
-    {
-    }
-
-    public enum BoxTypes
-    {
-        RK9738 = 0
-    }
-
-    public enum DMonStatus
-    {
-    }
-
     public enum DataType
     {
         Undefined = -1,
@@ -55,39 +20,9 @@ namespace ObbeNia.Contract
         BADC = 11
     }
 
-    public enum DataWidth
-    {
-        byte_ignored = 1
-    }
-
     public enum GrantType
     {
         Password = 0,
         ClientCredentials = 1
-    }
-
-    public enum NetworkTypes
-    {
-    }
-
-    public enum ParityType
-    {
-    }
-
-    public enum PlcType
-    {
-        无PLC = 0
-    }
-
-    public enum PrivilegeType
-    {
-    }
-
-    public enum RetryType
-    {
-    }
-
-    public enum WorkModel
-    {
     }
 }
