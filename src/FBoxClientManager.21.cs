@@ -68,10 +68,10 @@ namespace ObbeNia
         }
         public async Task ConnectBoxSignalR()
         {
-            // Unlike Start, no slash trimming here: a configured URL ending in "/" gives
-            // "host//push", which will not match a client keyed as "host/push".
-            var signalRUrl = _csUrl + "/push";
-            var apiUrl = _csUrl + "/api";
+            // Built as Start builds them, so the client that Start made is the one found here.
+            var baseUrl = _csUrl.TrimEnd('/') + "/";
+            var signalRUrl = baseUrl + "push";
+            var apiUrl = baseUrl + "api/";
 
             // The lock keeps concurrent reconnects from tearing down the same client twice or
             // racing with its creation.
@@ -101,6 +101,9 @@ namespace ObbeNia
                     sc.NeedReconnect -= Client_NeedReconnect;
                     sc.Stop();
                     sc.Dispose();
+                    // Dropped from both maps so that ProcessBoxSignalR builds a new client.
+                    _signalrClientList.Remove(signalRUrl);
+                    _signalRClientEventList.Remove(signalRUrl);
                 }
 
             }
