@@ -30,6 +30,29 @@ namespace CloudStandIn
         static partial void MapDevices(Api api);
         static partial void MapControl(Api api);
 
+        /// <summary>A 400 answer that carries an error code (an ErrorCode name or number) in X-FBox-Code.</summary>
+        public static IResult Coded(string code)
+        {
+            return new CodedResult(code);
+        }
+
+        private sealed class CodedResult : IResult
+        {
+            private readonly string _code;
+
+            public CodedResult(string code)
+            {
+                _code = code;
+            }
+
+            public Task ExecuteAsync(HttpContext httpContext)
+            {
+                httpContext.Response.StatusCode = 400;
+                httpContext.Response.Headers["X-FBox-Code"] = _code;
+                return Task.CompletedTask;
+            }
+        }
+
         public static void MapAll(Api api)
         {
             MapBoxes(api);
