@@ -66,6 +66,9 @@ namespace CloudStandIn
         public SignalR2Hub BoxHub { get; }
         public CancellationToken Stopping { get; set; }
 
+        /// <summary>Called after a write changed a monitor point's value; the history area records it.</summary>
+        partial void OnValueWritten(BoxRecord box, long dmonUid, string name, string value);
+
         public long NextId()
         {
             return Interlocked.Increment(ref _nextId);
