@@ -444,16 +444,28 @@ namespace ObbeNia
         }
         private void MainServiceSignalrClientBoxUnRegisterEvent(object sender, BoxSignalRArgs e)
         {
+            var entity = _fBoxCacheManager.GetFBoxEntityByBoxUid(e.BoxUid);
             _fBoxCacheManager.RemoveFBoxEntityByUid(e.BoxUid);
+            if (entity != null)
+            {
+                OnBoxUnregisterEvent?.Invoke(null, new BoxUnRegisterArgs(entity.BoxNo, e.BoxUid));
+            }
         }
 
+        /// <summary>
+        /// Resolves the box number from the server on a pool task, because GetBoxInfo blocks.
+        /// </summary>
         private Task MainServiceSignalrClientBoxRegisterEventCore(BoxSignalRArgs e)
         {
-            return Task.CompletedTask;
+            return Task.Factory.StartNew(() =>
+            {
+                OnBoxRegisterEvent?.Invoke(null, new BoxRegisterArgs(GetBoxInfo(e.BoxUid), e.BoxUid));
+            });
         }
 
         private void MainServiceSignalrClientBoxRegisterEvent(object sender, BoxSignalRArgs e)
         {
+            MainServiceSignalrClientBoxRegisterEventCore(e);
         }
 
         private void ClientDMonGroupRemoveEvent(object sender, DMonGroupRemoveSignalRArgs e)
@@ -598,6 +610,7 @@ namespace ObbeNia
         private void ClientSignalRMessageEvent(object sender, SignalRArgs e)
         {
             OnSignalRStateChanged(e);
+            OnSignalRMessageEvent?.Invoke(null, new SignalRMessageArgs(e.SignalRUrl, e.SignalRId, e.OldState, e.NewState));
         }
 
         #region SubCall

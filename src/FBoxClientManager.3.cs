@@ -115,6 +115,7 @@ namespace ObbeNia
             // subscribers receive the same set of items.
             _fBoxCacheManager.UpdateState(e.Where(x => !string.IsNullOrEmpty(x.BoxNo)).ToArray());
             BoxConnectStateChanged?.Invoke(null, e.Where(x => !string.IsNullOrEmpty(x.BoxNo)).ToArray());
+            BoxsConnectStateChanged?.Invoke(null, e.Where(x => !string.IsNullOrEmpty(x.BoxNo)).Select(x => new BoxStateEntity { BoxNo = x.BoxNo, State = x.NewState }).ToArray());
         }
 
         private void Client_BoxConnectionStateItemEvent(object sender, IList<BoxConnectionStateItem> e)

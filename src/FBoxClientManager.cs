@@ -388,12 +388,12 @@ namespace ObbeNia
                         {
                             ActiveState = BoxAlarmActiveState.Active,
                             AlarmAck = alarm.ActRt == 1,
-                            AlarmId = alarm.AlarmId,
+                            AlarmId = alarm.Uid,
                             AlarmMode = alarm.AlarmMode,
-                            AlarmValue = alarm.AlarmValue,
-                            AlarmText = alarm.AlarmText,
+                            AlarmValue = alarm.Value,
+                            AlarmText = alarm.Message,
                             BoxNo = alarm.BoxNo,
-                            BoxTime = alarm.BoxTime,
+                            BoxTime = alarm.Timestamp,
                             Date = SystemClock.Instance.InTzdbSystemDefaultZone().GetCurrentZonedDateTime().ToDateTimeOffset(),
 
                         };
@@ -423,10 +423,10 @@ namespace ObbeNia
                         var alarmEvent = new BoxAlarmEvent
                         {
                             ActiveState = BoxAlarmActiveState.ReturnToNormal,
-                            AlarmId = alarm.AlarmId,
+                            AlarmId = alarm.Uid,
                             AlarmMode = alarm.AlarmMode,
                             BoxNo = alarm.BoxNo,
-                            BoxTime = alarm.BoxTime,
+                            BoxTime = alarm.Timestamp,
                             Date = SystemClock.Instance.InTzdbSystemDefaultZone().GetCurrentZonedDateTime().ToDateTimeOffset()
                         };
 

@@ -94,13 +94,12 @@ namespace ObbeNia
             });
         }
 
-        /// <summary>
-        /// Registration notices are received here but never raised, so BoxRegisterEvent never
-        /// fires.
-        /// </summary>
         private void BoxRegisterMethod(long boxRegId, long boxUid)
         {
-
+            Task.Factory.StartNew(() =>
+            {
+                BoxRegisterEvent?.Invoke(null, new BoxSignalRArgs(boxRegId, boxUid));
+            });
         }
         private void BoxLoactionMethod(BoxLocationArgs obj)
         {

@@ -173,6 +173,11 @@ namespace CloudStandIn
                 }
                 catch (OperationCanceledException)
                 {
+                    // A client that closed its event stream has left.
+                    if (context.RequestAborted.IsCancellationRequested)
+                    {
+                        _connections.TryRemove(connection.Id, out _);
+                    }
                 }
                 return;
             }

@@ -11,6 +11,8 @@ namespace CloudStandIn
     public sealed class Api
     {
         public CloudState State { get; init; }
+        /// <summary>The app itself, for routes outside the three servers (the control route).</summary>
+        public IEndpointRouteBuilder Root { get; init; }
         /// <summary>Main server REST: mainUrl/api/client/.</summary>
         public RouteGroupBuilder Main { get; init; }
         /// <summary>The boxes' comm server REST: /cs/api/ (the box hub is /cs/api/push/).</summary>
@@ -87,6 +89,7 @@ namespace CloudStandIn
             var api = new Api
             {
                 State = state,
+                Root = app,
                 Main = Authorized(app.MapGroup("/api/client"), state),
                 Box = Authorized(app.MapGroup("/cs/api"), state),
                 History = Authorized(app.MapGroup("/api"), state)

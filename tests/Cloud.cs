@@ -1,3 +1,4 @@
+using System.Net.Http.Json;
 using CloudStandIn;
 using Microsoft.AspNetCore.Builder;
 using ObbeNia;
@@ -47,6 +48,14 @@ namespace ObbeNia.Tests
             await manager.Start();
             await Until(() => State.MainHub.ConnectionCount == 1 && State.BoxHub.ConnectionCount == 1);
             return manager;
+        }
+
+        /// <summary>Plays the box: POST /control/{boxNo} on the stand-in.</summary>
+        public async Task Control(string boxNo, object body)
+        {
+            using var http = new HttpClient();
+            var response = await http.PostAsync(Url + "/control/" + boxNo, JsonContent.Create(body));
+            response.EnsureSuccessStatusCode();
         }
 
         public FBoxClientManager Keep(FBoxClientManager manager)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Microsoft.AspNet.SignalR.Client;
 
 namespace ObbeNia.Contract
 {
@@ -22,9 +23,7 @@ namespace ObbeNia.Contract
         public long BoxId { get; set; }
         public string Message { get; set; }
         public DateTime Timestamp { get; set; }
-        public long AlarmId { get; set; }
         public int AlarmMode { get; set; }
-        public DateTime BoxTime { get; set; }
     }
 
     public class AlarmTriggerDefinitionArgs
@@ -38,11 +37,7 @@ namespace ObbeNia.Contract
         public string Message { get; set; }
         public DateTime Timestamp { get; set; }
         public int ActRt { get; set; }
-        public long AlarmId { get; set; }
         public int AlarmMode { get; set; }
-        public string AlarmValue { get; set; }
-        public string AlarmText { get; set; }
-        public DateTime BoxTime { get; set; }
     }
 
     public class BoxAlarmEvent
@@ -77,6 +72,14 @@ namespace ObbeNia.Contract
 
     public class BoxRegisterArgs : EventArgs
     {
+        public BoxRegisterArgs(string boxNo, long boxUid)
+        {
+            BoxNo = boxNo;
+            BoxUid = boxUid;
+        }
+
+        public string BoxNo { get; set; }
+        public long BoxUid { get; set; }
     }
 
     public class BoxStateChangedEvent
@@ -91,6 +94,14 @@ namespace ObbeNia.Contract
 
     public class BoxUnRegisterArgs : EventArgs
     {
+        public BoxUnRegisterArgs(string boxNo, long boxUid)
+        {
+            BoxNo = boxNo;
+            BoxUid = boxUid;
+        }
+
+        public string BoxNo { get; set; }
+        public long BoxUid { get; set; }
     }
 
     public class DMonDefUnregisterArgs : EventArgs
@@ -137,5 +148,17 @@ namespace ObbeNia.Contract
 
     public class SignalRMessageArgs : EventArgs
     {
+        public SignalRMessageArgs(string signalRUrl, string signalRId, ConnectionState oldState, ConnectionState newState)
+        {
+            SignalRUrl = signalRUrl;
+            SignalRId = signalRId;
+            OldState = oldState;
+            NewState = newState;
+        }
+
+        public string SignalRUrl { get; }
+        public string SignalRId { get; }
+        public ConnectionState OldState { get; }
+        public ConnectionState NewState { get; }
     }
 }

@@ -1,0 +1,93 @@
+using System.Collections.Concurrent;
+using ObbeNia.Contract;
+using ObbeNia.Impl;
+
+namespace ObbeNia.Tests
+{
+    public class PushTests
+    {
+        private const string Press = "300000001";
+        private const string Paint = "300000002";
+
+        [Fact]
+        public async Task A_box_going_online_raises_the_three_state_events_and_updates_the_cache()
+        {
+            await using var cloud = await Cloud.StartAsync();
+            var manager = await cloud.StartedManager();
+            BoxConnectionStateChangedEventArgs changed = null;
+            IList<BoxConnectionStateItem> items = null;
+            IList<BoxStateEntity> states = null;
+            manager.BoxConnectionStateChanged += (s, e) => changed = e;
+            manager.BoxConnectStateChanged += (s, e) => items = e;
+            manager.BoxsConnectStateChanged += (s, e) => states = e;
+
+            await cloud.Control(Paint, new { @event = "state", state = 1 });
+
+            await Cloud.Until(() => changed != null && items != null && states != null);
+            Assert.Equal((Paint, (BoxConnectionState)2, BoxConnectionState.Online), (changed.BoxNo, changed.OldState, changed.NewState));
+            Assert.Equal(Paint, Assert.Single(items).BoxNo);
+            Assert.Equal(BoxConnectionState.Online, Assert.Single(states).State);
+            Assert.Equal(BoxConnectionState.Online, manager.GetBoxState().Single(b => b.BoxNo == Paint).State);
+        }
+
+        [Fact]
+        public async Task The_box_state_observable_emits_only_the_boxes_asked_for()
+        {
+            await using var cloud = await Cloud.StartAsync();
+            var manager = await cloud.StartedManager();
+            var seen = new ConcurrentQueue<BoxStateChangedEvent>();
+            using var subscription = manager.GetBoxStateChangedObservable(new BoxCollectionArgs { BoxNos = new[] { Paint } })
+                .Subscribe(list => { foreach (var e in list) seen.Enqueue(e); });
+
+            await cloud.Control(Press, new { @event = "state", state = 2 });
+            await cloud.Control(Paint, new { @event = "state", state = 1 });
+
+            await Cloud.Until(() => seen.Count == 1);
+            await Task.Delay(300);
+            var only = Assert.Single(seen);
+            Assert.Equal((Paint, BoxConnectionState.Online), (only.BoxNo, only.ConnectState));
+        }
+
+        [Fact]
+        public async Task Location_and_debug_messages_and_hub_states_reach_their_events()
+        {
+            await using var cloud = await Cloud.StartAsync();
+            var manager = cloud.Manager();
+            var hubStates = new ConcurrentQueue<SignalRMessageArgs>();
+            manager.OnSignalRMessageEvent += (s, e) => hubStates.Enqueue(e);
+            SignalREventArgs.BoxLocationArgs location = null;
+            string message = null;
+            manager.OnBoxLocationChanged += (s, e) => location = e;
+            manager.MessageEvent += (s, e) => message = e;
+            await manager.Start();
+            await Cloud.Until(() => cloud.State.MainHub.ConnectionCount == 1 && cloud.State.BoxHub.ConnectionCount == 1);
+            await Cloud.Until(() => hubStates.Any(e => e.NewState == Microsoft.AspNet.SignalR.Client.ConnectionState.Connected));
+
+            await cloud.Control(Press, new { @event = "location", latitude = 31.2, longitude = 121.5, radius = 50, address = "Dock 4" });
+            await cloud.Control(Press, new { @event = "debug", message = "plc timeout" });
+
+            await Cloud.Until(() => location != null && message != null);
+            Assert.Equal((101L, Press, 31.2, 50, "Dock 4"), (location.BoxId, location.BoxNo, location.Latitude, location.Radius, location.Address));
+            Assert.Equal("plc timeout", message);
+        }
+
+        [Fact]
+        public async Task Without_reconnect_a_dropped_hub_raises_the_disconnect_events()
+        {
+            await using var cloud = await Cloud.StartAsync();
+            var manager = cloud.Keep(new FBoxClientManager(cloud.Url, cloud.Url, cloud.Url, cloud.Url + "/cs",
+                new DefaultCredentialProvider(Cloud.ClientId, Cloud.ClientSecret, Cloud.User, Cloud.Password),
+                "test-client", null, false, new HttpClient()));
+            string mainUrl = null;
+            var boxDropped = false;
+            manager.MainServerSignalRDisconnect += (s, e) => mainUrl = e;
+            manager.BoxServerSignalRDisconnect += (s, e) => boxDropped = true;
+            await manager.Start();
+
+            await cloud.Control(Press, new { @event = "drop" });
+
+            await Cloud.Until(() => mainUrl != null && boxDropped);
+            Assert.Equal(cloud.Url + "/push/client/", mainUrl);
+        }
+    }
+}
