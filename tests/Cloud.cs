@@ -41,12 +41,16 @@ namespace ObbeNia.Tests
                 "test-client", null, new HttpClient()));
         }
 
-        /// <summary>A manager whose Start has connected both hubs and whose box hub sent initialize.</summary>
+        /// <summary>
+        /// A manager whose Start has connected both hubs: a heartbeat has gone through each. (A hub
+        /// client disposed while it is still connecting waits out the library's stop timeout.)
+        /// </summary>
         public async Task<FBoxClientManager> StartedManager()
         {
             var manager = Manager();
             await manager.Start();
-            await Until(() => State.MainHub.ConnectionCount == 1 && State.BoxHub.ConnectionCount == 1);
+            await Connected(manager.SendMainServerHeartbeart);
+            await Connected(manager.SendBoxServerHeartbeart);
             return manager;
         }
 

@@ -80,7 +80,9 @@ namespace ObbeNia.Tests
             await Cloud.Connected(manager.SendMainServerHeartbeart);
             await Cloud.Connected(manager.SendBoxServerHeartbeart);
 
-            await Cloud.Until(() => main == 1 && box == 1);
+            await Cloud.Until(() => main > 0 && box > 0);
+            Assert.Equal(1, cloud.State.MainHub.ConnectionCount);
+            Assert.Equal(1, cloud.State.BoxHub.ConnectionCount);
             Assert.Equal(3, manager.GetBoxState().Count);
         }
 
@@ -96,7 +98,7 @@ namespace ObbeNia.Tests
 
             await Cloud.Until(() => cloud.State.MainHub.ConnectionCount == 1 && cloud.State.BoxHub.ConnectionCount == 1);
             await Cloud.Connected(manager.SendMainServerHeartbeart);
-            await Cloud.Until(() => main == 1);
+            await Cloud.Until(() => main > 0);
         }
 
         [Fact]
@@ -122,15 +124,14 @@ namespace ObbeNia.Tests
                 new DefaultCredentialProvider(Cloud.ClientId, Cloud.ClientSecret, Cloud.User, Cloud.Password),
                 "test-client", null, true, new HttpClient()));
             await manager.Start();
-            await Cloud.Until(() => cloud.State.BoxHub.ConnectionCount == 1);
+            await Cloud.Connected(manager.SendBoxServerHeartbeart);
             var box = 0;
             manager.BoxServerHeartbeartResponse += (s, e) => Interlocked.Increment(ref box);
 
             await manager.ConnectBoxSignalR();
 
             await Cloud.Connected(manager.SendBoxServerHeartbeart);
-            await Cloud.Until(() => box == 1);
-            Assert.Equal(1, cloud.State.BoxHub.ConnectionCount);
+            await Cloud.Until(() => box > 0 && cloud.State.BoxHub.ConnectionCount == 1);
         }
 
         [Fact]
