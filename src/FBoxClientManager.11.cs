@@ -286,13 +286,12 @@ namespace ObbeNia
         /// <returns>The logs.</returns>
         public async Task<IList<BoxStateLog>> GetBoxStateLog(DateTime startTime, DateTime endTime, int limit, string boxNo)
         {
-            // equip_no is the field name the history service expects for the box number.
             var hboxStateLogReqData = new
                            {
                                startTime = startTime.JsEpochTime(),
                                endTime = endTime.JsEpochTime(),
                                limit = limit,
-                               equip_no = boxNo
+                               boxNo = boxNo
                            };
 
             // This call passes no session id, and no status is checked before the body is read, so

@@ -363,7 +363,7 @@ namespace ObbeNia
             if (box == null) throw new BoxException(args.BoxNo, "Box not found.");
             // The rename is keyed by the registration id, not the box number, so the entity must
             // be resolved first.
-            var updateArgs = new { BoxRegId = box.BoxRegId, args.Alias };
+            var updateArgs = new { Id = box.BoxRegId, args.Alias };
             var response = await _mainBoxServerAccessor.CallServer(_boxProcessHelper.UpdateBox,
                 updateArgs).ConfigureAwait(false);
 
@@ -384,7 +384,7 @@ namespace ObbeNia
             if (box == null) throw new BoxException(args.BoxNo, "Box not found.");
             // Unregistering is also keyed by BoxRegId. This method differs from UnregisterBox only
             // in which server operation it calls.
-            var boxArgs = new { BoxRegId = box.BoxRegId };
+            var boxArgs = new { regid = box.BoxRegId };
             var response = await _mainBoxServerAccessor.CallServer(_boxProcessHelper.UnregisterBoxV2,
                 boxArgs).ConfigureAwait(false);
 
@@ -402,7 +402,7 @@ namespace ObbeNia
             if (box == null) box = await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
 
             if (box == null) throw new BoxException(args.BoxNo, "Box not found.");
-            var boxArgs = new { BoxRegId = box.BoxRegId };
+            var boxArgs = new { regid = box.BoxRegId };
             // Same lookup and status handling as UnregisterBoxV2, but it calls the older
             // unregister operation.
             var response = await _mainBoxServerAccessor.CallServer(_boxProcessHelper.UnRegisterBox,
@@ -447,12 +447,12 @@ namespace ObbeNia
                       await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
             if (box == null) throw new BoxException(args.BoxNo, "Box not found.");
 
-            // The server identifies the box here by BoxUid, sent as BoxId, not by BoxRegId or
+            // The server identifies the box here by BoxUid, sent as boxId, not by BoxRegId or
             // BoxNo.
             var boxArgs = new
             {
-                args.Source,
-                BoxId = box.BoxUid
+                src = args.Source,
+                boxId = box.BoxUid
             };
 
             var response = await _mainBoxServerAccessor.CallServer(_boxProcessHelper.SetBoxDeviceConfigurationSource,

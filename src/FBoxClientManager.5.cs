@@ -149,7 +149,7 @@ namespace ObbeNia
             // request.
             var request = new
             {
-                Name = args.Name,
+                boxGroupName = args.Name,
             };
             var response = await _mainBoxServerAccessor.CallServer(_boxProcessHelper.AddBoxGroup, request).ConfigureAwait(false);
 
@@ -196,8 +196,8 @@ namespace ObbeNia
             var entity = await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
             var request = new
             {
-                BoxRegId = entity.BoxRegId,
-                BoxGroupId = args.GroupId,
+                Id = entity.BoxRegId,
+                GroupId = args.GroupId,
             };
 
             var response = await _mainBoxServerAccessor.CallServer(_boxProcessHelper.ChangeBoxGroup, request).ConfigureAwait(false);

@@ -129,6 +129,7 @@ namespace ObbeNia
                                                                   BoxGroupId  = dto.Id,
                                                                   BoxRegId    = boxRegistrationDto.Id,
                                                                   BoxUid      = boxRegistrationDto.Box.Id,
+                                                                  CurrentSessionId = boxRegistrationDto.Box.CurrentSessionId,
                                                                   Desc        = boxRegistrationDto.Box.Memo,
                                                                   SignalRUrl  = boxRegistrationDto.Box.CommServer?.SignalrUrl,
                                                                   State       = boxRegistrationDto.Box.ConnectionState,

@@ -67,6 +67,10 @@ namespace ObbeNia.Contract
 
     public class BoxLocation
     {
+        public string BoxNo { get; set; }
+        public double Latitude { get; set; }
+        public double Longitude { get; set; }
+        public string Address { get; set; }
     }
 
     public class BoxPosition
@@ -107,10 +111,15 @@ namespace ObbeNia.Contract
 
     public class BoxStateLog
     {
+        public BoxConnectionState State { get; set; }
+        public DateTime Timestamp { get; set; }
     }
 
     public class CellLocationResult
     {
+        public double Latitude { get; set; }
+        public double Longitude { get; set; }
+        public string Address { get; set; }
     }
 
     public class ChangeBoxGroupArgs
@@ -122,6 +131,7 @@ namespace ObbeNia.Contract
     public class ChangeBoxOwnerArgsV2
     {
         public string BoxNo { get; set; }
+        public string UserName { get; set; }
     }
 
     public class CommServer
@@ -213,6 +223,8 @@ namespace ObbeNia.Contract
 
     public class UpdateBoxArgsV2
     {
+        public string BoxNo { get; set; }
+        public string Alias { get; set; }
     }
 
     public class UpdateBoxGroupArgs
@@ -240,7 +252,8 @@ namespace ObbeNia.Contract
 
     public enum BoxConnectionState
     {
-        Online = 1
+        Online = 1,
+        Offline = 2
     }
 
     public enum BoxTypes
@@ -254,5 +267,8 @@ namespace ObbeNia.Contract
 
     public enum BoxSettingType
     {
+        Dmon,
+        Alarm,
+        Hdata
     }
 }
