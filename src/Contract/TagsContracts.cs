@@ -18,47 +18,67 @@ namespace ObbeNia.Contract
     public class AddExecutePlanArgs
     {
         public string BoxNo { get; set; }
+        public string Name { get; set; }
+        public long MacroScriptId { get; set; }
+        public string Schedule { get; set; }
     }
 
     public class AddMacroScriptArgs
     {
         public string BoxNo { get; set; }
+        public string Name { get; set; }
+        public string Script { get; set; }
     }
 
     public class AddressTagResult
     {
+        public long Id { get; set; }
+        public string Name { get; set; }
     }
 
     public class DeviceTagResult
     {
+        public long Uid { get; set; }
+        public string Name { get; set; }
     }
 
     public class GetSingleAddressTagArgs
     {
         public string BoxNo { get; set; }
+        public long Id { get; set; }
     }
 
     public class GetSingleExecutePlanArgs
     {
         public string BoxNo { get; set; }
+        public long Id { get; set; }
     }
 
     public class GetSingleMacroScriptArgs
     {
         public string BoxNo { get; set; }
+        public long Id { get; set; }
     }
 
     public class MacroExecutePlan
     {
+        public long Id { get; set; }
+        public string Name { get; set; }
+        public long MacroScriptId { get; set; }
+        public string Schedule { get; set; }
     }
 
     public class MacroScript
     {
+        public long Id { get; set; }
+        public string Name { get; set; }
+        public string Script { get; set; }
     }
 
     public class RemoveAddressTagArgs
     {
         public string BoxNo { get; set; }
+        public IList<long> Ids { get; set; }
     }
 
     public class RemoveDeviceTagArgs
@@ -70,16 +90,19 @@ namespace ObbeNia.Contract
     public class RemoveExecutePlanArgs
     {
         public string BoxNo { get; set; }
+        public long Id { get; set; }
     }
 
     public class RemoveMacroScriptArgs
     {
         public string BoxNo { get; set; }
+        public long Id { get; set; }
     }
 
     public class SyncMacroExecutePlanArgs
     {
         public string BoxNo { get; set; }
+        public long Id { get; set; }
     }
 
     public class UpdateAddressTagArgs
@@ -97,10 +120,17 @@ namespace ObbeNia.Contract
     public class UpdateExecutePlanArgs
     {
         public string BoxNo { get; set; }
+        public long Id { get; set; }
+        public string Name { get; set; }
+        public long MacroScriptId { get; set; }
+        public string Schedule { get; set; }
     }
 
     public class UpdateMacroScriptArgs
     {
         public string BoxNo { get; set; }
+        public long Id { get; set; }
+        public string Name { get; set; }
+        public string Script { get; set; }
     }
 }
