@@ -81,7 +81,7 @@ namespace ObbeNia
         /// </summary>
         public async Task<IList<PlcDevice>> GetDevicePlcByBoxType(BoxTypes boxType)
         {
-            var response = await _mainBoxServerAccessor.CallServer(_boxProcessHelper.GetDevicePlcByBoxType, boxType).ConfigureAwait(false);
+            var response = await _mainBoxServerAccessor.CallServer(_boxProcessHelper.GetDevicePlcByBoxType, (int)boxType).ConfigureAwait(false);
             response.EnsureSuccessStatusCode();
             return await response.Content.ReadAsAsync<IList<PlcDevice>>().ConfigureAwait(false);
         }

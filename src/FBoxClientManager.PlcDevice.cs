@@ -274,8 +274,8 @@ namespace ObbeNia
             var accessor = GetBoxServerAccessor(cache.ApiUrl);
             if (accessor == null) throw new ArgumentNullException(nameof(accessor));
             // The whole batch goes to the box identified by BoxUid, with serial and Ethernet
-            // entries in one data array, serial entries first.
-            var downLoad = new{ id = cache.BoxUid, data = configs };
+            // entries in one devices array, serial entries first.
+            var downLoad = new{ uid = cache.BoxUid, devices = configs };
             var response = await accessor.CallServer(_boxProcessHelper.BoxPlcConfig, downLoad, cache.CurrentSessionId).ConfigureAwait(false);
             // Status 425 means the box is offline and 424 means there is no box connection.
             // Neither is covered by EnsureSuccessStatusCode with a specific message.
@@ -301,7 +301,7 @@ namespace ObbeNia
             var cache = entityCache;
             BoxServerAccessor accessor = GetBoxServerAccessor(cache.ApiUrl);
             if (accessor == null) throw new ArgumentNullException(nameof(accessor));
-            var version = new { id = cache.BoxUid };
+            var version = new { uid = cache.BoxUid };
             // Sends only the box UID to the UpdateBoxVersion call, which makes the box reload the
             // PLC settings sent by DownLoadPlcs.
             var response = await accessor.CallServer(_boxProcessHelper.UpdateBoxVersion, version, cache.CurrentSessionId).ConfigureAwait(false);

@@ -104,12 +104,14 @@ namespace ObbeNia.Contract
 
     public class GetDeviceSpecificationArgs
     {
-        public long DeviceId { get; set; }
+        public int DeviceId { get; set; }
         public DataType DataType { get; set; }
     }
 
     public class MqttSetting
     {
+        public string Host { get; set; }
+        public int Port { get; set; }
     }
 
     public class MqttSettingArgs
@@ -166,16 +168,21 @@ namespace ObbeNia.Contract
 
     public class PlcDevice
     {
+        public long Id { get; set; }
+        public string Name { get; set; }
     }
 
     public class PlcDeviceDtoV2
     {
+        public long DeviceId { get; set; }
+        public int PortNo { get; set; }
+        public string Name { get; set; }
     }
 
     public class PlcEntity
     {
-        public IList<ComPortPlc> ComPortPlcs { get; set; }
-        public IList<EthernetPlc> EthernetPlcs { get; set; }
+        public IList<ComPortPlc> ComPortPlcs { get; set; } = new List<ComPortPlc>();
+        public IList<EthernetPlc> EthernetPlcs { get; set; } = new List<EthernetPlc>();
     }
 
     public class RegisterInfo
