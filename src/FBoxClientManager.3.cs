@@ -789,7 +789,7 @@ namespace ObbeNia
             // The body holds only the definition id and the server box uid.
             var data = new
             {
-                Id = args.Uid,
+                uid = args.Uid,
                 BoxId = box.BoxUid
             };
 
@@ -821,7 +821,7 @@ namespace ObbeNia
             // are returned.
             var data = new
             {
-                BoxId = box.BoxUid
+                boxUid = box.BoxUid
             };
 
             var response = await accessor.CallServer(_boxProcessHelper.GetAlarmDefinitions, data, box.CurrentSessionId).ConfigureAwait(false);

@@ -5,6 +5,7 @@ namespace ObbeNia.Contract
 {
     public class AddAlarmContactArgs
     {
+        public string Name { get; set; }
     }
 
     public class AddAlarmDefArgsV2
@@ -41,6 +42,7 @@ namespace ObbeNia.Contract
     {
         public string BoxNo { get; set; }
         public long BoxId { get; set; }
+        public string Name { get; set; }
     }
 
     public class AlarmConfirmArgs
@@ -51,16 +53,25 @@ namespace ObbeNia.Contract
 
     public class AlarmContactDto
     {
+        public long Uid { get; set; }
+        public string Name { get; set; }
     }
 
     public class AlarmDefintitionDtoV2
     {
+        public long Id { get; set; }
+        public string Name { get; set; }
         public DeviceTagMapper DeviceTagMapper { get; set; }
         public string TagName { get; set; }
     }
 
     public class AlarmEvent
     {
+        public long Uid { get; set; }
+        public string Name { get; set; }
+        public string Value { get; set; }
+        public string Message { get; set; }
+        public DateTime Timestamp { get; set; }
     }
 
     public class AlarmEventQuery
@@ -91,6 +102,8 @@ namespace ObbeNia.Contract
 
     public class BoxAlarmGroupDto
     {
+        public long Uid { get; set; }
+        public string Name { get; set; }
     }
 
     public class GetAlarmDefinitionArgs
@@ -136,10 +149,13 @@ namespace ObbeNia.Contract
     {
         public string BoxNo { get; set; }
         public long BoxId { get; set; }
+        public long Uid { get; set; }
     }
 
     public class UpdateAlarmContactArgs
     {
+        public long Uid { get; set; }
+        public string Name { get; set; }
     }
 
     public class UpdateAlarmDefArgsV2
@@ -177,6 +193,8 @@ namespace ObbeNia.Contract
     {
         public string BoxNo { get; set; }
         public long BoxId { get; set; }
+        public long Uid { get; set; }
+        public string Name { get; set; }
     }
 
     public class BoxAlarmMonitoringInfo
