@@ -89,5 +89,71 @@ namespace ObbeNia.Tests
             await Cloud.Until(() => mainUrl != null && boxDropped);
             Assert.Equal(cloud.Url + "/push/client/", mainUrl);
         }
+
+        [Fact]
+        public async Task A_box_raising_clearing_and_a_user_confirming_an_alarm_reach_the_alarm_events()
+        {
+            await using var cloud = await Cloud.StartAsync();
+            var manager = await cloud.StartedManager();
+            AlarmTriggerDefinitionArgs triggered = null;
+            AlarmRecoverDefinitonArgs recovered = null;
+            AlarmConfirmDefinitonArgs confirmed = null;
+            manager.AlarmTriggered += (s, e) => triggered = e.Single();
+            manager.AlarmRecoverd += (s, e) => recovered = e.Single();
+            manager.AlarmConfirmed += (s, e) => confirmed = e.Single();
+
+            await cloud.Control(Press, new { @event = "recover", alarmId = 601, value = "2.4" });
+            await cloud.Control(Press, new { @event = "alarm", alarmId = 602, value = "95" });
+            await manager.ConfirmAlarm(new AlarmConfirmArgs { BoxNo = Press, AlarmUid = 602 });
+
+            await Cloud.Until(() => triggered != null && recovered != null && confirmed != null);
+            Assert.Equal((Press, 602L, "95", "Motor overheat"), (triggered.BoxNo, triggered.Uid, triggered.Value, triggered.Name));
+            Assert.Equal((Press, 601L, "2.4"), (recovered.BoxNo, recovered.Uid, recovered.Value));
+            Assert.Equal((Press, 602L), (confirmed.BoxNo, confirmed.Uid));
+        }
+
+        [Fact]
+        public async Task The_alarm_observables_give_the_boxes_asked_for_with_what_the_box_sent()
+        {
+            await using var cloud = await Cloud.StartAsync();
+            var manager = await cloud.StartedManager();
+            var active = new ConcurrentQueue<BoxAlarmEvent>();
+            var subscribed = new ConcurrentQueue<BoxAlarmEvent>();
+            var press = new BoxCollectionArgs { BoxNos = new[] { Press } };
+            using var first = manager.GetBoxAlarmEventObservable(press).Subscribe(l => { foreach (var e in l) active.Enqueue(e); });
+            using var second = manager.SubscribeAlarmEvents(press).Subscribe(l => { foreach (var e in l) subscribed.Enqueue(e); });
+            // The snapshot holds the alarm that is triggered now.
+            await Cloud.Until(() => subscribed.Any(e => e.AlarmId == 601 && e.State == AlarmState.Trigger));
+
+            await cloud.Control("300000003", new { @event = "alarm", alarmId = 604, value = "15" });
+            await cloud.Control(Press, new { @event = "alarm", alarmId = 602, value = "97" });
+            await cloud.Control(Press, new { @event = "recover", alarmId = 602, value = "80" });
+
+            await Cloud.Until(() => active.Count == 2 && subscribed.Count(e => e.AlarmId == 602) == 2);
+            var raised = active.First();
+            Assert.Equal((BoxAlarmActiveState.Active, 602L, "97", "Motor above 90 C"), (raised.ActiveState, raised.AlarmId, raised.AlarmValue, raised.AlarmText));
+            Assert.Equal((BoxAlarmActiveState.ReturnToNormal, 602L), (active.Last().ActiveState, active.Last().AlarmId));
+            Assert.NotEqual(default, raised.BoxTime);
+            Assert.DoesNotContain(active.Concat(subscribed), e => e.BoxNo != Press);
+        }
+
+        [Fact]
+        public async Task SubscribeXPlatformEvents_starts_from_the_state_snapshot_then_follows_pushes()
+        {
+            await using var cloud = await Cloud.StartAsync();
+            var manager = await cloud.StartedManager();
+            var seen = new ConcurrentQueue<BoxStateChangedEvent>();
+            using var subscription = manager.SubscribeXPlatformEvents(new BoxCollectionArgs { BoxNos = new[] { Press, Paint } })
+                .Subscribe(l => { foreach (var e in l) seen.Enqueue(e); });
+            await Cloud.Until(() => seen.Count == 2);
+            Assert.Equal((BoxConnectionState)2, seen.Single(e => e.BoxNo == Paint).State);
+
+            await cloud.Control(Paint, new { @event = "state", state = 1 });
+            await cloud.Control("300000003", new { @event = "state", state = 2 });
+
+            await Cloud.Until(() => seen.Count(e => e.BoxNo == Paint) == 2);
+            Assert.Equal(BoxConnectionState.Online, seen.Last(e => e.BoxNo == Paint).State);
+            Assert.DoesNotContain(seen, e => e.BoxNo == "300000003");
+        }
     }
 }

@@ -11,6 +11,16 @@ namespace CloudStandIn
         static partial void MapControl(Api api)
         {
             var state = api.State;
+
+            // The main server's snapshot of the boxes' states and triggered alarm counts.
+            api.Main.MapPost("v2/box/state/alarm", (List<string> boxNos) =>
+                boxNos.Select(state.FindBox).Where(b => b != null).Select(b => new
+                {
+                    boxNo = b.BoxNo,
+                    boxId = b.Id,
+                    state = b.ConnectionState,
+                    alarmCount = state.AlarmDefs.Count(d => d.BoxId == b.Id && d.State == CloudState.AlarmTriggered)
+                }).ToList());
             api.Root.MapPost("/control/{boxNo}", (string boxNo, JsonObject body) =>
             {
                 var box = state.FindBox(boxNo);
@@ -44,6 +54,16 @@ namespace CloudStandIn
                             radius = (int)body["radius"],
                             address = (string)body["address"]
                         });
+                        break;
+                    case "alarm":
+                    case "recover":
+                        var changed = (string)body["event"] == "alarm"
+                            ? state.RaiseAlarm(box, (long)body["alarmId"], (string)body["value"])
+                            : state.ClearAlarm(box, (long)body["alarmId"], (string)body["value"]);
+                        if (!changed)
+                        {
+                            return Results.NotFound();
+                        }
                         break;
                     case "debug":
                         state.BoxHub.Push("debugMessage", (string)body["message"]);
