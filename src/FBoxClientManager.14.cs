@@ -58,22 +58,21 @@ namespace ObbeNia
         ObbeNia.Contract.DataMonitorDefinition integralDigitsTarget = dataMonitorDefinition;
         integralDigitsTarget.IntegralDigits = ((dynamic)item).intDigits;
         ObbeNia.Contract.DataMonitorDefinition mainAddressTarget = dataMonitorDefinition;
-        // Address, register, station, server, port and connection fields are nested objects whose
-        // value sits under src; a null nested object makes the .src access throw, so each entry
-        // must carry all of them.
-        mainAddressTarget.MainAddress = ((dynamic)item).mainAddr.src;
+        // Address, register, station, server, port and connection fields sit in the nested src
+        // object; a missing src makes the access throw, so each entry must carry it.
+        mainAddressTarget.MainAddress = ((dynamic)item).src.mainAddr;
         ObbeNia.Contract.DataMonitorDefinition itemNameTarget = dataMonitorDefinition;
         itemNameTarget.Name = ((dynamic)item).name;
         ObbeNia.Contract.DataMonitorDefinition privilegeTarget = dataMonitorDefinition;
         privilegeTarget.Privilege = ((dynamic)item).privilege;
         ObbeNia.Contract.DataMonitorDefinition registerIdTarget = dataMonitorDefinition;
-        registerIdTarget.RegisterId = ((dynamic)item).regId.src;
+        registerIdTarget.RegisterId = ((dynamic)item).src.regId;
         ObbeNia.Contract.DataMonitorDefinition registerWidthTarget = dataMonitorDefinition;
-        registerWidthTarget.RegisterWidth = ((dynamic)item).regWidth.src;
+        registerWidthTarget.RegisterWidth = ((dynamic)item).src.regWidth;
         ObbeNia.Contract.DataMonitorDefinition subAddressTarget = dataMonitorDefinition;
-        subAddressTarget.SubAddress = ((dynamic)item).subAddr.src;
+        subAddressTarget.SubAddress = ((dynamic)item).src.subAddr;
         ObbeNia.Contract.DataMonitorDefinition subIndexTarget = dataMonitorDefinition;
-        subIndexTarget.SubIndex = ((dynamic)item).subIndex.src;
+        subIndexTarget.SubIndex = ((dynamic)item).src.subIndex;
         ObbeNia.Contract.DataMonitorDefinition itemUidTarget = dataMonitorDefinition;
         itemUidTarget.Uid = ((dynamic)item).uid;
         ObbeNia.Contract.DataMonitorDefinition updateIntervalTarget = dataMonitorDefinition;
@@ -83,17 +82,17 @@ namespace ObbeNia
         ObbeNia.Contract.DataMonitorDefinition paddingRightTarget = dataMonitorDefinition;
         paddingRightTarget.ZeroPaddingRight = ((dynamic)item).padRight;
         ObbeNia.Contract.DataMonitorDefinition serverIdTarget = dataMonitorDefinition;
-        serverIdTarget.ServerId = ((dynamic)item).serverId.src;
+        serverIdTarget.ServerId = ((dynamic)item).src.serverId;
         ObbeNia.Contract.DataMonitorDefinition portNoTarget = dataMonitorDefinition;
-        portNoTarget.PortNo = ((dynamic)item).portNo.src;
+        portNoTarget.PortNo = ((dynamic)item).src.portNo;
         ObbeNia.Contract.DataMonitorDefinition stationNoTarget = dataMonitorDefinition;
-        stationNoTarget.StationNo = ((dynamic)item).stationNo.src;
+        stationNoTarget.StationNo = ((dynamic)item).src.stationNo;
         ObbeNia.Contract.DataMonitorDefinition deviceIdTarget = dataMonitorDefinition;
-        deviceIdTarget.DeviceId = ((dynamic)item).deviceId.src;
+        deviceIdTarget.DeviceId = ((dynamic)item).src.deviceId;
         ObbeNia.Contract.DataMonitorDefinition ipTarget = dataMonitorDefinition;
-        ipTarget.IP = ((dynamic)item).ip.src;
+        ipTarget.IP = ((dynamic)item).src.ip;
         ObbeNia.Contract.DataMonitorDefinition portTarget = dataMonitorDefinition;
-        portTarget.Port = ((dynamic)item).port.src;
+        portTarget.Port = ((dynamic)item).src.port;
         ObbeNia.Contract.DataMonitorDefinition unitTarget = dataMonitorDefinition;
         unitTarget.Unit = ((dynamic)item).unit;
         // Entries keep the order in which the server listed them; duplicates are not merged.

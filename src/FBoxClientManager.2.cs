@@ -616,7 +616,7 @@ namespace ObbeNia
             }
             var args = new
             {
-                id
+                boxId = id
             };
             // The call is cancelled after 2 seconds, and reading the body is cancelled after a
             // further 5 seconds, so a lookup waits at most about 7 seconds.

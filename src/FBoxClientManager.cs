@@ -183,12 +183,12 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(accessor));
             }
 
-            // The anonymous object serialises to BoxUid and IntervalTime. The server reads these
-            // property names, so do not rename them.
+            // The helper reads boxUid and time from this object to build the route, so do not
+            // rename them.
             var updateConfigItem = new
             {
-                boxEntity.BoxUid,
-                IntervalTime = args.IntervalTime
+                boxUid = boxEntity.BoxUid,
+                time = args.IntervalTime
             };
 
             var result = await accessor.CallServer(_boxProcessHelper.UpdateBoxRefreshTime, updateConfigItem, boxEntity.CurrentSessionId).ConfigureAwait(false);

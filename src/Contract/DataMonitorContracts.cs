@@ -48,6 +48,9 @@ namespace ObbeNia.Contract
 
     public class DMonEntry
     {
+        public long Id { get; set; }
+        public string Name { get; set; }
+        public string Value { get; set; }
         public string BoxNo { get; set; }
         public long BoxId { get; set; }
     }
@@ -124,6 +127,8 @@ namespace ObbeNia.Contract
 
     public class DmonItemDtoV2
     {
+        public long Id { get; set; }
+        public string Name { get; set; }
         public DeviceTagMapper DeviceTagMapper { get; set; }
         public string TagName { get; set; }
         public string GroupName { get; set; }
