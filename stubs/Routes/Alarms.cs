@@ -152,9 +152,6 @@ namespace CloudStandIn
         {
             var state = api.State;
 
-            api.Main.MapGet("boxserver/url", (HttpRequest request) =>
-                Results.Text($"{request.Scheme}://{request.Host}/cs/api/", "text/plain"));
-
             // First API: the body carries no name, so a definition shows its alarm message as its name.
             api.Box.MapPut("alarm/def", async (HttpRequest request) =>
             {
