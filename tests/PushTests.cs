@@ -155,5 +155,56 @@ namespace ObbeNia.Tests
             Assert.Equal(BoxConnectionState.Online, seen.Last(e => e.BoxNo == Paint).State);
             Assert.DoesNotContain(seen, e => e.BoxNo == "300000003");
         }
+        [Fact]
+        public async Task Value_changes_reach_DataMonitorValueChanged_with_the_box_number_also_for_a_box_added_after_Start()
+        {
+            await using var cloud = await Cloud.StartAsync();
+            var manager = await cloud.StartedManager();
+            var values = new ConcurrentQueue<DataMonitorValueChangedArgs>();
+            manager.DataMonitorValueChanged += (s, e) => { foreach (var v in e) values.Enqueue(v); };
+            var other = cloud.Manager();
+            await other.RegisterBox(new RegisterBoxArgs { BoxNo = "300000004", Alias = "Lathe", BoxGroupId = "2", BoxPassword = "4444" });
+            var group = await other.AddDataMonitorGroup(new AddDataMonitorGroupArgs { BoxNo = "300000004", Name = "Spindle" });
+            await other.AddDataMonitorPoint(NewPoint("300000004", group, "Torque"));
+
+            await cloud.Control(Press, new { @event = "value", name = "Pressure", value = "13.1" });
+            await cloud.Control("300000004", new { @event = "value", name = "Torque", value = "42" });
+
+            await Cloud.Until(() => values.Count == 2);
+            Assert.Equal((Press, 2001L, "13.1", "Press"), (values.First().BoxNo, values.First().Uid, values.First().Value.ToString(), values.First().GroupName));
+            Assert.Equal(("300000004", "Torque", "42"), (values.Last().BoxNo, values.Last().Name, values.Last().Value.ToString()));
+        }
+
+        [Fact]
+        public async Task Boxes_and_points_registered_or_removed_elsewhere_raise_the_register_events()
+        {
+            await using var cloud = await Cloud.StartAsync();
+            var manager = await cloud.StartedManager();
+            var events = new ConcurrentQueue<string>();
+            manager.OnBoxRegisterEvent += (s, e) => events.Enqueue("box+ " + e.BoxNo);
+            manager.OnBoxUnregisterEvent += (s, e) => events.Enqueue("box- " + e.BoxNo);
+            manager.OnDMonRegisterEvent += (s, e) => events.Enqueue("dmon+ " + e.BoxNo);
+            manager.OnDMonUnregisterEvent += (s, e) => events.Enqueue("dmon- " + e.BoxNo + " " + string.Join(",", e.DmonDefUids));
+            var other = cloud.Manager();
+
+            await other.RegisterBox(new RegisterBoxArgs { BoxNo = "300000004", Alias = "Lathe", BoxGroupId = "2", BoxPassword = "4444" });
+            await Cloud.Until(() => events.Contains("box+ 300000004"));
+            var uid = await other.AddDataMonitorPoint(NewPoint(Press, 1001, "OilTemp"));
+            await Cloud.Until(() => events.Contains("dmon+ " + Press));
+            await other.RemoveDataMonitorPoint(new RemoveDataMonitorDefinitionArgs { BoxNo = Press, Uid = uid });
+            await other.UnregisterBox(new UnregisterBoxArgs { BoxNo = "300000003" });
+
+            await Cloud.Until(() => events.Contains($"dmon- {Press} {uid}") && events.Contains("box- 300000003"));
+            Assert.DoesNotContain(manager.GetBoxState(), b => b.BoxNo == "300000003");
+        }
+
+        private static AddDataMonitorDefinitionArgs NewPoint(string boxNo, long group, string name)
+        {
+            return new AddDataMonitorDefinitionArgs
+            {
+                BoxNo = boxNo, DMonGroupUid = group, Name = name, MainAddress = "300", DataType = DataType.Float,
+                RegId = 3, RegWidth = 32, DeviceId = 1, IntDigits = 3, FracDigits = 1
+            };
+        }
     }
 }

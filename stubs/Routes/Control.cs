@@ -65,6 +65,15 @@ namespace CloudStandIn
                             return Results.NotFound();
                         }
                         break;
+                    case "value":
+                        var point = state.FindDmon(box.Id, (string)body["name"]);
+                        if (point == null)
+                        {
+                            return Results.NotFound();
+                        }
+                        point.Value = (string)body["value"];
+                        state.BoxHub.Push("dMonUpdateValue", box.SessionId, new[] { state.DmonValueItem(point) }, box.Id);
+                        break;
                     case "debug":
                         state.BoxHub.Push("debugMessage", (string)body["message"]);
                         break;
