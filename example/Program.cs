@@ -1,4 +1,5 @@
-// Logs in, starts the client, lists the box groups and boxes, and sends both heartbeats.
+// Logs in, starts the client, lists the box groups and boxes, sends both heartbeats, and prints a
+// value change that the box hub pushes (the stand-in's control route plays the box).
 // Usage: dotnet run --project example -- [baseUrl] [user] [password]
 using ObbeNia;
 using ObbeNia.Impl;
@@ -12,6 +13,15 @@ using var manager = new FBoxClientManager(baseUrl, baseUrl, baseUrl, credentials
 var heartbeats = new CountdownEvent(2);
 manager.MainServerHeartbeartResponse += (s, e) => { Console.WriteLine("main server heartbeat answered"); heartbeats.Signal(); };
 manager.BoxServerHeartbeartResponse += (s, e) => { Console.WriteLine("box server heartbeat answered"); heartbeats.Signal(); };
+var valueChanged = new ManualResetEventSlim();
+manager.DataMonitorValueChanged += (s, e) =>
+{
+    foreach (var value in e)
+    {
+        Console.WriteLine($"value pushed: box {value.BoxNo} {value.GroupName}/{value.Name} = {value.Value}");
+    }
+    valueChanged.Set();
+};
 
 await manager.Start();
 foreach (var group in await manager.GetBoxGroups())
@@ -27,6 +37,13 @@ foreach (var group in await manager.GetBoxGroups())
 await Connected(manager.SendMainServerHeartbeart);
 await Connected(manager.SendBoxServerHeartbeart);
 heartbeats.Wait(TimeSpan.FromSeconds(10));
+
+using (var http = new HttpClient())
+{
+    var change = new StringContent("{\"event\":\"value\",\"name\":\"Pressure\",\"value\":\"13.1\"}", System.Text.Encoding.UTF8, "application/json");
+    (await http.PostAsync(baseUrl + "/control/300000001", change)).EnsureSuccessStatusCode();
+}
+valueChanged.Wait(TimeSpan.FromSeconds(10));
 
 static async Task Connected(Func<Task> send)
 {
