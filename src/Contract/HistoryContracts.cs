@@ -45,6 +45,8 @@ namespace ObbeNia.Contract
 
     public class ByRowHistoryData
     {
+        /// <summary>One row per time: [JS epoch ms, value of each channel in the asked order (null where none)].</summary>
+        public IList<IList<object>> Rows { get; set; }
     }
 
     public class ExportHistoryDataCsvArgs
@@ -142,6 +144,8 @@ namespace ObbeNia.Contract
 
     public class HdataDefinitionDtoV2
     {
+        public long Id { get; set; }
+        public string Name { get; set; }
     }
 
     public class HdataNameConvertUidEntity
@@ -175,6 +179,10 @@ namespace ObbeNia.Contract
 
     public class HistoryDataV2
     {
+        public long Id { get; set; }
+        public string Name { get; set; }
+        public DateTime Timestamp { get; set; }
+        public string Value { get; set; }
     }
 
     public class HistoryItemDefinition
