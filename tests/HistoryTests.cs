@@ -112,6 +112,22 @@ namespace ObbeNia.Tests
         }
 
         [Fact]
+        public async Task A_written_value_is_recorded_by_the_channel_that_records_the_point()
+        {
+            await using var cloud = await Cloud.StartAsync();
+            var manager = cloud.Manager();
+            var before = DateTime.UtcNow.AddSeconds(-1);
+
+            await manager.WriteValue(new DataMonitorWriteValueArgs { BoxNo = Box, DataMonitorUid = 2002, Value = "1600" });
+
+            var recorded = await manager.GetHistoryData2(new HistoryDataQuery2
+            {
+                BoxNo = Box, Ids = new[] { 6101L }, BeginTime = before, EndTime = DateTime.UtcNow.AddSeconds(1), Limit = 10
+            });
+            Assert.Equal("speed 1600", Assert.Single(recorded).Name + " " + recorded[0].Value);
+        }
+
+        [Fact]
         public async Task History_items_are_listed_added_updated_and_removed()
         {
             await using var cloud = await Cloud.StartAsync();

@@ -72,6 +72,26 @@ namespace ObbeNia.Tests
         }
 
         [Fact]
+        public async Task A_box_reporting_its_batch_write_state_raises_MultiWriteResultChanged()
+        {
+            await using var cloud = await Cloud.StartAsync();
+            var manager = await cloud.StartedManager();
+            IList<MultiWriteDmonValueResultDto> results = null;
+            manager.MultiWriteResultChanged += (s, e) => results = e;
+            var request = await manager.MultiWriteValue(new List<MultiWriteValueRequest>
+            {
+                new MultiWriteValueRequest { BoxNo = Press, Values = new Dictionary<long, string> { [2002] = "900" } }
+            });
+
+            await cloud.Control(Press, new { @event = "batchWrite", requestId = request.RequestId });
+
+            await Cloud.Until(() => results != null);
+            var result = Assert.Single(results);
+            Assert.Equal((request.RequestId, 2002L, "900", (int)ErrorCode.OK), (result.RequestId, result.DmonId, result.Value, result.Result));
+            Assert.True(DateTime.UtcNow - result.Time < TimeSpan.FromMinutes(1));
+        }
+
+        [Fact]
         public async Task Without_reconnect_a_dropped_hub_raises_the_disconnect_events()
         {
             await using var cloud = await Cloud.StartAsync();
@@ -167,7 +187,7 @@ namespace ObbeNia.Tests
             var group = await other.AddDataMonitorGroup(new AddDataMonitorGroupArgs { BoxNo = "300000004", Name = "Spindle" });
             await other.AddDataMonitorPoint(NewPoint("300000004", group, "Torque"));
 
-            await cloud.Control(Press, new { @event = "value", name = "Pressure", value = "13.1" });
+            await other.WriteValue(new DataMonitorWriteValueArgs { BoxNo = Press, DataMonitorUid = 2001, Value = "13.1" });
             await cloud.Control("300000004", new { @event = "value", name = "Torque", value = "42" });
 
             await Cloud.Until(() => values.Count == 2);

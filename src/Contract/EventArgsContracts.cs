@@ -142,6 +142,10 @@ namespace ObbeNia.Contract
 
     public class MultiWriteDmonValueResultDto
     {
+        public int RequestId { get; set; }
+        public long DmonId { get; set; }
+        public string Value { get; set; }
+        public int Result { get; set; }
         public long LastWriteTime { get; set; }
         public DateTime Time { get; set; }
     }

@@ -74,6 +74,20 @@ namespace CloudStandIn
                         point.Value = (string)body["value"];
                         state.BoxHub.Push("dMonUpdateValue", box.SessionId, new[] { state.DmonValueItem(point) }, box.Id);
                         break;
+                    case "batchWrite":
+                        List<DmonWriteRecord> written;
+                        lock (state)
+                        {
+                            state.MultiWrites.TryGetValue((int)body["requestId"], out written);
+                        }
+                        if (written == null)
+                        {
+                            return Results.NotFound();
+                        }
+                        var writtenAt = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+                        state.BoxHub.Push("batchWriteStateChanged", (object)written.Where(w => w.BoxNo == box.BoxNo)
+                            .Select(w => new { requestId = (int)body["requestId"], dmonId = w.DmonId, value = w.Value, result = w.Result, lastWriteTime = writtenAt }).ToArray());
+                        break;
                     case "debug":
                         state.BoxHub.Push("debugMessage", (string)body["message"]);
                         break;
