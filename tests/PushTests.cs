@@ -10,7 +10,7 @@ namespace ObbeNia.Tests
         private const string Paint = "300000002";
 
         [Fact]
-        public async Task A_box_going_online_raises_the_three_state_events_and_updates_the_cache()
+        public async Task A_box_going_online_raises_the_three_state_events_and_updates_the_cache_and_session()
         {
             await using var cloud = await Cloud.StartAsync();
             var manager = await cloud.StartedManager();
@@ -24,10 +24,12 @@ namespace ObbeNia.Tests
             await cloud.Control(Paint, new { @event = "state", state = 1 });
 
             await Cloud.Until(() => changed != null && items != null && states != null);
-            Assert.Equal((Paint, (BoxConnectionState)2, BoxConnectionState.Online), (changed.BoxNo, changed.OldState, changed.NewState));
+            Assert.Equal((Paint, BoxConnectionState.Offline, BoxConnectionState.Online), (changed.BoxNo, changed.OldState, changed.NewState));
             Assert.Equal(Paint, Assert.Single(items).BoxNo);
             Assert.Equal(BoxConnectionState.Online, Assert.Single(states).State);
             Assert.Equal(BoxConnectionState.Online, manager.GetBoxState().Single(b => b.BoxNo == Paint).State);
+            // The box's new session reaches the call that names the box by its session alone.
+            Assert.Empty(await manager.GetBoxDeviceList(new BoxArgs(Paint)));
         }
 
         [Fact]
@@ -166,7 +168,7 @@ namespace ObbeNia.Tests
             using var subscription = manager.SubscribeXPlatformEvents(new BoxCollectionArgs { BoxNos = new[] { Press, Paint } })
                 .Subscribe(l => { foreach (var e in l) seen.Enqueue(e); });
             await Cloud.Until(() => seen.Count == 2);
-            Assert.Equal((BoxConnectionState)2, seen.Single(e => e.BoxNo == Paint).State);
+            Assert.Equal(BoxConnectionState.Offline, seen.Single(e => e.BoxNo == Paint).State);
 
             await cloud.Control(Paint, new { @event = "state", state = 1 });
             await cloud.Control("300000003", new { @event = "state", state = 2 });
