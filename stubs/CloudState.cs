@@ -111,7 +111,7 @@ namespace CloudStandIn
                     net = box.Net,
                     networkType = box.Net,
                     memo = box.Memo,
-                    commServer = new { apiBaseUrl, signalrUrl = apiBaseUrl + "push/" }
+                    commServer = new { apiBaseUrl, signalrUrl = apiBaseUrl + "push" }
                 }
             };
         }

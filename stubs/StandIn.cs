@@ -15,7 +15,7 @@ namespace CloudStandIn
         public IEndpointRouteBuilder Root { get; init; }
         /// <summary>Main server REST: mainUrl/api/client/.</summary>
         public RouteGroupBuilder Main { get; init; }
-        /// <summary>The boxes' comm server REST: /cs/api/ (the box hub is /cs/api/push/).</summary>
+        /// <summary>The boxes' comm server REST: /cs/api/ (the box hub is /cs/api/push).</summary>
         public RouteGroupBuilder Box { get; init; }
         /// <summary>History server REST: hdataServerUrl/api/.</summary>
         public RouteGroupBuilder History { get; init; }

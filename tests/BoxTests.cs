@@ -152,10 +152,15 @@ namespace ObbeNia.Tests
             Assert.Equal("300000001", location.BoxNo);
             Assert.Equal("hall A, east gate", location.Address);
             Assert.Equal((location.Latitude, location.Longitude, location.Address), (cell.Latitude, cell.Longitude, cell.Address));
+
+            // A location the box reports replaces the one it had.
+            await cloud.Control("300000001", new { @event = "location", latitude = 31.2, longitude = 121.5, radius = 50, address = "Dock 4" });
+            var moved = Assert.Single(await manager.GetBoxLocations(new GetLocationArgs { BoxNos = new List<string> { "300000001" } }));
+            Assert.Equal((31.2, 121.5, "Dock 4"), (moved.Latitude, moved.Longitude, moved.Address));
         }
 
         [Fact]
-        public async Task RebootBox_shows_in_GetBoxStateLog_as_offline_then_online()
+        public async Task RebootBox_and_state_changes_show_in_GetBoxStateLog()
         {
             await using var cloud = await Cloud.StartAsync();
             var manager = cloud.Manager();
@@ -164,8 +169,10 @@ namespace ObbeNia.Tests
 
             await manager.RebootBox(new BoxArgs("300000001"));
 
+            await cloud.Control("300000001", new { @event = "state", state = 2 });
+
             var log = await manager.GetBoxStateLog(start, DateTime.UtcNow.AddMinutes(1), 10, "300000001");
-            Assert.Equal(new[] { BoxConnectionState.Offline, BoxConnectionState.Online }, log.Select(l => l.State));
+            Assert.Equal(new[] { BoxConnectionState.Offline, BoxConnectionState.Online, BoxConnectionState.Offline }, log.Select(l => l.State));
         }
 
         [Fact]

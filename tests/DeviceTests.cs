@@ -58,11 +58,14 @@ namespace ObbeNia.Tests
             Assert.Equal((4096, 0x55, 502, 2), (BitConverter.ToUInt16(eth, 8), BitConverter.ToUInt16(eth, 10), BitConverter.ToUInt16(eth, 14), BitConverter.ToUInt16(eth, 22)));
             Assert.Equal(new byte[] { 127, 0, 0, 1 }, eth.Skip(16).Take(4));
             Assert.Empty(await manager.GetPlcDeviceV2(new BoxArgs { BoxNo = Press }));
+            Assert.Equal("PLC1", Assert.Single(await manager.GetBoxDeviceList(new BoxArgs(Press))).DeviceName);
 
             await manager.DownLoadPlcsRestart(new BoxArgs { BoxNo = Press });
 
             var running = await manager.GetPlcDeviceV2(new BoxArgs { BoxNo = Press });
+            var devices = await manager.GetBoxDeviceList(new BoxArgs(Press));
             Assert.Equal(new[] { (1L, 1, "Serial PLC"), (2L, 4096, "Ethernet PLC") }, running.Select(p => (p.DeviceId, p.PortNo, p.Name)));
+            Assert.Equal(running.Select(p => (p.DeviceId, p.PortNo, p.Name)), devices.Select(d => (d.DeviceId, d.PortNo, d.DeviceName)));
         }
 
         [Fact]

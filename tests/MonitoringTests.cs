@@ -231,8 +231,17 @@ namespace ObbeNia.Tests
         {
             await using var cloud = await Cloud.StartAsync();
 
-            var e = await Assert.ThrowsAsync<BoxException>(() => cloud.Manager().GetDataMonitorGroups(new GetDMonitorGroupsArgs { BoxNo = Offline }));
+            var manager = cloud.Manager();
+
+            var e = await Assert.ThrowsAsync<BoxException>(() => manager.GetDataMonitorGroups(new GetDMonitorGroupsArgs { BoxNo = Offline }));
+            var grouped = await Assert.ThrowsAsync<BoxException>(() => manager.GetDmonGroupDmonsV2(new BoxArgs(Offline)));
+            var byName = await Assert.ThrowsAsync<BoxException>(() => manager.GetDMonValue(new GetDMonValueArgs
+            {
+                BoxNo = Offline, NamesWithGroup = new[] { Tuple.Create("Speed", "Press") }
+            }));
+
             Assert.Equal("Box is offine", e.Message);
+            Assert.Equal(new[] { "FBox离线", "FBox离线" }, new[] { grouped.Message, byName.Message });
         }
     }
 }

@@ -13,6 +13,8 @@ namespace CloudStandIn
         public Dictionary<long, int> ConfigurationSources { get; } = new Dictionary<long, int>();
         /// <summary>Every change of a box's connection state since the stand-in started.</summary>
         public List<(long BoxId, DateTime Time, int State)> StateLog { get; } = new List<(long BoxId, DateTime Time, int State)>();
+        /// <summary>The location a box last reported, by box number; until it reports one, seed.json's.</summary>
+        public Dictionary<string, JsonNode> Locations { get; } = new Dictionary<string, JsonNode>();
     }
 
     /// <summary>Box groups and box registrations on the main server, box commands on the comm server.</summary>
@@ -286,7 +288,7 @@ namespace CloudStandIn
             {
                 lock (state)
                 {
-                    return Results.Json(boxNos.Where(n => state.FindBox(n) != null).Select(n => (BoxNo: n, Location: SeedBox(n)?["location"]))
+                    return Results.Json(boxNos.Where(n => state.FindBox(n) != null).Select(n => (BoxNo: n, Location: state.Locations.GetValueOrDefault(n) ?? SeedBox(n)?["location"]))
                         .Where(b => b.Location != null).Select(b => new
                         {
                             boxNo = b.BoxNo,
@@ -397,7 +399,13 @@ namespace CloudStandIn
                 lock (state)
                 {
                     var box = BySession(request);
-                    return box == null ? Results.StatusCode(425) : Results.Json(SeedBox(box.BoxNo)?["devices"] ?? new JsonArray());
+                    if (box == null)
+                    {
+                        return Results.StatusCode(425);
+                    }
+                    var running = state.DevicesOf(box).Running;
+                    return running == null ? Results.Json(SeedBox(box.BoxNo)?["devices"] ?? new JsonArray())
+                        : Results.Json(running.Select(p => new { deviceName = p.Name, serverId = 0, portNo = p.PortNo, deviceId = p.DeviceId, ip = "", port = 0 }));
                 }
             });
 

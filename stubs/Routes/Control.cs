@@ -36,6 +36,7 @@ namespace CloudStandIn
                         {
                             old = box.ConnectionState;
                             box.ConnectionState = now;
+                            state.StateLog.Add((box.Id, DateTime.UtcNow, now));
                             if (now == CloudState.Online)
                             {
                                 box.SessionId++;
@@ -45,6 +46,10 @@ namespace CloudStandIn
                         state.BoxHub.Push("boxConnStateChanged", (object)new[] { new { boxUid = box.Id, newState = now } });
                         break;
                     case "location":
+                        lock (state)
+                        {
+                            state.Locations[box.BoxNo] = body;
+                        }
                         state.MainHub.Push("boxlocationNotify", new
                         {
                             boxId = box.Id,

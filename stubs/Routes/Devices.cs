@@ -22,6 +22,8 @@ namespace CloudStandIn
         /// <summary>Downloaded by DownLoadPlcs; the box runs it after a firmware update.</summary>
         public List<PlcConfig> PlcConfigs { get; set; } = new List<PlcConfig>();
         public List<PlcDeviceRecord> Plcs { get; set; } = new List<PlcDeviceRecord>();
+        /// <summary>The devices the box runs once a download was restarted; until then, those of seed.json.</summary>
+        public List<PlcDeviceRecord> Running { get; set; }
         public MqttRecord Mqtt { get; set; }
         /// <summary>"dmon" and/or "alarm" once the box synced those items to MQTT.</summary>
         public HashSet<string> MqttSynced { get; } = new HashSet<string>();
@@ -140,7 +142,7 @@ namespace CloudStandIn
                     return Results.StatusCode(424);
                 }
                 var devices = state.DevicesOf(box);
-                devices.Plcs = devices.PlcConfigs.Select(c => new PlcDeviceRecord(c.PlcId, c.PortNo,
+                devices.Plcs = devices.Running = devices.PlcConfigs.Select(c => new PlcDeviceRecord(c.PlcId, c.PortNo,
                     (string)state.DeviceSpecs.FirstOrDefault(s => (long)s["id"] == c.PlcId)?["name"])).ToList();
                 return Results.Ok();
             });

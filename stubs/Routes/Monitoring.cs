@@ -252,7 +252,7 @@ namespace CloudStandIn
             return box != null && box.ConnectionState == CloudState.Online;
         }
 
-        /// <summary>Runs an action on the points of a box given by number: 404 when unknown, 425 when offline.</summary>
+        /// <summary>Runs an action on the points of a box given by number: 404 when unknown, a coded 400 when offline.</summary>
         private static IResult OnBox(CloudState state, string boxNo, Func<BoxRecord, IResult> action)
         {
             var box = state.FindBox(boxNo);
@@ -260,7 +260,7 @@ namespace CloudStandIn
             {
                 return Results.NotFound();
             }
-            return IsOnline(box) ? action(box) : Results.StatusCode(Offline);
+            return IsOnline(box) ? action(box) : Routes.Coded("BoxOffLine");
         }
 
         /// <summary>Runs a start or stop over points that may lie on several boxes: 425 when one is offline.</summary>
