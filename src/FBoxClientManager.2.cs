@@ -149,9 +149,9 @@ namespace ObbeNia
             return fBoxEntityCache;
         }
 
-        internal event EventHandler<SignalRArgs> SignalRStateChanged;
+        internal event EventHandler<SignalRMessageArgs> SignalRStateChanged;
 
-        private void OnSignalRStateChanged(SignalRArgs e)
+        private void OnSignalRStateChanged(SignalRMessageArgs e)
         {
             SignalRStateChanged?.Invoke(this, e);
         }
@@ -446,9 +446,10 @@ namespace ObbeNia
         {
             var entity = _fBoxCacheManager.GetFBoxEntityByBoxUid(e.BoxUid);
             _fBoxCacheManager.RemoveFBoxEntityByUid(e.BoxUid);
-            if (entity != null)
+            var boxNo = entity?.BoxNo ?? _fBoxCacheManager.GetBoxCache(e.BoxUid)?.BoxNo;
+            if (boxNo != null)
             {
-                OnBoxUnregisterEvent?.Invoke(null, new BoxUnRegisterArgs(entity.BoxNo, e.BoxUid));
+                OnBoxUnregisterEvent?.Invoke(null, new BoxUnRegisterArgs(boxNo, e.BoxUid));
             }
         }
 
@@ -607,10 +608,10 @@ namespace ObbeNia
 
         }
 
-        private void ClientSignalRMessageEvent(object sender, SignalRArgs e)
+        private void ClientSignalRMessageEvent(object sender, SignalRMessageArgs e)
         {
             OnSignalRStateChanged(e);
-            OnSignalRMessageEvent?.Invoke(null, new SignalRMessageArgs(e.SignalRUrl, e.SignalRId, e.OldState, e.NewState));
+            OnSignalRMessageEvent?.Invoke(null, e);
         }
 
         #region SubCall

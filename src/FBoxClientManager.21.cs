@@ -286,7 +286,7 @@ namespace ObbeNia
                 });
                 BoxConnectStateChanged += evt;
 
-                var signalrsc = new EventHandler<SignalRArgs>((o, args) =>
+                var signalrsc = new EventHandler<SignalRMessageArgs>((o, args) =>
                 {
                     if (args.NewState == ConnectionState.Connected)
                     {
@@ -378,7 +378,7 @@ namespace ObbeNia
                 AlarmRecoverd += ealre;
                 AlarmConfirmed += ealcf;
 
-                var signalrsc = new EventHandler<SignalRArgs>((o, args) =>
+                var signalrsc = new EventHandler<SignalRMessageArgs>((o, args) =>
                 {
                     if (args.NewState == ConnectionState.Connected)
                     {

@@ -70,7 +70,7 @@ namespace ObbeNia
 
         public string Url { get; }
 
-        public event EventHandler<SignalRArgs> SignalRMessageEvent;
+        public event EventHandler<SignalRMessageArgs> SignalRMessageEvent;
         public void Initialize()
         {
             // When a client id is present, it is sent as the query string "cid=<id>".
@@ -268,7 +268,7 @@ namespace ObbeNia
         {
             _logger.LogInformation($"{Url}|{_clientId} state changed from {obj.OldState} to {obj.NewState}");
             SignalRMessageEvent?.Invoke(null,
-                new SignalRArgs(Url, _hubConnection.ConnectionId, obj.OldState, obj.NewState));
+                new SignalRMessageArgs(Url, _hubConnection.ConnectionId, obj.OldState, obj.NewState));
 
 
             // Covers a start that finishes after Stop or Dispose by stopping the late connection.

@@ -7,9 +7,9 @@ namespace ObbeNia
     /// Reports a hub connection state change. SignalRId is the connection id at the time of the
     /// change and may be null before a connection is established.
     /// </summary>
-    class SignalRArgs : EventArgs
+    public class SignalRMessageArgs : EventArgs
     {
-        public SignalRArgs(string signalRUrl, string signalRId, ConnectionState oldState, ConnectionState newState)
+        public SignalRMessageArgs(string signalRUrl, string signalRId, ConnectionState oldState, ConnectionState newState)
         {
             SignalRUrl = signalRUrl;
             SignalRId = signalRId;

@@ -215,8 +215,9 @@ namespace ObbeNia.Tests
             await Cloud.Until(() => events.Contains("dmon+ " + Press));
             await other.RemoveDataMonitorPoint(new RemoveDataMonitorDefinitionArgs { BoxNo = Press, Uid = uid });
             await other.UnregisterBox(new UnregisterBoxArgs { BoxNo = "300000003" });
+            await other.UnregisterBox(new UnregisterBoxArgs { BoxNo = "300000004" });
 
-            await Cloud.Until(() => events.Contains($"dmon- {Press} {uid}") && events.Contains("box- 300000003"));
+            await Cloud.Until(() => events.Contains($"dmon- {Press} {uid}") && events.Contains("box- 300000003") && events.Contains("box- 300000004"));
             Assert.DoesNotContain(manager.GetBoxState(), b => b.BoxNo == "300000003");
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Microsoft.AspNet.SignalR.Client;
 
 namespace ObbeNia.Contract
 {
@@ -148,21 +147,5 @@ namespace ObbeNia.Contract
         public int Result { get; set; }
         public long LastWriteTime { get; set; }
         public DateTime Time { get; set; }
-    }
-
-    public class SignalRMessageArgs : EventArgs
-    {
-        public SignalRMessageArgs(string signalRUrl, string signalRId, ConnectionState oldState, ConnectionState newState)
-        {
-            SignalRUrl = signalRUrl;
-            SignalRId = signalRId;
-            OldState = oldState;
-            NewState = newState;
-        }
-
-        public string SignalRUrl { get; }
-        public string SignalRId { get; }
-        public ConnectionState OldState { get; }
-        public ConnectionState NewState { get; }
     }
 }
