@@ -114,6 +114,8 @@ namespace ObbeNia
 
                     if (httpResponseMessage.StatusCode == HttpStatusCode.Unauthorized)
                     {
+                        httpResponseMessage.Dispose();
+                        request.Dispose();
                         // The delay honors ct, so cancelling during the wait ends the loop with a
                         // wrapped exception.
                         await Task.Delay(new TimeSpan(0, 0, 0, 2), ct).ConfigureAwait(false);

@@ -68,11 +68,15 @@ namespace ObbeNia
             lock (_objLock)
             {
 
-                // If the box number already exists under a different uid, the old uid entry stays
-                // behind in _boxUidToBoxCache; the uid lookup below only checks the new uid.
+                // If the box number already exists under a different uid, the old uid key is
+                // dropped, so the box is found under its new uid only.
                 if (_boxNoToFBoxCache.ContainsKey(entityCache.BoxNo))
                 {
                     FBoxEntityCache entry = _boxNoToFBoxCache[entityCache.BoxNo];
+                    if (entry.BoxUid != entityCache.BoxUid)
+                    {
+                        _boxUidToBoxCache.Remove(entry.BoxUid);
+                    }
                     entry.BoxGroupId = entityCache.BoxGroupId;
                     entry.CurrentSessionId = entityCache.CurrentSessionId;
                     entry.ApiUrl = entityCache.ApiUrl;
@@ -88,11 +92,18 @@ namespace ObbeNia
                 }
 
 
-                // On a first add both dictionaries hold the same instance, so this branch then
-                // writes the entry onto itself.
+                // Both dictionaries hold the same instance, so this branch then writes the entry
+                // onto itself. A uid that comes with a new box number moves its entry to that
+                // number.
                 if (_boxUidToBoxCache.ContainsKey(entityCache.BoxUid))
                 {
                     FBoxEntityCache entry = _boxUidToBoxCache[entityCache.BoxUid];
+                    if (entry.BoxNo != entityCache.BoxNo)
+                    {
+                        _boxNoToFBoxCache.Remove(entry.BoxNo);
+                        _boxNoToFBoxCache[entityCache.BoxNo] = entry;
+                        entry.BoxNo = entityCache.BoxNo;
+                    }
                     entry.BoxGroupId = entityCache.BoxGroupId;
                     entry.CurrentSessionId = entityCache.CurrentSessionId;
                     entry.ApiUrl = entityCache.ApiUrl;
@@ -104,15 +115,14 @@ namespace ObbeNia
                 }
                 else
                 {
-                    _boxUidToBoxCache.Add(entityCache.BoxUid, entityCache);
+                    _boxUidToBoxCache.Add(entityCache.BoxUid, _boxNoToFBoxCache[entityCache.BoxNo]);
                 }
             }
         }
 
 
         /// <summary>
-        /// Sets the session id through both indexes, because a box's two entries may be separate
-        /// objects once updated from different sources.
+        /// Sets the session id through both indexes, which hold the same object for a box.
         /// </summary>
         public void UpdateSessionIdByBoxUid(long boxUid, int currentSessId)
         {

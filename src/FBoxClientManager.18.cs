@@ -16,6 +16,7 @@ namespace ObbeNia
         public async Task<IList<ObbeNia.Contract.DeviceSpecification>> GetDeviceSpecifications()
         {
             var response = await _mainBoxServerAccessor.CallServer(_boxProcessHelper.GetBoxDeviceSpecList, null).ConfigureAwait(false);
+            response.EnsureSuccessStatusCode();
 
             // The body is read as dynamic, so a missing or mistyped field only fails at runtime,
             // during the assignments below, not here.

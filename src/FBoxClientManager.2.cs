@@ -203,15 +203,24 @@ namespace ObbeNia
                         signalRClient.DebugMessageEvent += Client_DebugMessageEvent;
                         signalRClient.NeedReconnect += Client_NeedReconnect;
                         signalRClient.Initialize();
-                        // StartConnection is awaited while the lock is held, so other callers for
-                        // any URL wait until this connection has started.
-                        await signalRClient.StartConnection();
-                        _logger.LogInformation("connect SignalR servers:" + signalRUrl);
-                        // The reset event starts unset and is set later by
-                        // ClientServerInitialzeEvent when this server reports that it has
-                        // initialised.
+                        // The reset event starts unset and is set by ClientServerInitialzeEvent
+                        // when this server reports that it has initialised, which may happen
+                        // while the connection is still starting.
                         var e = new AsyncManualResetEvent(false);
                         _signalRClientEventList[signalRUrl] = e;
+                        // StartConnection is awaited while the lock is held, so other callers for
+                        // any URL wait until this connection has started. A failed start takes its
+                        // event away again.
+                        try
+                        {
+                            await signalRClient.StartConnection();
+                        }
+                        catch
+                        {
+                            _signalRClientEventList.Remove(signalRUrl);
+                            throw;
+                        }
+                        _logger.LogInformation("connect SignalR servers:" + signalRUrl);
                     }
                     _signalrClientList[signalRUrl] = signalRClient;
                 }
@@ -221,7 +230,7 @@ namespace ObbeNia
             // is used in ProcessBoxServiceAccess, so both paths add each URL at most once.
             lock (_obj)
             {
-                if (!_subBoxServiceAccessList.TryGetValue(apiUrl, out _))
+                if (!string.IsNullOrEmpty(apiUrl) && !_subBoxServiceAccessList.TryGetValue(apiUrl, out _))
                 {
                     var boxServiceAccessor = new BoxServerAccessor( _tokenManager, apiUrl, _clientId, _loggerFactory);
                     _subBoxServiceAccessList.Add(apiUrl, boxServiceAccessor);
@@ -634,7 +643,7 @@ namespace ObbeNia
             };
             // The call is cancelled after 2 seconds, and reading the body is cancelled after a
             // further 5 seconds, so a lookup waits at most about 7 seconds.
-            CancellationTokenSource tokenSource = new CancellationTokenSource(new TimeSpan(0,0,0,2));
+            using CancellationTokenSource tokenSource = new CancellationTokenSource(new TimeSpan(0,0,0,2));
             var r = _mainBoxServerAccessor.CallServer(_boxProcessHelper.GetBoxInfo, args, null, tokenSource.Token)
                 .Result;
             if (r.StatusCode == HttpStatusCode.Forbidden)
@@ -642,7 +651,7 @@ namespace ObbeNia
                 throw new BoxException("box is not exists,please check box");
             }
             r.EnsureSuccessStatusCode();
-            CancellationTokenSource tokenSource1 = new CancellationTokenSource(new TimeSpan(0, 0, 0, 5));
+            using CancellationTokenSource tokenSource1 = new CancellationTokenSource(new TimeSpan(0, 0, 0, 5));
             var box = r.Content.ReadAsAsync<FBox>(tokenSource1.Token).Result;
             string boxno = box.BoxNo;
             // The result is cached by numeric id, so later events for the same box are answered

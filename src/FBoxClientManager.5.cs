@@ -189,7 +189,7 @@ namespace ObbeNia
         public async Task ChangeBoxGroup(ChangeBoxGroupArgs args)
         {
             if (args == null)
-                throw new ArgumentException(nameof(args));
+                throw new ArgumentNullException(nameof(args));
 
             // The server identifies the box by its registration ID, so the entity is fetched first
             // to get BoxRegId.

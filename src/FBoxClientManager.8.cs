@@ -335,7 +335,8 @@ namespace ObbeNia
             BoxServerAccessor accessor = null;
             if (!string.IsNullOrEmpty(subscribeUrl))
             {
-                accessor = new Dictionary<string, BoxServerAccessor>()[subscribeUrl];
+                ProcessBoxServiceAccess(subscribeUrl);
+                accessor = GetBoxServerAccessor(subscribeUrl);
             }
             else
             {
@@ -381,7 +382,8 @@ namespace ObbeNia
             var accessor = GetBoxServerAccessor(boxEntity.ApiUrl);
             if (!string.IsNullOrEmpty(subscribeUrl))
             {
-                accessor = new Dictionary<string, BoxServerAccessor>()[subscribeUrl];
+                ProcessBoxServiceAccess(subscribeUrl);
+                accessor = GetBoxServerAccessor(subscribeUrl);
             }
             else
             {
@@ -591,10 +593,12 @@ namespace ObbeNia
             {
                 throw new ArgumentNullException(nameof(accessor));
             }
-            // The accessor checked for null above may be replaced here when subscribeUrl is set.
+            // The accessor is replaced here when subscribeUrl is set; the lookup throws if none is
+            // found.
             if (!string.IsNullOrEmpty(subscribeUrl))
             {
-                accessor = new Dictionary<string, BoxServerAccessor>()[subscribeUrl];
+                ProcessBoxServiceAccess(subscribeUrl);
+                accessor = GetBoxServerAccessor(subscribeUrl);
             }
             else
             {
@@ -774,8 +778,8 @@ namespace ObbeNia
         }
 
         /// <summary>
-        /// This method neither checks for nor waits on the push connection, unlike the other
-        /// monitoring starts. It sends the request as soon as the accessor is found.
+        /// Like the other monitoring starts, this waits on the push connection before it sends the
+        /// request.
         /// </summary>
         public async Task StartDataMonitorPointsByGroupedName(DataMonitorPointsByGroupedNameArgs args)
         {
@@ -784,6 +788,12 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(args));
             }
             var boxEntity = await GetBoxEntity(args.BoxNo)
+                            .ConfigureAwait(false);
+            if (!_signalRClientEventList.ContainsKey(boxEntity.SignalRUrl))
+            {
+                throw new BoxException(boxEntity.BoxNo, "Box server not found.");
+            }
+            await _signalRClientEventList[boxEntity.SignalRUrl].WaitAsync()
                             .ConfigureAwait(false);
             var accessor = GetBoxServerAccessor(boxEntity.ApiUrl);
             if (accessor == null)

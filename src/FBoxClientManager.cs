@@ -77,7 +77,7 @@ namespace ObbeNia
         }
 
         public FBoxClientManager(ICredentialProvider credentialProvider, string idServer, string mainBoxUrl, string mainSignalRUrl, string clientId, SignalRTransportType signalRTransports, HttpClient httpClient, ILoggerFactory loggerFactory = null)
-            : this(credentialProvider, idServer, mainBoxUrl, mainSignalRUrl, "http://history.example/api/", clientId, signalRTransports, httpClient, loggerFactory)
+            : this(credentialProvider, idServer, mainBoxUrl, mainSignalRUrl, "http://history.example/", clientId, signalRTransports, httpClient, loggerFactory)
         {
 
         }

@@ -96,9 +96,7 @@ namespace ObbeNia
     {
         public FakeHttpResponseMessage PostAsync(string url, HttpContent content)
         {
-            // The passed content is ignored: the record is built with a null HttpContent, so
-            // callers cannot inspect what was posted.
-            return new FakeHttpResponseMessage(HttpMethod.Post, url, null);
+            return new FakeHttpResponseMessage(HttpMethod.Post, url, content);
         }
 
         public FakeHttpResponseMessage GetAsync(string url)

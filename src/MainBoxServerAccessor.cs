@@ -102,6 +102,8 @@ namespace ObbeNia
 
                     if (r.StatusCode == HttpStatusCode.Unauthorized)
                     {
+                        r.Dispose();
+                        request.Dispose();
                         // A two-second pause before each token refresh limits how fast repeated
                         // 401s can loop.
                         await Task.Delay(new TimeSpan(0, 0, 0, 2)).ConfigureAwait(false);
@@ -115,11 +117,15 @@ namespace ObbeNia
                 {
                     throw;
                 }
+                catch (OperationCanceledException) when (ct.IsCancellationRequested)
+                {
+                    throw;
+                }
                 catch (Exception e)
                 {
                     _logger.LogError("MainBoxServerAccessor:" + e.Message);
-                    // Exceptions other than LoginFailedException are logged and rewrapped with the
-                    // full text.
+                    // Other exceptions than LoginFailedException and the caller's cancellation
+                    // are logged and rewrapped with the full text.
                     throw new Exception($"{nameof(BoxServerAccessor)}:{e}");
                 }
             }

@@ -135,9 +135,9 @@ namespace ObbeNia
         {
             if (!_disposed)
             {
-                // Without auto-reconnect, a 401 sets _getNewToken and retries recursively with a
-                // fresh token. The flag is never cleared here, so later starts always refresh the
-                // token.
+                // Without auto-reconnect, a 401 sets _getNewToken and retries once with a fresh
+                // token; a 401 that comes with a fresh token is thrown. The flag is never cleared
+                // here, so later starts always refresh the token.
                 if (_accessToken == null || _getNewToken)
                 {
                     await GetNewToken();
@@ -156,7 +156,7 @@ namespace ObbeNia
                 }
                 catch (Exception e)
                 {
-                    if (e.GetBaseException().Message?.Contains("401") == true)
+                    if (e.GetBaseException().Message?.Contains("401") == true && !_getNewToken)
                     {
                         _getNewToken = true;
                         await ConnectSignalR();
@@ -181,13 +181,14 @@ namespace ObbeNia
                 // loop waits again.
                 await _connect.WaitAsync();
 
-                if (_accessToken == null || _getNewToken)
-                {
-                    await GetNewToken();
-                }
-
                 try
                 {
+                    // A failed login is logged and retried like a failed start, so the worker
+                    // keeps running.
+                    if (_accessToken == null || _getNewToken)
+                    {
+                        await GetNewToken();
+                    }
                     _hubConnection.Headers["Authorization"] = "Bearer " + _accessToken;
                     if (_transport == null)
                     {

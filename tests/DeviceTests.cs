@@ -34,6 +34,11 @@ namespace ObbeNia.Tests
             Assert.Equal(19200, specs[2].SerialPortSettings.BaudRate);
             Assert.Equal("Power meter", meter.Name);
             Assert.Equal(new[] { "X", "D" }, meter.Registers.Select(r => r.Name));
+
+            // A main server that answers with an error status is reported as such.
+            var wrongServer = cloud.Keep(new FBoxClientManager(cloud.Url, cloud.Url + "/nothing", cloud.Url,
+                new DefaultCredentialProvider(Cloud.ClientId, Cloud.ClientSecret, Cloud.User, Cloud.Password), "test-client", null, new HttpClient()));
+            await Assert.ThrowsAsync<HttpRequestException>(() => wrongServer.GetDeviceSpecifications());
         }
 
         [Fact]

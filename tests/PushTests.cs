@@ -30,6 +30,14 @@ namespace ObbeNia.Tests
             Assert.Equal(BoxConnectionState.Online, manager.GetBoxState().Single(b => b.BoxNo == Paint).State);
             // The box's new session reaches the call that names the box by its session alone.
             Assert.Empty(await manager.GetBoxDeviceList(new BoxArgs(Paint)));
+
+            // A box that the cloud has given a new number is reported under that number.
+            cloud.State.Boxes.Single(b => b.BoxNo == Paint).BoxNo = "300000009";
+            await manager.GetBoxGroups();
+            changed = null;
+            await cloud.Control("300000009", new { @event = "state", state = 2 });
+            await Cloud.Until(() => changed != null);
+            Assert.Equal("300000009", changed.BoxNo);
         }
 
         [Fact]
