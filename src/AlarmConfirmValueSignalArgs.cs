@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace ObbeNia
@@ -5,7 +6,7 @@ namespace ObbeNia
     /// <summary>
     /// Carries alarm confirmation entries together with the device session they belong to.
     /// </summary>
-    class AlarmConfirmValueSignalArgs:System.EventArgs
+    class AlarmConfirmValueSignalArgs:EventArgs
     {
         public AlarmConfirmValueSignalArgs(int boxSessionId, List<BoxAlarmConfirmEntity> alarmList)
         {

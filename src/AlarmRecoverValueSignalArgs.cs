@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace ObbeNia
@@ -5,7 +6,7 @@ namespace ObbeNia
     /// <summary>
     /// Carries alarm recovery entries together with the device session they belong to.
     /// </summary>
-    class AlarmRecoverValueSignalArgs : System.EventArgs
+    class AlarmRecoverValueSignalArgs : EventArgs
     {
         public AlarmRecoverValueSignalArgs(int boxSessionId, List<BoxAlarmRecoverEntity> alarmList)
         {

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace ObbeNia
@@ -5,7 +6,7 @@ namespace ObbeNia
     /// <summary>
     /// Carries triggered alarm entries for one device session. The properties are read-only.
     /// </summary>
-    class AlarmTriggerValueSignalArgs:System.EventArgs
+    class AlarmTriggerValueSignalArgs:EventArgs
     {
         public AlarmTriggerValueSignalArgs(int boxSessionId, List<BoxAlarmTriggerEntity> alarmList)
         {

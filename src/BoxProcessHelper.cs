@@ -922,13 +922,11 @@ namespace ObbeNia
 
             // ToEpochTime gives whole seconds, so multiplying by 1000 gives milliseconds with the
             // sub-second part dropped; 10 s after the epoch gives 10 and then 10000.
-            var startTimestramp = args.StartTime.ToEpochTime() * 1000;
-            var endTimestramp = args.EndTime.ToEpochTime() * 1000;
+            var startTimestamp = args.StartTime.ToEpochTime() * 1000;
+            var endTimestamp = args.EndTime.ToEpochTime() * 1000;
             // DataType goes out as its integer value. g is always 0 from this method, and MaxCount
             // becomes the limit.
-            var query = $"hdata/{args.Uid}?dt={(int)args.DataType}&g=0&begin={startTimestramp}&end={endTimestramp}&limit={args.MaxCount}";
-
-            return client.GetAsync(query);
+            return client.GetAsync($"hdata/{args.Uid}?dt={(int)args.DataType}&g=0&begin={startTimestamp}&end={endTimestamp}&limit={args.MaxCount}");
         }
 
         public FakeHttpResponseMessage GetBoxByBoxNo(FakeHttpClient httpClient, object obj)

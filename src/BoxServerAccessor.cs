@@ -58,9 +58,9 @@ namespace ObbeNia
             T1 args, CancellationToken ct, int? sessionId = null)
         {
             return CallServer(
-                (h, o) =>
+                (client, arg) =>
                 {
-                    return fun(h, (T1)o);
+                    return fun(client, (T1)arg);
                 }, args, ct, sessionId);
         }
 
@@ -73,10 +73,10 @@ namespace ObbeNia
             T1 args1, T2 args2, T3 args3, int? sessionId = null)
         {
             return CallServer(
-                (h, o) =>
+                (client, arg) =>
                 {
-                    var tdata = (Tuple<T1, T2, T3>)o;
-                    return fun(h, tdata.Item1, tdata.Item2, tdata.Item3);
+                    var argsTuple = (Tuple<T1, T2, T3>)arg;
+                    return fun(client, argsTuple.Item1, argsTuple.Item2, argsTuple.Item3);
                 },
                 Tuple.Create(args1, args2, args3), sessionId
             );
@@ -97,24 +97,24 @@ namespace ObbeNia
                 {
                     // The request is rebuilt on every pass because an HttpRequestMessage cannot be
                     // sent twice.
-                    var fakeResponse = fun(_fakeHttpClient, d);
-                    var request = new HttpRequestMessage(fakeResponse.Method, fakeResponse.Url);
+                    var fakeRequest = fun(_fakeHttpClient, d);
+                    var request = new HttpRequestMessage(fakeRequest.Method, fakeRequest.Url);
                     if (sessionId != null)
                     {
                         request.Headers.Add("X-FBox-Session", sessionId.ToString());
                     }
                     request.Headers.Authorization =
                         new AuthenticationHeaderValue("Bearer", _accessToken ?? (_accessToken = await _tokenManager.GetToken(_accessToken)));
-                    request.Content = fakeResponse.Args == null
+                    request.Content = fakeRequest.Args == null
                         ? null
-                        : new ObjectContent(fakeResponse.ArgsType ?? throw new NotSupportedException(), fakeResponse.Args,
+                        : new ObjectContent(fakeRequest.ArgsType ?? throw new NotSupportedException(), fakeRequest.Args,
                             new JsonMediaTypeFormatter());
 
-                    var httpResponseMessage = (await _httpClient.SendAsync(request, ct));
+                    var response = (await _httpClient.SendAsync(request, ct));
 
-                    if (httpResponseMessage.StatusCode == HttpStatusCode.Unauthorized)
+                    if (response.StatusCode == HttpStatusCode.Unauthorized)
                     {
-                        httpResponseMessage.Dispose();
+                        response.Dispose();
                         request.Dispose();
                         // The delay honors ct, so cancelling during the wait ends the loop with a
                         // wrapped exception.
@@ -124,7 +124,7 @@ namespace ObbeNia
                         _accessToken = await _tokenManager.GetToken(_accessToken);
                         continue;
                     }
-                    return httpResponseMessage;
+                    return response;
                 }
             }
             catch(LoginFailedException)

@@ -98,14 +98,14 @@ namespace ObbeNia
             hubProxy.On<long,long>("dMonDefUpdated",DMonDefUpdatedMethod);
             hubProxy.On<ICollection<long>, long>("dMonDefsRemoved", DMonDefsRemovedMethod);
 
-            hubProxy.On<long,string>("dMonGroupAdded",DMonGropuAddMethod);
+            hubProxy.On<long,string>("dMonGroupAdded",DMonGroupAddMethod);
             hubProxy.On<long,string>("dMonGroupUpdated",DmonGroupUpdateMethod);
             hubProxy.On<long, string>("dMonGroupRemoved", DMonGroupRemovedMethod);
 
             hubProxy.On<IList<MultiWriteDmonValueResultDto>>("batchWriteStateChanged",MultiWriteValueMethod);
 
             hubProxy.On<string>("debugMessage", DebugMessage);
-            hubProxy.On("initialize", ServerInitialze);
+            hubProxy.On("initialize", ServerInitialize);
         }
 
         /// <summary>
@@ -129,12 +129,12 @@ namespace ObbeNia
             Task.Factory.StartNew(() => BoxConnectionStateItemEvent?.Invoke(null, list));
         }
 
-        private void DebugMessage(string obj)
+        private void DebugMessage(string message)
         {
-            Task.Factory.StartNew(() => DebugMessageEvent?.Invoke(null, obj));
+            Task.Factory.StartNew(() => DebugMessageEvent?.Invoke(null, message));
         }
 
-        private void ServerInitialze()
+        private void ServerInitialize()
         {
             Task.Factory.StartNew(() => ServerInitialzeEvent?.Invoke(null, Url));
         }
@@ -142,12 +142,12 @@ namespace ObbeNia
         /// <summary>
         /// A single removed group uid is wrapped in a one-item list to match the args type.
         /// </summary>
-        private void DMonGroupRemovedMethod(long uids, string boxUid)
+        private void DMonGroupRemovedMethod(long uid, string boxUid)
         {
             Task.Factory.StartNew(() => DMonGroupRemoveEvent?.Invoke(null, new DMonGroupRemoveSignalRArgs(
                 new List<long>
                 {
-                        uids
+                        uid
                 })));
         }
 
@@ -156,7 +156,7 @@ namespace ObbeNia
             Task.Factory.StartNew(() => DMonGroupUpdateEvent?.Invoke(null, new DMonGroupAddOrUpdateSignalRArgs(uid, boxUid)));
         }
 
-        private void DMonGropuAddMethod(long uid, string boxUid)
+        private void DMonGroupAddMethod(long uid, string boxUid)
         {
             Task.Factory.StartNew(() => DMonGroupAddEvent?.Invoke(null, new DMonGroupAddOrUpdateSignalRArgs(uid, boxUid)));
         }
@@ -184,7 +184,7 @@ namespace ObbeNia
             BoxConnectionStateChangeEvent?.Invoke(null, new BoxStateChangeSignalRArgs(boxSessionId,boxUid, (BoxConnectionState)oldState, (BoxConnectionState)newState));
         }
 
-        private void AlarmConfirmMethod(int boxSessionId, IList<BoxAlarmSingalRConfirm> dList, long boxId)
+        private void AlarmConfirmMethod(int boxSessionId, IList<BoxAlarmSingalRConfirm> alarms, long boxId)
         {
             // Without subscribers, no entities are built. The alarm handlers invoke synchronously.
             if (AlarmConfirmEvent == null)
@@ -193,15 +193,15 @@ namespace ObbeNia
             }
 
             var entityList = new List<BoxAlarmConfirmEntity>();
-            foreach (var d in dList)
+            foreach (var alarm in alarms)
             {
                 var entity = new BoxAlarmConfirmEntity
                 {
-                    AlarmDefUid = d.Id,
-                    Value = d.Value,
+                    AlarmDefUid = alarm.Id,
+                    Value = alarm.Value,
                     BoxId = boxId,
-                    Name = d.Name,
-                    Message = d.Msg
+                    Name = alarm.Name,
+                    Message = alarm.Msg
                 };
                 entityList.Add(entity);
             }
@@ -211,7 +211,7 @@ namespace ObbeNia
             AlarmConfirmEvent.Invoke(null, new AlarmConfirmValueSignalArgs(boxSessionId, entityList));
         }
 
-        private void AlarmTriggerMethod(int boxSessionId, IList<BoxAlarmSignalRTrigger> dList, long boxId)
+        private void AlarmTriggerMethod(int boxSessionId, IList<BoxAlarmSignalRTrigger> alarms, long boxId)
         {
             if (AlarmTriggerEvent == null)
             {
@@ -219,17 +219,17 @@ namespace ObbeNia
             }
 
             var entityList = new List<BoxAlarmTriggerEntity>();
-            foreach (var d in dList)
+            foreach (var alarm in alarms)
             {
                 var entity = new BoxAlarmTriggerEntity
                 {
-                    Timestamp = ConvertJavaScriptTicksToDateTime(d.Timestamp),
-                    AlarmDefUid = d.Id,
-                    Value = d.Value,
+                    Timestamp = ConvertJavaScriptTicksToDateTime(alarm.Timestamp),
+                    AlarmDefUid = alarm.Id,
+                    Value = alarm.Value,
                     BoxId = boxId,
-                    Name = d.Name,
-                    Status = d.Status,
-                    Message = d.Msg
+                    Name = alarm.Name,
+                    Status = alarm.Status,
+                    Message = alarm.Msg
                 };
                 entityList.Add(entity);
             }
@@ -237,7 +237,7 @@ namespace ObbeNia
             AlarmTriggerEvent.Invoke(null, new AlarmTriggerValueSignalArgs(boxSessionId, entityList));
         }
           
-        private void AlarmRecoverMethod(int boxSessionId, IList<BoxAlarmSignalRRecover> dList, long boxId)
+        private void AlarmRecoverMethod(int boxSessionId, IList<BoxAlarmSignalRRecover> alarms, long boxId)
         {
             if (AlarmRecoverEvent == null)
             {
@@ -245,16 +245,16 @@ namespace ObbeNia
             }
 
             var entityList = new List<BoxAlarmRecoverEntity>();
-            foreach (var d in dList)
+            foreach (var alarm in alarms)
             {
                 var entity = new BoxAlarmRecoverEntity
                 {
-                    Timestamp = ConvertJavaScriptTicksToDateTime(d.Timestamp),
-                    AlarmDefUid = d.Id,
-                    Value = d.Value,
+                    Timestamp = ConvertJavaScriptTicksToDateTime(alarm.Timestamp),
+                    AlarmDefUid = alarm.Id,
+                    Value = alarm.Value,
                     BoxId = boxId,
-                    Name = d.Name,
-                    Message = d.Msg
+                    Name = alarm.Name,
+                    Message = alarm.Msg
                 };
                 entityList.Add(entity);
             }
@@ -277,26 +277,26 @@ namespace ObbeNia
         {
             // Milliseconds times 10000 gives ticks, e.g. 1000 ms becomes 1970-01-01T00:00:01Z.
             // Very large values overflow or throw ArgumentOutOfRangeException.
-            return new DateTime(javaScriptTicks * 10000 + InitialJavaScriptDateTicks, DateTimeKind.Utc);
+            return new DateTime(javaScriptTicks * TimeSpan.TicksPerMillisecond + InitialJavaScriptDateTicks, DateTimeKind.Utc);
         }
 
-        private void UpdateMonitorValueMethod(int boxSessionId, IList<BoxMonitorSignalREntity> dList, long boxUid)
+        private void UpdateMonitorValueMethod(int boxSessionId, IList<BoxMonitorSignalREntity> monitorValues, long boxUid)
         {
             if (DMonUpdateValueEvent == null)
             {
                 return;
             }
 
-            // The whole list is converted before invoking; a null dList would throw here.
-            var entityList = dList.Select(d => new BoxMonitorEntity
+            // The whole list is converted before invoking; a null monitorValues would throw here.
+            var entityList = monitorValues.Select(monitorValue => new BoxMonitorEntity
             {
                 BoxUid = boxUid,
-                DMonUid = d.Id,
-                Value = d.Value,
-                Name = d.Name,
-                Status = d.Status,
-                GroupName = d.gname,
-                Timestamp = ConvertJavaScriptTicksToDateTime(d.Timestamp),
+                DMonUid = monitorValue.Id,
+                Value = monitorValue.Value,
+                Name = monitorValue.Name,
+                Status = monitorValue.Status,
+                GroupName = monitorValue.gname,
+                Timestamp = ConvertJavaScriptTicksToDateTime(monitorValue.Timestamp),
             }).ToList();
             DMonUpdateValueEvent.Invoke(null, new UpdateMonitorValueSignalRArgs(boxSessionId, entityList));
         }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace ObbeNia
@@ -5,7 +6,7 @@ namespace ObbeNia
     /// <summary>
     /// Lists the removed DMonGroup uids. The collection is stored as given.
     /// </summary>
-    class DMonGroupRemoveSignalRArgs:System.EventArgs
+    class DMonGroupRemoveSignalRArgs:EventArgs
     {
         public DMonGroupRemoveSignalRArgs(ICollection<long> removeDMonGroupUids)
         {

@@ -16,8 +16,7 @@ namespace ObbeNia
             // Both DateTimeKind.Local and Unspecified values are subtracted as if they were UTC,
             // because subtraction ignores Kind. Fractions of a second are truncated; for example
             // 1970-01-01 00:00:01.9 UTC gives 1.
-            DateTime e = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-            return (long)(dateTime - e).TotalSeconds;
+            return (long)(dateTime - _epoch).TotalSeconds;
 
         }
 

@@ -14,8 +14,7 @@ namespace ObbeNia
             var memInfo = en.GetType().GetTypeInfo().GetDeclaredField(en.ToString());
             if (memInfo != null)
             {
-                var attrs = memInfo.GetCustomAttributes(typeof(DescriptionAttribute), false).FirstOrDefault();
-                DescriptionAttribute descriptionAttr = (DescriptionAttribute)attrs;
+                DescriptionAttribute descriptionAttr = (DescriptionAttribute)memInfo.GetCustomAttributes(typeof(DescriptionAttribute), false).FirstOrDefault();
                 if (descriptionAttr != null)
                 {
                     return descriptionAttr.Description;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Extensions.Logging;
+using ObbeNia.Contract;
 namespace ObbeNia
 {
     /// <summary>
@@ -25,7 +26,7 @@ namespace ObbeNia
             _logger = loggerFactory.CreateLogger<FBoxCacheManager>();
         }
 
-        public Contract.PlcEntity PlcEntityCache { get; set; }
+        public PlcEntity PlcEntityCache { get; set; }
 
         /// <summary>
         /// An existing entry is updated in place, so references callers already hold see the new
@@ -168,15 +169,15 @@ namespace ObbeNia
         {
             lock (_objLock)
             {
-                List<string> removeKey = new List<string>();
+                List<string> keysToRemove = new List<string>();
                 foreach (KeyValuePair<string, FBoxEntityCache> pair in _boxNoToFBoxCache)
                 {
                     if (pair.Value.BoxGroupId == groupId)
                     {
-                        removeKey.Add(pair.Key);
+                        keysToRemove.Add(pair.Key);
                     }
                 }
-                foreach (string key in removeKey)
+                foreach (string key in keysToRemove)
                 {
                     _boxUidToBoxCache.Remove(_boxNoToFBoxCache[key].BoxUid);
                     _boxNoToFBoxCache.Remove(key);
@@ -233,7 +234,7 @@ namespace ObbeNia
         {
             lock (_objLock)
             {
-                return _boxNoToFBoxCache.Select(fBoxEntityCach => fBoxEntityCach.Value).ToList();
+                return _boxNoToFBoxCache.Select(pair => pair.Value).ToList();
             }
         }
 
@@ -275,6 +276,6 @@ namespace ObbeNia
         public string BoxNo { get; set; }
         public string SignalRUrl { get; set; }
         public int CurrentSessionId { get; set; }
-        public Contract.BoxConnectionState State { get; set; }
+        public BoxConnectionState State { get; set; }
     }
 }

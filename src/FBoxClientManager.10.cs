@@ -44,16 +44,16 @@ namespace ObbeNia
 
             // The body is read as a dynamic JSON value; a JSON null gives a null result below,
             // while an empty array gives an empty list.
-            dynamic historyItemMananger = await response.Content.ReadAsAsync<dynamic>().ConfigureAwait(false);
+            dynamic historyItems = await response.Content.ReadAsAsync<dynamic>().ConfigureAwait(false);
 
-            if (historyItemMananger == null)
+            if (historyItems == null)
             {
                 return null;
             }
             IList<HistoryItemDefinition> result = new List<HistoryItemDefinition>();
             // Each element is expected to be an object with a nested src object; an item whose src
             // is missing fails the whole call, not just that item.
-            foreach (dynamic historyItem in historyItemMananger)
+            foreach (dynamic historyItem in historyItems)
             {
                 // HDataControl is built only when hasCtrl is exactly true; false, null or a
                 // missing field leaves it null, so ctrl is never read for items without control.

@@ -50,8 +50,8 @@ namespace ObbeNia
             {
                 // A 400 reply carries an error code in its body that is turned into a BoxException
                 // tied to this box number.
-                var result1 = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
-                throw new BoxException(args.BoxNo, result1.ToDescription());
+                var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
+                throw new BoxException(args.BoxNo, errorCode.ToDescription());
             }
 
             // 429 is checked by number because HttpStatusCode in .NET Standard 2.0 has no named
@@ -108,8 +108,8 @@ namespace ObbeNia
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
-                var result1 = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
-                throw new BoxException(args.BoxNo, result1.ToDescription());
+                var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
+                throw new BoxException(args.BoxNo, errorCode.ToDescription());
             }
 
             if (response.StatusCode == (HttpStatusCode)429)
@@ -142,13 +142,11 @@ namespace ObbeNia
 
             // Unlike the uid lookup, this call maps no 400 or 429 reply to a box error; any
             // failure status surfaces as HttpRequestException.
-            var response1 = await this._historyServiceAccessor.CallServer(this._boxProcessHelper.GetHdataItemData, body, box.CurrentSessionId);
+            var historyResponse = await this._historyServiceAccessor.CallServer(this._boxProcessHelper.GetHdataItemData, body, box.CurrentSessionId);
 
-            response1.EnsureSuccessStatusCode();
+            historyResponse.EnsureSuccessStatusCode();
 
-            var result = await response1.Content.ReadAsAsync<ByRowHistoryData>();
-
-            return result;
+            return await historyResponse.Content.ReadAsAsync<ByRowHistoryData>();
         }
 
         /// <summary>Gets the history data by channel.</summary>
@@ -174,8 +172,8 @@ namespace ObbeNia
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
-                var result1 = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
-                throw new BoxException(args.BoxNo, result1.ToDescription());
+                var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
+                throw new BoxException(args.BoxNo, errorCode.ToDescription());
             }
 
             if (response.StatusCode == (HttpStatusCode)429)
@@ -203,13 +201,13 @@ namespace ObbeNia
                                browserLocationTimeZoneId
                            };
 
-            var response1 = await this._historyServiceAccessor.CallServer(this._boxProcessHelper.GetHdataItemData, body, box.CurrentSessionId);
+            var historyResponse = await this._historyServiceAccessor.CallServer(this._boxProcessHelper.GetHdataItemData, body, box.CurrentSessionId);
 
-            response1.EnsureSuccessStatusCode();
+            historyResponse.EnsureSuccessStatusCode();
 
             // The response is read as a stream so large histories are not buffered as one string
             // before parsing.
-            using (var sr = new StreamReader(await response1.Content.ReadAsStreamAsync()))
+            using (var sr = new StreamReader(await historyResponse.Content.ReadAsStreamAsync()))
             {
                 // Names are taken from the caller's list, not from the server, so they line up
                 // with ids only if the server keeps the requested order.
@@ -240,8 +238,8 @@ namespace ObbeNia
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
-                var result1 = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
-                throw new BoxException(args.BoxNo, result1.ToDescription());
+                var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
+                throw new BoxException(args.BoxNo, errorCode.ToDescription());
             }
 
             if (response.StatusCode == (HttpStatusCode)429)
@@ -298,9 +296,7 @@ namespace ObbeNia
             // an error reply fails only when it cannot be deserialized as logs.
             var response = await this._historyServiceAccessor.CallServer(this._boxProcessHelper.GetBoxStateLog, hboxStateLogReqData);
 
-            var logs = await response.Content.ReadAsAsync<IList<BoxStateLog>>();
-
-            return logs;
+            return await response.Content.ReadAsAsync<IList<BoxStateLog>>();
         }
 
         /// <summary>Parses the hdata container response message.</summary>
@@ -443,8 +439,8 @@ namespace ObbeNia
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
-                var result1 = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
-                throw new BoxException(args.BoxNo, result1.ToDescription());
+                var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
+                throw new BoxException(args.BoxNo, errorCode.ToDescription());
             }
 
             if (response.StatusCode == (HttpStatusCode)429)
@@ -454,9 +450,7 @@ namespace ObbeNia
 
             response.EnsureSuccessStatusCode();
 
-            var result = await response.Content.ReadAsAsync<IList<MacroScript>>();
-
-            return result;
+            return await response.Content.ReadAsAsync<IList<MacroScript>>();
         }
 
         /// <summary>Gets the single macro script.</summary>
@@ -487,8 +481,8 @@ namespace ObbeNia
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
-                var result1 = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
-                throw new BoxException(args.BoxNo, result1.ToDescription());
+                var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
+                throw new BoxException(args.BoxNo, errorCode.ToDescription());
             }
 
             if (response.StatusCode == (HttpStatusCode)429)
@@ -498,9 +492,7 @@ namespace ObbeNia
 
             response.EnsureSuccessStatusCode();
 
-            var result = await response.Content.ReadAsAsync<MacroScript>();
-
-            return result;
+            return await response.Content.ReadAsAsync<MacroScript>();
         }
 
         /// <summary>Add the macro script.</summary>
@@ -531,8 +523,8 @@ namespace ObbeNia
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
-                var result1 = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
-                throw new BoxException(args.BoxNo, result1.ToDescription());
+                var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
+                throw new BoxException(args.BoxNo, errorCode.ToDescription());
             }
 
             if (response.StatusCode == (HttpStatusCode)429)
@@ -574,8 +566,8 @@ namespace ObbeNia
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
-                var result1 = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
-                throw new BoxException(args.BoxNo, result1.ToDescription());
+                var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
+                throw new BoxException(args.BoxNo, errorCode.ToDescription());
             }
 
             if (response.StatusCode == (HttpStatusCode)429)
@@ -614,8 +606,8 @@ namespace ObbeNia
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
-                var result1 = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
-                throw new BoxException(args.BoxNo, result1.ToDescription());
+                var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
+                throw new BoxException(args.BoxNo, errorCode.ToDescription());
             }
 
             if (response.StatusCode == (HttpStatusCode)429)
@@ -654,8 +646,8 @@ namespace ObbeNia
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
-                var result1 = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
-                throw new BoxException(args.BoxNo, result1.ToDescription());
+                var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
+                throw new BoxException(args.BoxNo, errorCode.ToDescription());
             }
 
             if (response.StatusCode == (HttpStatusCode)429)
@@ -665,9 +657,7 @@ namespace ObbeNia
 
             response.EnsureSuccessStatusCode();
 
-            var result = await response.Content.ReadAsAsync<IList<MacroExecutePlan>>();
-
-            return result;
+            return await response.Content.ReadAsAsync<IList<MacroExecutePlan>>();
         }
 
         /// <summary>Gets the single execute plan.</summary>
@@ -698,8 +688,8 @@ namespace ObbeNia
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
-                var result1 = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
-                throw new BoxException(args.BoxNo, result1.ToDescription());
+                var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
+                throw new BoxException(args.BoxNo, errorCode.ToDescription());
             }
 
             if (response.StatusCode == (HttpStatusCode)429)
@@ -709,9 +699,7 @@ namespace ObbeNia
 
             response.EnsureSuccessStatusCode();
 
-            var result = await response.Content.ReadAsAsync<MacroExecutePlan>();
-
-            return result;
+            return await response.Content.ReadAsAsync<MacroExecutePlan>();
         }
 
         /// <summary>Add the macro execute plan.</summary>
@@ -742,8 +730,8 @@ namespace ObbeNia
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
-                var result1 = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
-                throw new BoxException(args.BoxNo, result1.ToDescription());
+                var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
+                throw new BoxException(args.BoxNo, errorCode.ToDescription());
             }
 
             if (response.StatusCode == (HttpStatusCode)429)
@@ -785,8 +773,8 @@ namespace ObbeNia
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
-                var result1 = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
-                throw new BoxException(args.BoxNo, result1.ToDescription());
+                var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
+                throw new BoxException(args.BoxNo, errorCode.ToDescription());
             }
 
             if (response.StatusCode == (HttpStatusCode)429)

@@ -5,18 +5,19 @@ using System.Net.Http;
 using System.Net.WebSockets;
 using System.Collections.Generic;
 using ObbeNia.NetHttp;
+using ObbeNia.Contract;
 using Microsoft.Extensions.Logging;
 
 
 namespace ObbeNia
 {
-    public partial class FBoxClientManager : Contract.IFBoxClientManager
+    public partial class FBoxClientManager : IFBoxClientManager
     {
         /// <summary>
         /// 移除宏指令执行计划
         /// </summary>
         /// <param name="args"></param>
-        public async Task RemoveExecutePlan(Contract.RemoveExecutePlanArgs args)
+        public async Task RemoveExecutePlan(RemoveExecutePlanArgs args)
         {
             if (args == null)
                 throw new ArgumentNullException(nameof(args));
@@ -35,12 +36,12 @@ namespace ObbeNia
                 .ConfigureAwait(false);
             // 404 here means the server does not offer this operation, not that the plan is
             // missing, so it becomes a not-supported error.
-            if (response.StatusCode == System.Net.HttpStatusCode.NotFound)
+            if (response.StatusCode == HttpStatusCode.NotFound)
             {
                 throw new BoxServerUnSupportException();
             }
 
-            if (response.StatusCode == System.Net.HttpStatusCode.BadRequest)
+            if (response.StatusCode == HttpStatusCode.BadRequest)
             {
                 // On 400 the body carries an error code that is parsed into ErrorCode and turned
                 // into its readable description.
@@ -64,7 +65,7 @@ namespace ObbeNia
         /// 宏指令执行计划同步
         /// </summary>
         /// <param name="args"></param>
-        public async Task SyncMacroExecutePlan(Contract.SyncMacroExecutePlanArgs args)
+        public async Task SyncMacroExecutePlan(SyncMacroExecutePlanArgs args)
         {
             if (args == null)
                 throw new ArgumentNullException(nameof(args));
@@ -77,12 +78,12 @@ namespace ObbeNia
 
             var response = await accessor.CallServer1(_boxProcessHelper.SyncMacroExecutePlan, args, cacheObj.CurrentSessionId)
                 .ConfigureAwait(false);
-            if (response.StatusCode == System.Net.HttpStatusCode.NotFound)
+            if (response.StatusCode == HttpStatusCode.NotFound)
             {
                 throw new BoxServerUnSupportException();
             }
 
-            if (response.StatusCode == System.Net.HttpStatusCode.BadRequest)
+            if (response.StatusCode == HttpStatusCode.BadRequest)
             {
                 var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
                 throw new BoxException(args.BoxNo, errorCode.ToDescription());
@@ -102,7 +103,7 @@ namespace ObbeNia
         /// </summary>
         /// <param name="args"></param>
         /// <returns></returns>
-        public async Task SyncAllMacroExecutePlan(Contract.BoxArgs args)
+        public async Task SyncAllMacroExecutePlan(BoxArgs args)
         {
             if (args == null)
                 throw new ArgumentNullException(nameof(args));
@@ -115,12 +116,12 @@ namespace ObbeNia
 
             var response = await accessor.CallServer1(_boxProcessHelper.SyncAllMacroExecutePlan, args, cacheObj.CurrentSessionId)
                 .ConfigureAwait(false);
-            if (response.StatusCode == System.Net.HttpStatusCode.NotFound)
+            if (response.StatusCode == HttpStatusCode.NotFound)
             {
                 throw new BoxServerUnSupportException();
             }
 
-            if (response.StatusCode == System.Net.HttpStatusCode.BadRequest)
+            if (response.StatusCode == HttpStatusCode.BadRequest)
             {
                 var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
                 throw new BoxException(args.BoxNo, errorCode.ToDescription());
@@ -138,7 +139,7 @@ namespace ObbeNia
         /// <summary>
         /// 删除所有的宏指令和执行计划，留下系统宏指令
         /// </summary>
-        public async Task RemoveAllMacroAndExeutePlan(Contract.BoxArgs args)
+        public async Task RemoveAllMacroAndExeutePlan(BoxArgs args)
         {
             if (args == null)
                 throw new ArgumentNullException(nameof(args));
@@ -151,12 +152,12 @@ namespace ObbeNia
 
             var response = await accessor.CallServer1(_boxProcessHelper.RemoveAllMacroAndExeutePlan, args, cacheObj.CurrentSessionId)
                 .ConfigureAwait(false);
-            if (response.StatusCode == System.Net.HttpStatusCode.NotFound)
+            if (response.StatusCode == HttpStatusCode.NotFound)
             {
                 throw new BoxServerUnSupportException();
             }
 
-            if (response.StatusCode == System.Net.HttpStatusCode.BadRequest)
+            if (response.StatusCode == HttpStatusCode.BadRequest)
             {
                 var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
                 throw new BoxException(args.BoxNo, errorCode.ToDescription());
@@ -175,7 +176,7 @@ namespace ObbeNia
         /// </summary>
         /// <param name="args"></param>
         /// <returns></returns>
-        public async Task<long> AddDataMonitorGroup(Contract.AddDataMonitorGroupArgs args)
+        public async Task<long> AddDataMonitorGroup(AddDataMonitorGroupArgs args)
         {
             if (args == null)
             {
@@ -185,7 +186,7 @@ namespace ObbeNia
             var cacheObj = await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
             // Only the name and the cached box uid are sent; the BoxNo in args is used only to
             // look up the box and to label errors.
-            var obj = new
+            var payload = new
             {
                 args.Name,
                 cacheObj.BoxUid
@@ -195,7 +196,7 @@ namespace ObbeNia
             if (accessor == null)
                 throw new ArgumentNullException(nameof(accessor));
 
-            var response = await accessor.CallServer(_boxProcessHelper.AddDMonDefGroup, obj, cacheObj.CurrentSessionId)
+            var response = await accessor.CallServer(_boxProcessHelper.AddDMonDefGroup, payload, cacheObj.CurrentSessionId)
                 .ConfigureAwait(false);
             // 409 Conflict means another group on this box already uses the name.
             if (response.StatusCode == HttpStatusCode.Conflict)
@@ -215,7 +216,7 @@ namespace ObbeNia
         /// </summary>
         /// <param name="args"></param>
         /// <returns></returns>
-        public async Task UpdateDataMonitorGroup(Contract.UpdateDataMonitorGroupArgs args)
+        public async Task UpdateDataMonitorGroup(UpdateDataMonitorGroupArgs args)
         {
             if (args == null)
             {
@@ -225,7 +226,7 @@ namespace ObbeNia
             var cacheObj = await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
             // The server identifies the group by Uid and the box by the cached BoxUid, not by
             // BoxNo.
-            var obj = new
+            var payload = new
             {
                 args.Name,
                 cacheObj.BoxUid,
@@ -236,7 +237,7 @@ namespace ObbeNia
             if (accessor == null)
                 throw new ArgumentNullException(nameof(accessor));
 
-            var response = await accessor.CallServer(_boxProcessHelper.UpdateDefGroup, obj, cacheObj.CurrentSessionId)
+            var response = await accessor.CallServer(_boxProcessHelper.UpdateDefGroup, payload, cacheObj.CurrentSessionId)
                 .ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.NotFound)
             {
@@ -259,7 +260,7 @@ namespace ObbeNia
         /// </summary>
         /// <param name="args"></param>
         /// <returns></returns>
-        public async Task RemoveDataMonitorGroup(Contract.RemoveDataMonitorGroupArgs args)
+        public async Task RemoveDataMonitorGroup(RemoveDataMonitorGroupArgs args)
         {
             if (args == null)
             {
@@ -297,7 +298,7 @@ namespace ObbeNia
         /// </summary>
         /// <param name="args"></param>
         /// <returns> return the monitor uid</returns>
-        public async Task<long> AddDataMonitorPoint(Contract.AddDataMonitorDefinitionArgs args)
+        public async Task<long> AddDataMonitorPoint(AddDataMonitorDefinitionArgs args)
         {
             if (args == null)
             {
@@ -315,7 +316,7 @@ namespace ObbeNia
 
             // BoxUid comes from the cached box entity, so the server receives its own box id
             // rather than the BoxNo the caller gave.
-            var para = new
+            var payload = new
             {
                 cacheObj.BoxUid,
                 args.ServiceId,
@@ -343,7 +344,7 @@ namespace ObbeNia
             if (accessor == null)
                 throw new ArgumentNullException(nameof(accessor));
 
-            var response = await accessor.CallServer(_boxProcessHelper.AddDataMonitorDef, para, cacheObj.CurrentSessionId)
+            var response = await accessor.CallServer(_boxProcessHelper.AddDataMonitorDef, payload, cacheObj.CurrentSessionId)
                 .ConfigureAwait(false);
             // Statuses 450, 451 and 452 are server-specific codes naming which referenced item is
             // missing: device, register or monitor group, in that order.
@@ -386,7 +387,7 @@ namespace ObbeNia
         /// </summary>
         /// <param name="args"></param>
         /// <returns></returns>
-        public async Task<IList<long>> AddDataMonitorPointV2(Contract.AddDmonsArgsV2 args)
+        public async Task<IList<long>> AddDataMonitorPointV2(AddDmonsArgsV2 args)
         {
             if (args == null)
             {
@@ -416,10 +417,8 @@ namespace ObbeNia
             response.EnsureSuccessStatusCode();
 
             // On success the body is a list of the new monitor uids.
-            var returnVal = await response.Content.ReadAsAsync<IList<long>>()
+            return await response.Content.ReadAsAsync<IList<long>>()
                 .ConfigureAwait(false);
-
-            return returnVal;
         }
 
 
@@ -428,7 +427,7 @@ namespace ObbeNia
         /// </summary>
         /// <param name="args"></param>
         /// <returns></returns>
-        public async Task UpdateDataMonitorPointV2(Contract.UpdateDmonArgsV2 args)
+        public async Task UpdateDataMonitorPointV2(UpdateDmonArgsV2 args)
         {
             if (args == null)
             {
@@ -465,7 +464,7 @@ namespace ObbeNia
         /// </summary>
         /// <param name="args"></param>
         /// <returns></returns>
-        public async Task RemoveDataMonitorPointV2(Contract.RemoveDataMonDefArgsV2 args)
+        public async Task RemoveDataMonitorPointV2(RemoveDataMonDefArgsV2 args)
         {
             if (args == null)
             {
@@ -498,7 +497,7 @@ namespace ObbeNia
         /// </summary>
         /// <param name="args"></param>
         /// <returns></returns>
-        public async Task<IList<Contract.BoxDMonGroupsDtoV2>> GetDmonGroupDmonsV2(Contract.BoxArgs args)
+        public async Task<IList<BoxDMonGroupsDtoV2>> GetDmonGroupDmonsV2(BoxArgs args)
         {
             if (args == null)
             {
@@ -526,26 +525,26 @@ namespace ObbeNia
 
             response.EnsureSuccessStatusCode();
 
-            var returnVal = await response.Content.ReadAsAsync<IList<Contract.BoxDMonGroupsDtoV2>>()
+            var groups = await response.Content.ReadAsAsync<IList<BoxDMonGroupsDtoV2>>()
                 .ConfigureAwait(false);
 
             // The server returns the group name and id only on the group, so they are copied onto
             // every item; after this loop each item can be used alone without its parent group.
-            foreach (var mGroupItem in returnVal)
+            foreach (var group in groups)
             {
-                foreach (var mItem in mGroupItem.Items)
+                foreach (var dmonItem in group.Items)
                 {
                     // DeviceTagMapper is optional; when present its Name is overwritten with the
                     // item's TagName so both report the same name.
-                    if (mItem.DeviceTagMapper != null)
+                    if (dmonItem.DeviceTagMapper != null)
                     {
-                        mItem.DeviceTagMapper.Name = mItem.TagName;
+                        dmonItem.DeviceTagMapper.Name = dmonItem.TagName;
                     }
-                    mItem.GroupName = mGroupItem.Name;
-                    mItem.GroupId = mGroupItem.Id;
+                    dmonItem.GroupName = group.Name;
+                    dmonItem.GroupId = group.Id;
                 }
             }
-            return returnVal;
+            return groups;
         }
 
         /// <summary>
@@ -553,7 +552,7 @@ namespace ObbeNia
         /// </summary>
         /// <param name="args"></param>
         /// <returns></returns>
-        public async Task<IList<Contract.DmonItemDtoV2>> GetSomeDmonsV2(Contract.GetSomeDmonItemsArgsV2 args)
+        public async Task<IList<DmonItemDtoV2>> GetSomeDmonsV2(GetSomeDmonItemsArgsV2 args)
         {
             if (args == null)
             {
@@ -581,19 +580,19 @@ namespace ObbeNia
 
             response.EnsureSuccessStatusCode();
 
-            var returnVal = await response.Content.ReadAsAsync<IList<Contract.DmonItemDtoV2>>()
+            var dmonItems = await response.Content.ReadAsAsync<IList<DmonItemDtoV2>>()
                 .ConfigureAwait(false);
 
             // Same name alignment as in the grouped query; items without a DeviceTagMapper are
             // left as they are.
-            foreach (var mItem in returnVal)
+            foreach (var dmonItem in dmonItems)
             {
-                if (mItem.DeviceTagMapper != null)
+                if (dmonItem.DeviceTagMapper != null)
                 {
-                    mItem.DeviceTagMapper.Name = mItem.TagName;
+                    dmonItem.DeviceTagMapper.Name = dmonItem.TagName;
                 }
             }
-            return returnVal;
+            return dmonItems;
         }
 
         /// <summary>
@@ -601,7 +600,7 @@ namespace ObbeNia
         /// </summary>
         /// <param name="args"></param>
         /// <returns></returns>
-        public async Task<int> GetDmonDataSouceId(Contract.GetDmonDataSourceIdArgs args)
+        public async Task<int> GetDmonDataSouceId(GetDmonDataSourceIdArgs args)
         {
             if (args == null)
             {
@@ -636,7 +635,7 @@ namespace ObbeNia
         /// </summary>
         /// <param name="args"></param>
         /// <returns></returns>
-        public async Task UpdateDataMonitorPoint(Contract.UpdateDataMonitorDefinitionArgs args)
+        public async Task UpdateDataMonitorPoint(UpdateDataMonitorDefinitionArgs args)
         {
             if (args == null)
             {
@@ -654,7 +653,7 @@ namespace ObbeNia
 
             // Unlike the add payload, this one also carries DMonUid to pick the point and
             // UpdateInterval.
-            var para = new
+            var payload = new
             {
                 cacheObj.BoxUid,
                 args.DMonUid,
@@ -684,7 +683,7 @@ namespace ObbeNia
             if (accessor == null)
                 throw new ArgumentNullException(nameof(accessor));
 
-            var response = await accessor.CallServer(_boxProcessHelper.UpdateDataMonitorDef, para, cacheObj.CurrentSessionId)
+            var response = await accessor.CallServer(_boxProcessHelper.UpdateDataMonitorDef, payload, cacheObj.CurrentSessionId)
                 .ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.NotFound)
             {
@@ -731,7 +730,7 @@ namespace ObbeNia
         /// </summary>
         /// <param name="args"></param>
         /// <returns></returns>
-        public async Task RemoveDataMonitorPoint(Contract.RemoveDataMonitorDefinitionArgs args)
+        public async Task RemoveDataMonitorPoint(RemoveDataMonitorDefinitionArgs args)
         {
             if (args == null)
             {

@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Net.NetworkInformation;
 using System.Net.Http;
+using System.Net;
 
 namespace ObbeNia
 {
@@ -24,15 +25,15 @@ namespace ObbeNia
 
             var box = await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
 
-            var boxSrvAccessor = GetBoxServerAccessor(box.ApiUrl);
-            if (boxSrvAccessor == null)
+            var accessor = GetBoxServerAccessor(box.ApiUrl);
+            if (accessor == null)
                 throw new ArgumentNullException("accessor");
 
-            var msg = await boxSrvAccessor.CallServer(_boxProcessHelper.GetDMonGroupList, box.BoxUid).ConfigureAwait(false);
+            var msg = await accessor.CallServer(_boxProcessHelper.GetDMonGroupList, box.BoxUid).ConfigureAwait(false);
             // Status 425 is the server's signal that the box is offline; it is checked before
             // EnsureSuccessStatusCode so callers get a BoxException naming the box instead of a
             // generic HTTP failure.
-            if (msg.StatusCode == (System.Net.HttpStatusCode)425)
+            if (msg.StatusCode == (HttpStatusCode)425)
             {
                 throw new BoxException(args.BoxNo, "Box is offine");
             }

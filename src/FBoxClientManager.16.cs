@@ -41,18 +41,18 @@ namespace ObbeNia
             response.EnsureSuccessStatusCode();
             await response.Content.ReadAsStringAsync();
 
-            var m = await response.Content.ReadAsAsync<IList<DMonEntry>>().ConfigureAwait(false);
+            var entries = await response.Content.ReadAsAsync<IList<DMonEntry>>().ConfigureAwait(false);
             // Entries that are null stay in the list unchanged; only non-null ones get BoxNo
             // filled in from their BoxId.
-            foreach (var mag in m)
+            foreach (var entry in entries)
             {
-                if (mag != null)
+                if (entry != null)
                 {
-                    mag.BoxNo = GetBoxInfo(mag.BoxId);
+                    entry.BoxNo = GetBoxInfo(entry.BoxId);
                 }
             }
 
-            return m;
+            return entries;
         }
 
         /// <summary>

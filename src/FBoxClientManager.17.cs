@@ -35,77 +35,77 @@ namespace ObbeNia
             {
                 // Each element is sorted by connType: 1 goes to EthernetPlcs, 0 goes to
                 // ComPortPlcs, and any other value is skipped without a warning.
-                foreach (var obj in plcsResp)
+                foreach (var plc in plcsResp)
                 {
                     // Network entries read their settings from ethParams. A missing ethParams or
                     // byteOrders object makes the dynamic member access throw, which stops the
                     // whole read.
-                    if (obj.connType == 1)
+                    if (plc.connType == 1)
                     {
                         // supportedPlcs must be a JSON array, or the JArray cast throws. Numeric
                         // codes are cast straight to PlcType with no range check.
                         var ethernetPlc = new EthernetPlc()
                         {
-                            IP = obj.ethParams.ip,
-                            PlcType = (PlcType)obj.@class,
-                            Port = obj.ethParams.port,
-                            AssembleIntervalBitReg = obj.ethParams.assembleIntervalBitReg,
-                            AssembleIntervalWordReg = obj.ethParams.assembleIntervalWordReg,
-                            BroadcastNo = obj.broadcastNo,
-                            DefaultStationNo = obj.defaultStationNo,
-                            DriverFileMd5 = obj.driverFileMd5,
-                            Id = obj.id,
-                            MaxPacketsBitReg = obj.ethParams.maxPacketsBitReg,
-                            MaxPacketsWordReg = obj.ethParams.maxPacketsWordReg,
-                            MaxStationNo = obj.maxStationNo,
-                            Mfr = obj.mfr,
-                            MinStationNo = obj.minStationNo,
-                            Name = obj.name,
-                            PlcResponseTimeout = obj.ethParams.plcResponseTimeout,
-                            ProtocolInterval = obj.ethParams.protocolInterval,
-                            ProtocolTimeout1 = obj.ethParams.protocolTimeout1,
-                            ProtocolTimeout2 = obj.ethParams.protocolTimeout2,
-                            SupportedPlcs = ((JArray)obj.supportedPlcs).ToObject<IList<string>>(),
-                            Int16Order = obj.byteOrders.u16,
-                            Int32Order = obj.byteOrders.u32,
-                            FloatOrder = obj.byteOrders.@float
+                            IP = plc.ethParams.ip,
+                            PlcType = (PlcType)plc.@class,
+                            Port = plc.ethParams.port,
+                            AssembleIntervalBitReg = plc.ethParams.assembleIntervalBitReg,
+                            AssembleIntervalWordReg = plc.ethParams.assembleIntervalWordReg,
+                            BroadcastNo = plc.broadcastNo,
+                            DefaultStationNo = plc.defaultStationNo,
+                            DriverFileMd5 = plc.driverFileMd5,
+                            Id = plc.id,
+                            MaxPacketsBitReg = plc.ethParams.maxPacketsBitReg,
+                            MaxPacketsWordReg = plc.ethParams.maxPacketsWordReg,
+                            MaxStationNo = plc.maxStationNo,
+                            Mfr = plc.mfr,
+                            MinStationNo = plc.minStationNo,
+                            Name = plc.name,
+                            PlcResponseTimeout = plc.ethParams.plcResponseTimeout,
+                            ProtocolInterval = plc.ethParams.protocolInterval,
+                            ProtocolTimeout1 = plc.ethParams.protocolTimeout1,
+                            ProtocolTimeout2 = plc.ethParams.protocolTimeout2,
+                            SupportedPlcs = ((JArray)plc.supportedPlcs).ToObject<IList<string>>(),
+                            Int16Order = plc.byteOrders.u16,
+                            Int32Order = plc.byteOrders.u32,
+                            FloatOrder = plc.byteOrders.@float
                         };
                         plcEntity.EthernetPlcs.Add(ethernetPlc);
                         // Skips the serial-port test for an entry that is already stored.
                         continue;
                     }
-                    if (obj.connType == 0)
+                    if (plc.connType == 0)
                     {
                         // Serial-port entries read the same fields from comPortParams. parity and
                         // workingMode are cast to enums without any validation.
                         var comPortPlc = new ComPortPlc()
                         {
-                            BaudRate = obj.comPortParams.baudRate,
-                            StopBits = obj.comPortParams.stopBits,
-                            PlcType = (PlcType)obj.@class,
-                            Parity = (ParityType)obj.comPortParams.parity,
-                            DataBits = obj.comPortParams.dataBits,
-                            WorkingModel = (WorkModel)obj.comPortParams.workingMode,
-                            AssembleIntervalBitReg = obj.comPortParams.assembleIntervalBitReg,
-                            AssembleIntervalWordReg = obj.comPortParams.assembleIntervalWordReg,
-                            BroadcastNo = obj.broadcastNo,
-                            DefaultStationNo = obj.defaultStationNo,
-                            DriverFileMd5 = obj.driverFileMd5,
-                            Id = obj.id,
-                            MaxPacketsBitReg = obj.comPortParams.maxPacketsBitReg,
-                            MaxPacketsWordReg = obj.comPortParams.maxPacketsWordReg,
-                            MaxStationNo = obj.maxStationNo,
-                            Mfr = obj.mfr,
-                            MinStationNo = obj.minStationNo,
-                            Name = obj.name,
-                            PlcResponseTimeout = obj.comPortParams.plcResponseTimeout,
-                            ProtocolInterval = obj.comPortParams.protocolInterval,
-                            ProtocolTimeout1 = obj.comPortParams.protocolTimeout1,
-                            ProtocolTimeout2 = obj.comPortParams.protocolTimeout2,
-                            SupportedPlcs = ((JArray)obj.supportedPlcs).ToObject<IList<string>>(),
-                            Int16Order = obj.byteOrders.u16,
-                            Int32Order = obj.byteOrders.u32,
-                            FloatOrder = obj.byteOrders.@float
+                            BaudRate = plc.comPortParams.baudRate,
+                            StopBits = plc.comPortParams.stopBits,
+                            PlcType = (PlcType)plc.@class,
+                            Parity = (ParityType)plc.comPortParams.parity,
+                            DataBits = plc.comPortParams.dataBits,
+                            WorkingModel = (WorkModel)plc.comPortParams.workingMode,
+                            AssembleIntervalBitReg = plc.comPortParams.assembleIntervalBitReg,
+                            AssembleIntervalWordReg = plc.comPortParams.assembleIntervalWordReg,
+                            BroadcastNo = plc.broadcastNo,
+                            DefaultStationNo = plc.defaultStationNo,
+                            DriverFileMd5 = plc.driverFileMd5,
+                            Id = plc.id,
+                            MaxPacketsBitReg = plc.comPortParams.maxPacketsBitReg,
+                            MaxPacketsWordReg = plc.comPortParams.maxPacketsWordReg,
+                            MaxStationNo = plc.maxStationNo,
+                            Mfr = plc.mfr,
+                            MinStationNo = plc.minStationNo,
+                            Name = plc.name,
+                            PlcResponseTimeout = plc.comPortParams.plcResponseTimeout,
+                            ProtocolInterval = plc.comPortParams.protocolInterval,
+                            ProtocolTimeout1 = plc.comPortParams.protocolTimeout1,
+                            ProtocolTimeout2 = plc.comPortParams.protocolTimeout2,
+                            SupportedPlcs = ((JArray)plc.supportedPlcs).ToObject<IList<string>>(),
+                            Int16Order = plc.byteOrders.u16,
+                            Int32Order = plc.byteOrders.u32,
+                            FloatOrder = plc.byteOrders.@float
                         };
                         plcEntity.ComPortPlcs.Add(comPortPlc);
                     }

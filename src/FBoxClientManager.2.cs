@@ -126,22 +126,22 @@ namespace ObbeNia
                 throw new BoxException(boxNo, "Not Found");
             }
             rep.EnsureSuccessStatusCode();
-            var b = await rep.Content.ReadAsAsync<BoxRegistration>().ConfigureAwait(false);
-            if (b?.Box == null)
+            var registration = await rep.Content.ReadAsAsync<BoxRegistration>().ConfigureAwait(false);
+            if (registration?.Box == null)
             {
                 throw new BoxException(boxNo, "Box not found.");
             }
-            fBoxEntityCache.BoxNo = b.Box.BoxNo;
+            fBoxEntityCache.BoxNo = registration.Box.BoxNo;
             // CommServer may be null, which leaves ApiUrl and SignalRUrl null; ProcessBoxSignalR
             // then skips the push connection for an empty SignalR URL.
-            fBoxEntityCache.ApiUrl = b.Box.CommServer?.ApiBaseUrl;
-            fBoxEntityCache.BoxUid = b.Box.Id;
-            fBoxEntityCache.Desc = b.Alias;
-            fBoxEntityCache.SignalRUrl = b.Box.CommServer?.SignalrUrl;
-            fBoxEntityCache.CurrentSessionId = b.Box.CurrentSessionId;
-            fBoxEntityCache.State = b.Box.ConnectionState;
-            fBoxEntityCache.BoxGroupId = b.Group.Id;
-            fBoxEntityCache.BoxRegId = b.Id;
+            fBoxEntityCache.ApiUrl = registration.Box.CommServer?.ApiBaseUrl;
+            fBoxEntityCache.BoxUid = registration.Box.Id;
+            fBoxEntityCache.Desc = registration.Alias;
+            fBoxEntityCache.SignalRUrl = registration.Box.CommServer?.SignalrUrl;
+            fBoxEntityCache.CurrentSessionId = registration.Box.CurrentSessionId;
+            fBoxEntityCache.State = registration.Box.ConnectionState;
+            fBoxEntityCache.BoxGroupId = registration.Group.Id;
+            fBoxEntityCache.BoxRegId = registration.Id;
             // The entity goes into the cache before the connection is set up, so an exception from
             // ProcessBoxSignalR still leaves the box cached.
             _fBoxCacheManager.AddOrUpdateFBox(fBoxEntityCache);
@@ -206,8 +206,7 @@ namespace ObbeNia
                         // The reset event starts unset and is set by ClientServerInitialzeEvent
                         // when this server reports that it has initialised, which may happen
                         // while the connection is still starting.
-                        var e = new AsyncManualResetEvent(false);
-                        _signalRClientEventList[signalRUrl] = e;
+                        _signalRClientEventList[signalRUrl] = new AsyncManualResetEvent(false);
                         // StartConnection is awaited while the lock is held, so other callers for
                         // any URL wait until this connection has started. A failed start takes its
                         // event away again.
@@ -226,26 +225,27 @@ namespace ObbeNia
                 }
             }
 
-            // The accessor map is guarded by _obj rather than the async lock, and the same guard
-            // is used in ProcessBoxServiceAccess, so both paths add each URL at most once.
-            lock (_obj)
+            // The accessor map is guarded by _boxServerAccessorsLock rather than the async lock,
+            // and the same guard is used in ProcessBoxServiceAccess, so both paths add each URL at
+            // most once.
+            lock (_boxServerAccessorsLock)
             {
-                if (!string.IsNullOrEmpty(apiUrl) && !_subBoxServiceAccessList.TryGetValue(apiUrl, out _))
+                if (!string.IsNullOrEmpty(apiUrl) && !_boxServerAccessors.TryGetValue(apiUrl, out _))
                 {
                     var boxServiceAccessor = new BoxServerAccessor( _tokenManager, apiUrl, _clientId, _loggerFactory);
-                    _subBoxServiceAccessList.Add(apiUrl, boxServiceAccessor);
+                    _boxServerAccessors.Add(apiUrl, boxServiceAccessor);
                 }
             }
         }
 
         private void ProcessBoxServiceAccess(string csUrl)
         {
-            lock (_obj)
+            lock (_boxServerAccessorsLock)
             {
-                if (!_subBoxServiceAccessList.TryGetValue(csUrl, out _))
+                if (!_boxServerAccessors.TryGetValue(csUrl, out _))
                 {
                     var boxServiceAccessor = new BoxServerAccessor(_tokenManager, csUrl, _clientId, _loggerFactory);
-                    _subBoxServiceAccessList.Add(csUrl, boxServiceAccessor);
+                    _boxServerAccessors.Add(csUrl, boxServiceAccessor);
                 }
             }
         }
@@ -651,15 +651,14 @@ namespace ObbeNia
                 throw new BoxException("box is not exists,please check box");
             }
             r.EnsureSuccessStatusCode();
-            using CancellationTokenSource tokenSource1 = new CancellationTokenSource(new TimeSpan(0, 0, 0, 5));
-            var box = r.Content.ReadAsAsync<FBox>(tokenSource1.Token).Result;
-            string boxno = box.BoxNo;
+            using CancellationTokenSource readTokenSource = new CancellationTokenSource(new TimeSpan(0, 0, 0, 5));
+            var box = r.Content.ReadAsAsync<FBox>(readTokenSource.Token).Result;
             // The result is cached by numeric id, so later events for the same box are answered
             // from the cache without another server call.
             _fBoxCacheManager.AddOrUpdateFBoxEntity(new FBoxCache()
             {
                 BoxId = id,
-                BoxNo = boxno
+                BoxNo = box.BoxNo
             });
             return box.BoxNo;
         }

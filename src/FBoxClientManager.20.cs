@@ -72,13 +72,13 @@ namespace ObbeNia
 
                 // Computed per register because IoWidth differs per register. The requested type's
                 // width is the same on every pass.
-                var dataTypeWidthToSet = (int)registerInfo.IoWidth;
+                var registerWidth = (int)registerInfo.IoWidth;
                 var dataTypeBitWidth = _dataTypeHelper.GetDataTypeWidth(args.DataType);
 
                 // A register is kept only when its IoWidth, taken as an int, does not exceed the
                 // requested type's width. Registers wider than the requested data type are
                 // dropped.
-                if (dataTypeBitWidth >= dataTypeWidthToSet)
+                if (dataTypeBitWidth >= registerWidth)
                 {
                     // Registers marked byte_ignored are also dropped, unless the requested width
                     // is 0. That case passes only registers whose IoWidth converts to 0 or below.

@@ -270,7 +270,7 @@ namespace ObbeNia
             // subscribers that never dispose keep receiving events from this manager.
             return Observable.Create<IList<BoxStateChangedEvent>>(observer =>
             {
-                var evt = new EventHandler<IList<BoxConnectionStateItem>>((sender, list) =>
+                var boxStateHandler = new EventHandler<IList<BoxConnectionStateItem>>((sender, list) =>
                 {
                     // Only boxes listed in the subscription args pass through; a push batch with
                     // none of them still emits an empty array.
@@ -284,9 +284,9 @@ namespace ObbeNia
                         }).ToArray()
                         );
                 });
-                BoxConnectStateChanged += evt;
+                BoxConnectStateChanged += boxStateHandler;
 
-                var signalrsc = new EventHandler<SignalRMessageArgs>((o, args) =>
+                var signalRStateHandler = new EventHandler<SignalRMessageArgs>((o, args) =>
                 {
                     if (args.NewState == ConnectionState.Connected)
                     {
@@ -295,23 +295,23 @@ namespace ObbeNia
                         Task.Run(RefreshBoxStates);
                     }
                 });
-                SignalRStateChanged += signalrsc;
+                SignalRStateChanged += signalRStateHandler;
                 // Initial snapshot of box states, so a new subscriber does not wait for the next
                 // push to learn the current state. It runs on the thread pool and can arrive
                 // before or after live pushes.
                 Task.Run(RefreshBoxStates);
                 return () =>
                 {
-                    BoxConnectStateChanged -= evt;
-                    SignalRStateChanged -= signalrsc;
+                    BoxConnectStateChanged -= boxStateHandler;
+                    SignalRStateChanged -= signalRStateHandler;
                 };
 
                 async Task RefreshBoxStates()
                 {
-                    IList<BoxStateAlarmDtoV2> list;
+                    IList<BoxStateAlarmDtoV2> boxStates;
                     try
                     {
-                        list = await GetBoxStateAlarmCount(boxes);
+                        boxStates = await GetBoxStateAlarmCount(boxes);
                     }
                     catch (Exception ex)
                     {
@@ -322,7 +322,7 @@ namespace ObbeNia
                         return;
                     }
                     var now = DateTime.UtcNow;
-                    observer.OnNext(list.Select(x => new BoxStateChangedEvent()
+                    observer.OnNext(boxStates.Select(x => new BoxStateChangedEvent()
                     {
                         BoxId = x.BoxId,
                         BoxNo = x.BoxNo,
@@ -340,7 +340,7 @@ namespace ObbeNia
         {
             return Observable.Create<IList<BoxAlarmEvent>>(observer =>
             {
-                var ealtr = new EventHandler<IList<AlarmTriggerDefinitionArgs>>((sender, list) =>
+                var alarmTriggeredHandler = new EventHandler<IList<AlarmTriggerDefinitionArgs>>((sender, list) =>
                 {
                     observer.OnNext(list.Where(x => boxes.BoxNos.Contains(x.BoxNo)).Select(item => new BoxAlarmEvent()
                     {
@@ -351,7 +351,7 @@ namespace ObbeNia
                         State = AlarmState.Trigger
                     }).ToArray());
                 });
-                var ealre = new EventHandler<IList<AlarmRecoverDefinitonArgs>>((sender, list) =>
+                var alarmRecoveredHandler = new EventHandler<IList<AlarmRecoverDefinitonArgs>>((sender, list) =>
                 {
                     observer.OnNext(list.Where(x => boxes.BoxNos.Contains(x.BoxNo)).Select(item => new BoxAlarmEvent()
                     {
@@ -363,7 +363,7 @@ namespace ObbeNia
                     }).ToArray());
                 });
 
-                var ealcf = new EventHandler<IList<AlarmConfirmDefinitonArgs>>((sender, list) =>
+                var alarmConfirmedHandler = new EventHandler<IList<AlarmConfirmDefinitonArgs>>((sender, list) =>
                 {
                     observer.OnNext(list.Where(x => boxes.BoxNos.Contains(x.BoxNo)).Select(item => new BoxAlarmEvent()
                     {
@@ -374,11 +374,11 @@ namespace ObbeNia
                         State = AlarmState.AlarmConfirmed
                     }).ToArray());
                 });
-                AlarmTriggered += ealtr;
-                AlarmRecoverd += ealre;
-                AlarmConfirmed += ealcf;
+                AlarmTriggered += alarmTriggeredHandler;
+                AlarmRecoverd += alarmRecoveredHandler;
+                AlarmConfirmed += alarmConfirmedHandler;
 
-                var signalrsc = new EventHandler<SignalRMessageArgs>((o, args) =>
+                var signalRStateHandler = new EventHandler<SignalRMessageArgs>((o, args) =>
                 {
                     if (args.NewState == ConnectionState.Connected)
                     {
@@ -387,17 +387,17 @@ namespace ObbeNia
                         Task.Run(RefreshAlarms);
                     }
                 });
-                SignalRStateChanged += signalrsc;
+                SignalRStateChanged += signalRStateHandler;
                 // Initial replay of alarms already triggered before subscribing; it is not ordered
                 // with respect to live trigger events.
                 Task.Run(RefreshAlarms);
                 return () =>
                 {
 
-                    AlarmTriggered -= ealtr;
-                    AlarmRecoverd -= ealre;
-                    AlarmConfirmed -= ealcf;
-                    SignalRStateChanged -= signalrsc;
+                    AlarmTriggered -= alarmTriggeredHandler;
+                    AlarmRecoverd -= alarmRecoveredHandler;
+                    AlarmConfirmed -= alarmConfirmedHandler;
+                    SignalRStateChanged -= signalRStateHandler;
                 };
 
                 // Only alarms currently in the triggered state are replayed; recovered or
@@ -407,20 +407,20 @@ namespace ObbeNia
                     // Definitions for all boxes are fetched in parallel; if any one fetch throws,
                     // the exception surfaces from this background task and is not passed to the
                     // observer.
-                    var result = await Task.WhenAll(boxes.BoxNos.Select(async x =>
+                    var boxAlarmDefinitions = await Task.WhenAll(boxes.BoxNos.Select(async x =>
                     {
 
                         var list = await GetAlarmMonitorDefintions(new BoxArgs { BoxNo = x });
                         return new { list, boxNo = x };
                     }));
-                    foreach (var item in result)
+                    foreach (var item in boxAlarmDefinitions)
                     {
                         var list = item.list;
                         // Boxes with no alarm definitions are skipped so no empty batch is
                         // emitted.
                         if (list == null || list.Count == 0) continue;
                         //filter triggered alarm
-                        var al = list.Where(x => x.State == AlarmState.Trigger).Select(x => new BoxAlarmEvent()
+                        var triggeredAlarms = list.Where(x => x.State == AlarmState.Trigger).Select(x => new BoxAlarmEvent()
                         {
                             Timestamp = DateTime.UtcNow,
                             BoxNo = item.boxNo,
@@ -428,9 +428,9 @@ namespace ObbeNia
                             AlarmName = x.AlarmDefinitionName,
                             State = AlarmState.Trigger
                         }).ToArray();
-                        if (al.Length > 0)
+                        if (triggeredAlarms.Length > 0)
                         {
-                            observer.OnNext(al);
+                            observer.OnNext(triggeredAlarms);
                         }
                     }
                 }

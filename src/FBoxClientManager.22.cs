@@ -24,16 +24,16 @@ namespace ObbeNia
             {
                 // All boxes are queried concurrently; if any single query fails, WhenAll faults
                 // and no events are emitted for any box, so a partial batch is never pushed.
-                var agrt = await Task.WhenAll(boxNos.Select(x => new BoxArgs(x)).Select(async x => (boxno: x.BoxPrivateNo(), result: await GetBoxAlarmMonitoringInfoAsync(x))));
+                var boxAlarms = await Task.WhenAll(boxNos.Select(x => new BoxArgs(x)).Select(async x => (boxno: x.BoxPrivateNo(), result: await GetBoxAlarmMonitoringInfoAsync(x))));
                 // One timestamp taken after every query completes is shared by all events in the
                 // batch.
                 var now = DateTime.UtcNow;
-                observer.OnNext(agrt.SelectMany(x => x.result.Select(y => new BoxAlarmEvent{BoxNo = x.boxno, State = y.AlarmState, AlarmId = y.Uid, AlarmName = y.Name, Timestamp = now} )).ToArray());
+                observer.OnNext(boxAlarms.SelectMany(x => x.result.Select(y => new BoxAlarmEvent{BoxNo = x.boxno, State = y.AlarmState, AlarmId = y.Uid, AlarmName = y.Name, Timestamp = now} )).ToArray());
             }
-            catch (Exception exc)
+            catch (Exception ex)
             {
                 // Errors go to the observer, which terminates that subscription.
-                observer.OnError(exc);
+                observer.OnError(ex);
             }
         }
 

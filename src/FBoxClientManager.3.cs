@@ -7,6 +7,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
@@ -23,23 +24,23 @@ namespace ObbeNia
         {
             if (e.DMonList != null)
             {
-                List<DataMonitorValueChangedArgs> tempList = new List<DataMonitorValueChangedArgs>();
+                List<DataMonitorValueChangedArgs> changedValues = new List<DataMonitorValueChangedArgs>();
                 foreach (var item in e.DMonList)
                 {
-                    var item1 = new DataMonitorValueChangedArgs();
-                    item1.Uid = item.DMonUid;
-                    item1.Value = item.Value;
-                    item1.Name = item.Name;
-                    item1.GroupName = item.GroupName;
-                    item1.Timestamp = item.Timestamp;
+                    var changedValue = new DataMonitorValueChangedArgs();
+                    changedValue.Uid = item.DMonUid;
+                    changedValue.Value = item.Value;
+                    changedValue.Name = item.Name;
+                    changedValue.GroupName = item.GroupName;
+                    changedValue.Timestamp = item.Timestamp;
 
                     //过滤数据采集项是本程序中的
-                    var item2 = _fBoxCacheManager.GetFBoxEntityByBoxUid(item.BoxUid);
+                    var entity = _fBoxCacheManager.GetFBoxEntityByBoxUid(item.BoxUid);
                     // A box found in the local cache takes its BoxNo from there, and no server
                     // round trip is made.
-                    if (item2 != null)
+                    if (entity != null)
                     {
-                        item1.BoxNo = item2.BoxNo;
+                        changedValue.BoxNo = entity.BoxNo;
                     }
                     else
                     {
@@ -49,7 +50,7 @@ namespace ObbeNia
                             // A failed remote lookup is logged at trace level only and leaves
                             // BoxNo unset. The item is then dropped by the filter when the event
                             // is raised, so one unknown box never stops the rest of the batch.
-                            item1.BoxNo = GetBoxInfo(item.BoxUid);
+                            changedValue.BoxNo = GetBoxInfo(item.BoxUid);
                         }
                         catch (Exception ex)
                         {
@@ -58,14 +59,14 @@ namespace ObbeNia
                     }
                     // BoxId is the raw box uid from the push. It is set whether or not a box
                     // number was found.
-                    item1.BoxId = item.BoxUid;
-                    item1.Status = item.Status;
-                    tempList.Add(item1);
+                    changedValue.BoxId = item.BoxUid;
+                    changedValue.Status = item.Status;
+                    changedValues.Add(changedValue);
                 }
                 // Only items that resolved to a non-empty BoxNo are raised, so a batch of 5 with 2
                 // unresolved boxes reaches subscribers as 3. An empty array can still be raised if
                 // nothing resolved. The sender is always null.
-                DataMonitorValueChanged?.Invoke(null, tempList.Where(x => !string.IsNullOrEmpty(x.BoxNo)).ToArray());
+                DataMonitorValueChanged?.Invoke(null, changedValues.Where(x => !string.IsNullOrEmpty(x.BoxNo)).ToArray());
             }
         }
 
@@ -88,12 +89,12 @@ namespace ObbeNia
         {
             foreach (var item in e)
             {
-                var item1 = _fBoxCacheManager.GetFBoxEntityByBoxUid(item.BoxUid);
+                var entity = _fBoxCacheManager.GetFBoxEntityByBoxUid(item.BoxUid);
 
-                if (item1 != null)
+                if (entity != null)
                 {
                     // A cache hit skips the remote lookup entirely.
-                    item.BoxNo = item1.BoxNo;
+                    item.BoxNo = entity.BoxNo;
                     continue;
                 }
 
@@ -131,19 +132,19 @@ namespace ObbeNia
         {
             if (e.AlarmList != null)
             {
-                var tempList2 = new List<AlarmRecoverDefinitonArgs>();
+                var recoveredAlarms = new List<AlarmRecoverDefinitonArgs>();
 
                 foreach (var item in e.AlarmList)
                 {
                     //过滤数据采集项是本程序中的
-                    var item1 = _fBoxCacheManager.GetFBoxEntityByBoxUid(item.BoxId);
+                    var entity = _fBoxCacheManager.GetFBoxEntityByBoxUid(item.BoxId);
 
                     // Stays empty when the cache misses and the lookup throws, which excludes the
                     // item below.
                     string boxNo = string.Empty;
-                    if (item1 != null)
+                    if (entity != null)
                     {
-                        boxNo = item1.BoxNo;
+                        boxNo = entity.BoxNo;
                     }
                     else
                     {
@@ -172,15 +173,15 @@ namespace ObbeNia
                             Timestamp = item.Timestamp
                         };
 
-                        tempList2.Add(newItem);
+                        recoveredAlarms.Add(newItem);
                     }
                 }
 
                 // The event is raised only when at least one alarm resolved, so subscribers never
                 // receive an empty list.
-                if (tempList2.Any())
+                if (recoveredAlarms.Any())
                 {
-                    AlarmRecoverd?.Invoke(null, tempList2);
+                    AlarmRecoverd?.Invoke(null, recoveredAlarms);
                 }
             }
         }
@@ -198,17 +199,17 @@ namespace ObbeNia
         {
             if (e.AlarmList != null)
             {
-                var tempList2 = new List<AlarmTriggerDefinitionArgs>();
+                var triggeredAlarms = new List<AlarmTriggerDefinitionArgs>();
 
                 foreach (var item in e.AlarmList)
                 {
                     //过滤数据采集项是本程序中的
-                    var item1 = _fBoxCacheManager.GetFBoxEntityByBoxUid(item.BoxId);
+                    var entity = _fBoxCacheManager.GetFBoxEntityByBoxUid(item.BoxId);
 
                     string boxNo = string.Empty;
-                    if (item1 != null)
+                    if (entity != null)
                     {
-                        boxNo = item1.BoxNo;
+                        boxNo = entity.BoxNo;
                     }
                     else
                     {
@@ -238,14 +239,14 @@ namespace ObbeNia
                             Timestamp = item.Timestamp
                         };
 
-                        tempList2.Add(newItem);
+                        triggeredAlarms.Add(newItem);
                     }
                 }
 
                 // No event is raised for an empty result.
-                if (tempList2.Any())
+                if (triggeredAlarms.Any())
                 {
-                    AlarmTriggered?.Invoke(null, tempList2);
+                    AlarmTriggered?.Invoke(null, triggeredAlarms);
                 }
             }
         }
@@ -268,17 +269,17 @@ namespace ObbeNia
         {
             if (e.AlarmList != null)
             {
-                var tempList2 = new List<AlarmConfirmDefinitonArgs>();
+                var confirmedAlarms = new List<AlarmConfirmDefinitonArgs>();
 
                 foreach (var item in e.AlarmList)
                 {
                     //过滤数据采集项是本程序中的
-                    var item1 = _fBoxCacheManager.GetFBoxEntityByBoxUid(item.BoxId);
+                    var entity = _fBoxCacheManager.GetFBoxEntityByBoxUid(item.BoxId);
 
                     string boxNo = string.Empty;
-                    if (item1 != null)
+                    if (entity != null)
                     {
-                        boxNo = item1.BoxNo;
+                        boxNo = entity.BoxNo;
                     }
                     else
                     {
@@ -305,14 +306,14 @@ namespace ObbeNia
                             Message = item.Message,
                         };
 
-                        tempList2.Add(newItem);
+                        confirmedAlarms.Add(newItem);
                     }
                 }
 
                 // No event is raised unless at least one confirmed alarm kept its box number.
-                if (tempList2.Any())
+                if (confirmedAlarms.Any())
                 {
-                    AlarmConfirmed?.Invoke(null, tempList2);
+                    AlarmConfirmed?.Invoke(null, confirmedAlarms);
                 }
             }
         }
@@ -331,9 +332,9 @@ namespace ObbeNia
             if (string.IsNullOrEmpty(_csUrl))
             {
                 // The lock guards reads of the shared accessor dictionary.
-                lock (_obj)
+                lock (_boxServerAccessorsLock)
                 {
-                    accessor = _subBoxServiceAccessList[apiUrl];
+                    accessor = _boxServerAccessors[apiUrl];
                 }
 
                 if (accessor == null)
@@ -343,9 +344,9 @@ namespace ObbeNia
             }
             else
             {
-                lock (_obj)
+                lock (_boxServerAccessorsLock)
                 {
-                    accessor = _subBoxServiceAccessList[_csUrl];
+                    accessor = _boxServerAccessors[_csUrl];
                 }
 
                 if (accessor == null)
@@ -386,12 +387,12 @@ namespace ObbeNia
 
             // A 400 response carries a server error code. That code is parsed into ErrorCode and
             // rethrown as a BoxException tagged with the box number.
-            if (response.StatusCode == System.Net.HttpStatusCode.BadRequest)
+            if (response.StatusCode == HttpStatusCode.BadRequest)
             {
                 var errorCode = HttpResponseMessageExtension.ResponseMessageErrorCode(response).ParseEnum<ErrorCode>();
                 throw new BoxException(args.BoxNo, errorCode.ToDescription());
             }
-            else if (response.StatusCode == (System.Net.HttpStatusCode)429)
+            else if (response.StatusCode == (HttpStatusCode)429)
             {
                 throw new Exception(ErrorCode.AccessFrequencyFast.ToDescription());
             }
@@ -401,9 +402,7 @@ namespace ObbeNia
             response.EnsureSuccessStatusCode();
 
             //返回JSON
-            var result = await response.Content.ReadAsAsync<IList<AddressTagResult>>().ConfigureAwait(false);
-
-            return result;
+            return await response.Content.ReadAsAsync<IList<AddressTagResult>>().ConfigureAwait(false);
         }
 
         public async Task<AddressTagResult> GetSingleAddressTagResult(GetSingleAddressTagArgs args)
@@ -426,12 +425,12 @@ namespace ObbeNia
                 .CallServer1(_boxProcessHelper.GetSingleAddressTag, args, box.CurrentSessionId)
                 .ConfigureAwait(false);
 
-            if (response.StatusCode == System.Net.HttpStatusCode.BadRequest)
+            if (response.StatusCode == HttpStatusCode.BadRequest)
             {
                 var errorCode = HttpResponseMessageExtension.ResponseMessageErrorCode(response).ParseEnum<ErrorCode>();
                 throw new BoxException(args.BoxNo, errorCode.ToDescription());
             }
-            else if (response.StatusCode == (System.Net.HttpStatusCode)429)
+            else if (response.StatusCode == (HttpStatusCode)429)
             {
                 throw new Exception(ErrorCode.AccessFrequencyFast.ToDescription());
             }
@@ -439,9 +438,7 @@ namespace ObbeNia
             response.EnsureSuccessStatusCode();
 
             //返回JSON
-            var result = await response.Content.ReadAsAsync<AddressTagResult>().ConfigureAwait(false);
-
-            return result;
+            return await response.Content.ReadAsAsync<AddressTagResult>().ConfigureAwait(false);
         }
 
         public async Task<IList<long>> AddAddressTag(AddAddressTagArgs args)
@@ -463,12 +460,12 @@ namespace ObbeNia
             var response = await accessor.CallServer1(_boxProcessHelper.AddAddressTag, args, box.CurrentSessionId)
                 .ConfigureAwait(false);
 
-            if (response.StatusCode == System.Net.HttpStatusCode.BadRequest)
+            if (response.StatusCode == HttpStatusCode.BadRequest)
             {
                 var errorCode = HttpResponseMessageExtension.ResponseMessageErrorCode(response).ParseEnum<ErrorCode>();
                 throw new BoxException(args.BoxNo, errorCode.ToDescription());
             }
-            else if (response.StatusCode == (System.Net.HttpStatusCode)429)
+            else if (response.StatusCode == (HttpStatusCode)429)
             {
                 throw new Exception(ErrorCode.AccessFrequencyFast.ToDescription());
             }
@@ -476,9 +473,7 @@ namespace ObbeNia
             response.EnsureSuccessStatusCode();
 
             //返回JSON
-            var result = await response.Content.ReadAsAsync<IList<long>>().ConfigureAwait(false);
-
-            return result;
+            return await response.Content.ReadAsAsync<IList<long>>().ConfigureAwait(false);
         }
 
         public async Task UpdateAddressTag(UpdateAddressTagArgs args)
@@ -501,12 +496,12 @@ namespace ObbeNia
                 .CallServer1(_boxProcessHelper.UpdateAddressTag, args, box.CurrentSessionId)
                 .ConfigureAwait(false);
 
-            if (response.StatusCode == System.Net.HttpStatusCode.BadRequest)
+            if (response.StatusCode == HttpStatusCode.BadRequest)
             {
                 var errorCode = HttpResponseMessageExtension.ResponseMessageErrorCode(response).ParseEnum<ErrorCode>();
                 throw new BoxException(args.BoxNo, errorCode.ToDescription());
             }
-            else if (response.StatusCode == (System.Net.HttpStatusCode)429)
+            else if (response.StatusCode == (HttpStatusCode)429)
             {
                 throw new Exception(ErrorCode.AccessFrequencyFast.ToDescription());
             }
@@ -535,12 +530,12 @@ namespace ObbeNia
                 .CallServer1(_boxProcessHelper.RemoveAddressTag, args, box.CurrentSessionId)
                 .ConfigureAwait(false);
 
-            if (response.StatusCode == System.Net.HttpStatusCode.BadRequest)
+            if (response.StatusCode == HttpStatusCode.BadRequest)
             {
                 var errorCode = HttpResponseMessageExtension.ResponseMessageErrorCode(response).ParseEnum<ErrorCode>();
                 throw new BoxException(args.BoxNo, errorCode.ToDescription());
             }
-            else if (response.StatusCode == (System.Net.HttpStatusCode)429)
+            else if (response.StatusCode == (HttpStatusCode)429)
             {
                 throw new Exception(ErrorCode.AccessFrequencyFast.ToDescription());
             }
@@ -569,7 +564,7 @@ namespace ObbeNia
                 new GetAlamrEventArgs(box.BoxNo, box.BoxUid, args.BeginTime, args.EndTime, args.Limit, args.Name, args.Code), box.CurrentSessionId)
                 .ConfigureAwait(false);
 
-            if (response.StatusCode == System.Net.HttpStatusCode.BadRequest)
+            if (response.StatusCode == HttpStatusCode.BadRequest)
             {
 
                 // The request parameters, headers and reason phrase are logged at debug level so a
@@ -578,22 +573,20 @@ namespace ObbeNia
                 _logger.LogDebug("response http header:"+string.Join(",",response.Headers));
                 _logger.LogDebug(response.ReasonPhrase);
                 
-                var errorCode = HttpResponseMessageExtension.ResponseMessageErrorCode(response);
+                var errorCodeText = HttpResponseMessageExtension.ResponseMessageErrorCode(response);
                 // A 400 without an error code does not throw here. It falls through to
                 // EnsureSuccessStatusCode, which raises HttpRequestException instead of
                 // BoxException. A 429 response also reaches that line.
-                if (!string.IsNullOrEmpty(errorCode))
+                if (!string.IsNullOrEmpty(errorCodeText))
                 {
-                    var error = errorCode.ParseEnum<ErrorCode>();
-                    throw new BoxException(args.BoxNo, error.ToDescription());
+                    var errorCode = errorCodeText.ParseEnum<ErrorCode>();
+                    throw new BoxException(args.BoxNo, errorCode.ToDescription());
                 }
             }
 
             response.EnsureSuccessStatusCode();
 
-            var tempList11 = await response.Content.ReadAsAsync<IList<AlarmEvent>>().ConfigureAwait(false);
-
-            return tempList11;
+            return await response.Content.ReadAsAsync<IList<AlarmEvent>>().ConfigureAwait(false);
         }
 
         public async Task<IList<AlarmEvent>> GetAlarmEvents2(AlarmEventQuery2 args)
@@ -618,7 +611,7 @@ namespace ObbeNia
                     new GetAlarmV2Q2Args(args.Ids, args.BeginTime, args.EndTime, args.Limit), box.CurrentSessionId)
                 .ConfigureAwait(false);
 
-            if (response.StatusCode == System.Net.HttpStatusCode.BadRequest)
+            if (response.StatusCode == HttpStatusCode.BadRequest)
             {
                 var errorCode = HttpResponseMessageExtension.ResponseMessageErrorCode(response).ParseEnum<ErrorCode>();
                 throw new BoxException(args.BoxNo, errorCode.ToDescription());
@@ -626,9 +619,7 @@ namespace ObbeNia
 
             response.EnsureSuccessStatusCode();
 
-            var result = await response.Content.ReadAsAsync<IList<AlarmEvent>>().ConfigureAwait(false);
-
-            return result;
+            return await response.Content.ReadAsAsync<IList<AlarmEvent>>().ConfigureAwait(false);
         }
 
         public async Task<long> AddAlarmDefiniton(AddAlarmDefinitonArgs args)
@@ -651,26 +642,24 @@ namespace ObbeNia
             // This change is made on the caller's args object.
             args.BoxId = box.BoxUid;
 
-            var data = args;
-
-            var response = await accessor.CallServer(_boxProcessHelper.AddAlarmDef, data, box.CurrentSessionId).ConfigureAwait(false);
+            var response = await accessor.CallServer(_boxProcessHelper.AddAlarmDef, args, box.CurrentSessionId).ConfigureAwait(false);
 
             // The server reports non-standard status codes. 450 means the device was missing, 451
             // the register, 452 the alarm group, and 425 that the box is offline. Each is mapped
             // to a typed exception carrying the id the server rejected.
-            if (response.StatusCode == (System.Net.HttpStatusCode)450)
+            if (response.StatusCode == (HttpStatusCode)450)
             {
                 throw new DeviceException(args.BoxNo, args.DeviceId, "Device not found.");
             }
-            else if (response.StatusCode == (System.Net.HttpStatusCode)451)
+            else if (response.StatusCode == (HttpStatusCode)451)
             {
                 throw new RegisterException(args.BoxNo, args.RegId, "Register not found.");
             }
-            else if (response.StatusCode == (System.Net.HttpStatusCode)452)
+            else if (response.StatusCode == (HttpStatusCode)452)
             {
                 throw new AlarmGroupException(args.BoxNo, args.AlarmGroupUid, "Box alarm group is not found.");
             }
-            else if (response.StatusCode == (System.Net.HttpStatusCode)425)
+            else if (response.StatusCode == (HttpStatusCode)425)
             {
                 throw new BoxException(args.BoxNo, "Box is offine");
             }
@@ -678,9 +667,7 @@ namespace ObbeNia
             response.EnsureSuccessStatusCode();
 
             //返回JSON
-            var result = await response.Content.ReadAsAsync<long>().ConfigureAwait(false);
-
-            return result;
+            return await response.Content.ReadAsAsync<long>().ConfigureAwait(false);
         }
 
         public async Task UpdateAlarmDefinition(UpdateAlarmDefinitonArgs args)
@@ -702,29 +689,27 @@ namespace ObbeNia
             // The cached box uid replaces the caller's BoxId, as in AddAlarmDefiniton.
             args.BoxId = box.BoxUid;
 
-            var data = args;
-
-            var response = await accessor.CallServer(_boxProcessHelper.UpdateAlarmDef, data, box.CurrentSessionId).ConfigureAwait(false);
+            var response = await accessor.CallServer(_boxProcessHelper.UpdateAlarmDef, args, box.CurrentSessionId).ConfigureAwait(false);
 
             // Here 404 means the alarm definition itself was not found, not the endpoint. The
             // other custom codes have the same meaning as when adding.
-            if (response.StatusCode == System.Net.HttpStatusCode.NotFound)
+            if (response.StatusCode == HttpStatusCode.NotFound)
             {
                 throw new AlarmDefinitionException(args.BoxNo, args.AlarmDefUid, "Box alarm definition item not found.");
             }
-            else if (response.StatusCode == (System.Net.HttpStatusCode)452)
+            else if (response.StatusCode == (HttpStatusCode)452)
             {
                 throw new AlarmGroupException(args.BoxNo, args.AlarmGroupUid, "Box alarm group is not found.");
             }
-            else if (response.StatusCode == (System.Net.HttpStatusCode)450)
+            else if (response.StatusCode == (HttpStatusCode)450)
             {
                 throw new DeviceException(args.BoxNo, args.DeviceId, "Device not found.");
             }
-            else if (response.StatusCode == (System.Net.HttpStatusCode)451)
+            else if (response.StatusCode == (HttpStatusCode)451)
             {
                 throw new RegisterException(args.BoxNo, args.RegId, "Register not found.");
             }
-            else if (response.StatusCode == (System.Net.HttpStatusCode)425)
+            else if (response.StatusCode == (HttpStatusCode)425)
             {
                 throw new BoxException(args.BoxNo, "Box is offine");
             }
@@ -750,20 +735,18 @@ namespace ObbeNia
 
             // Unlike add and update, BoxId is not overwritten here, so the caller's args are sent
             // unchanged.
-            var data = args;
-
-            var response = await accessor.CallServer(_boxProcessHelper.RemoveAlarmDef, data, box.CurrentSessionId).ConfigureAwait(false);
+            var response = await accessor.CallServer(_boxProcessHelper.RemoveAlarmDef, args, box.CurrentSessionId).ConfigureAwait(false);
 
             // On removal, 404 means the definition is missing and 406 means the box is missing.
-            if (response.StatusCode == System.Net.HttpStatusCode.NotFound)
+            if (response.StatusCode == HttpStatusCode.NotFound)
             {
                 throw new AlarmDefinitionException(args.BoxNo, args.AlarmDefUid, "Box alarm definition item not found.");
             }
-            else if (response.StatusCode == System.Net.HttpStatusCode.NotAcceptable)
+            else if (response.StatusCode == HttpStatusCode.NotAcceptable)
             {
                 throw new BoxException(args.BoxNo, "Box not found.");
             }
-            else if (response.StatusCode == (System.Net.HttpStatusCode)425)
+            else if (response.StatusCode == (HttpStatusCode)425)
             {
                 throw new BoxException(args.BoxNo, "Box is offine");
             }

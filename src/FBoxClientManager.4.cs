@@ -200,8 +200,8 @@ namespace ObbeNia
                 // These calls have no single box number to report, so a 400 becomes a plain
                 // Exception with the error description. A 429 is not singled out and surfaces
                 // through EnsureSuccessStatusCode.
-                var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>().ToDescription();
-                throw new Exception(errorCode);
+                var errorDescription = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>().ToDescription();
+                throw new Exception(errorDescription);
             }
             response.EnsureSuccessStatusCode();
 
@@ -216,8 +216,8 @@ namespace ObbeNia
             var response = await accessor.CallServer1(_boxProcessHelper.GetBatchWriteValueLastRecord, request).ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
-                var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>().ToDescription();
-                throw new Exception(errorCode);
+                var errorDescription = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>().ToDescription();
+                throw new Exception(errorDescription);
             }
             response.EnsureSuccessStatusCode();
             return await response.Content.ReadAsAsync<IList<BatchWriteValueResult>>();
@@ -232,8 +232,8 @@ namespace ObbeNia
             var response = await accessor.CallServer1(_boxProcessHelper.BatchGroupWriteSingleValueAgain, request).ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
-                var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>().ToDescription();
-                throw new Exception(errorCode);
+                var errorDescription = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>().ToDescription();
+                throw new Exception(errorDescription);
             }
             response.EnsureSuccessStatusCode();
         }
@@ -249,8 +249,8 @@ namespace ObbeNia
             var response = await accessor.CallServer1(_boxProcessHelper.MultiWriteValue, requests).ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
-                var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>().ToDescription();
-                throw new Exception(errorCode);
+                var errorDescription = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>().ToDescription();
+                throw new Exception(errorDescription);
             }
             response.EnsureSuccessStatusCode();
             return await response.Content.ReadAsAsync<MultiBoxWriteValueResponse>();
@@ -265,8 +265,8 @@ namespace ObbeNia
             var response = await accessor.CallServer1(_boxProcessHelper.MultiWriteValueAgain, request).ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
-                var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>().ToDescription();
-                throw new Exception(errorCode);
+                var errorDescription = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>().ToDescription();
+                throw new Exception(errorDescription);
             }
             response.EnsureSuccessStatusCode();
             return await response.Content.ReadAsAsync<MultiBoxWriteValueResponse>();
@@ -283,8 +283,8 @@ namespace ObbeNia
             var response = await accessor.CallServer1(_boxProcessHelper.MultiWriteValueLog, requestId).ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
-                var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>().ToDescription();
-                throw new Exception(errorCode);
+                var errorDescription = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>().ToDescription();
+                throw new Exception(errorDescription);
             }
             response.EnsureSuccessStatusCode();
             return await response.Content.ReadAsAsync<IList<MultiBoxWriteValueLogResponse>>();
@@ -475,7 +475,7 @@ namespace ObbeNia
             try
             {
                 return await _mainBoxServerAccessor.CallServer<CellLocationResult>(
-                        h => h.GetAsync(
+                        client => client.GetAsync(
                             $"celllocation?mcc={mcc}&mnc={mnc}&lac={lac}&ci={ci}"));
             }
             catch (Exception e)

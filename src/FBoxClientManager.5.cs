@@ -63,8 +63,7 @@ namespace ObbeNia
             var response = await _mainBoxServerAccessor.CallServer1(_boxProcessHelper.GetBoxLocation, args.BoxNos).ConfigureAwait(false);
 
             response.EnsureSuccessStatusCode();
-            var result = await response.Content.ReadAsAsync<IList<BoxLocation>>();
-            return result;
+            return await response.Content.ReadAsAsync<IList<BoxLocation>>();
         }
 
         public async Task<bool> CheckBoxIsBelongs(BoxArgs args)
@@ -82,8 +81,7 @@ namespace ObbeNia
 
             response.EnsureSuccessStatusCode();
 
-            var result = await response.Content.ReadAsAsync<bool>();
-            return result;
+            return await response.Content.ReadAsAsync<bool>();
         }
 
         public async Task UpdateBoxAlias(UpdateBoxArgsV2 args)
@@ -136,8 +134,7 @@ namespace ObbeNia
             }
             response.EnsureSuccessStatusCode();
 
-            var result = await response.Content.ReadAsAsync<BoxTypes>();
-            return result;
+            return await response.Content.ReadAsAsync<BoxTypes>();
         }
 
         public async Task<long> AddBoxGroup(AddBoxGroupArgs args)
@@ -161,8 +158,7 @@ namespace ObbeNia
             response.EnsureSuccessStatusCode();
 
             // The response body is the new group's ID.
-            var result = await response.Content.ReadAsAsync<long>().ConfigureAwait(false);
-            return result;
+            return await response.Content.ReadAsAsync<long>().ConfigureAwait(false);
         }
 
         public async Task UpdateBoxGroup(UpdateBoxGroupArgs args)

@@ -58,11 +58,8 @@ namespace ObbeNia
 
                 // The enum casts take the raw numeric values from the reply; a number with no
                 // matching member is kept as is rather than rejected.
-                BoxConnectionState state = (BoxConnectionState)boxReg.box.connectionState;
-                BoxTypes           type  = (BoxTypes)boxReg.box.boxType;
-
-                box.ConnectionState = state;
-                box.BoxType         = type;
+                box.ConnectionState = (BoxConnectionState)boxReg.box.connectionState;
+                box.BoxType         = (BoxTypes)boxReg.box.boxType;
                 box.NetworkType     = (NetworkTypes)boxReg.box.net;
 
                 boxes.Add(box);

@@ -32,45 +32,45 @@ namespace ObbeNia
 
             // The body is read as dynamic because each entry nests the box fields under "box",
             // while the alias sits on the outer object.
-            var result = await response.Content.ReadAsAsync<dynamic>().ConfigureAwait(false);
-            if (result == null)
+            var boxRegs = await response.Content.ReadAsAsync<dynamic>().ConfigureAwait(false);
+            if (boxRegs == null)
                 return null;
 
-            IList<Box> r = new List<Box>();
+            IList<Box> boxes = new List<Box>();
 
-            foreach (var box in result)
+            foreach (var boxReg in boxRegs)
             {
-                Box i = new Box();
-                i.Alias = box.alias;
-                i.BoxNo = box.box.boxNo;
+                Box box = new Box();
+                box.Alias = boxReg.alias;
+                box.BoxNo = boxReg.box.boxNo;
                 // These casts take the numeric fields from the server as they are, so a value with
                 // no matching enum member still casts to an unnamed enum value rather than
                 // throwing.
-                i.ConnectionState = (BoxConnectionState)box.box.connectionState;
-                i.NetworkType = (NetworkTypes)box.box.net;
-                i.BoxType = (BoxTypes)box.box.boxType;
+                box.ConnectionState = (BoxConnectionState)boxReg.box.connectionState;
+                box.NetworkType = (NetworkTypes)boxReg.box.net;
+                box.BoxType = (BoxTypes)boxReg.box.boxType;
 
-                r.Add(i);
+                boxes.Add(box);
             }
 
-            return r;
+            return boxes;
         }
 
         /// <summary>
-        /// Alarm groups are fetched from the box's own API server (c.ApiUrl), not the main server,
+        /// Alarm groups are fetched from the box's own API server (boxEntity.ApiUrl), not the main server,
         /// and are keyed by the box's internal uid rather than its box number.
         /// </summary>
         public async Task<IList<BoxAlarmGroupDto>> GetBoxAlarmGroupsV2(BoxArgs args)
         {
             if (args == null) throw new ArgumentNullException(nameof(args));
             #region 原本對外接口的撰寫方式
-            var c = await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
-            var p = new IdArgs<long>(c.BoxUid);
+            var boxEntity = await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
+            var boxUidArgs = new IdArgs<long>(boxEntity.BoxUid);
 
-            var accessor = GetBoxServerAccessor(c.ApiUrl);
+            var accessor = GetBoxServerAccessor(boxEntity.ApiUrl);
             if (accessor == null) throw new ArgumentNullException(nameof(accessor));
 
-            var response = await accessor.CallServer(_boxProcessHelper.GetBoxAlarmGroups, p).ConfigureAwait(false);
+            var response = await accessor.CallServer(_boxProcessHelper.GetBoxAlarmGroups, boxUidArgs).ConfigureAwait(false);
 
             response.EnsureSuccessStatusCode();
             return await response.Content.ReadAsAsync<IList<BoxAlarmGroupDto>>();
@@ -81,13 +81,13 @@ namespace ObbeNia
         {
             if (args == null) throw new ArgumentNullException(nameof(args));
             #region 原本對外接口的撰寫方式
-            var c = await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
+            var boxEntity = await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
 
-            var accessor = GetBoxServerAccessor(c.ApiUrl);
+            var accessor = GetBoxServerAccessor(boxEntity.ApiUrl);
             if (accessor == null) throw new ArgumentNullException(nameof(accessor));
             // The caller supplies only BoxNo; BoxId is overwritten here with the resolved uid, so
             // any value the caller set is replaced.
-            args.BoxId = c.BoxUid;
+            args.BoxId = boxEntity.BoxUid;
 
             var response = await accessor.CallServer1(_boxProcessHelper.AddBoxAlarmGroups, args).ConfigureAwait(false);
 
@@ -96,8 +96,8 @@ namespace ObbeNia
             // generic HttpRequestException without that code.
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
-                var result = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
-                throw new BoxException(args.BoxNo, result.ToDescription());
+                var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
+                throw new BoxException(args.BoxNo, errorCode.ToDescription());
             }
 
             response.EnsureSuccessStatusCode();
@@ -108,20 +108,20 @@ namespace ObbeNia
         {
             if (args == null) throw new ArgumentNullException(nameof(args));
             #region 原本對外接口的撰寫方式
-            var c = await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
+            var boxEntity = await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
 
-            var accessor = GetBoxServerAccessor(c.ApiUrl);
+            var accessor = GetBoxServerAccessor(boxEntity.ApiUrl);
             if (accessor == null) throw new ArgumentNullException(nameof(accessor));
             // Same rule as in AddBoxAlarmGroupV2: BoxId always comes from the resolved box, never
             // from the caller.
-            args.BoxId = c.BoxUid;
+            args.BoxId = boxEntity.BoxUid;
 
             var response = await accessor.CallServer1(_boxProcessHelper.UpdateBoxAlarmGroups, args).ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
-                var result = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
-                throw new BoxException(args.BoxNo, result.ToDescription());
+                var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
+                throw new BoxException(args.BoxNo, errorCode.ToDescription());
             }
 
             response.EnsureSuccessStatusCode();
@@ -132,20 +132,20 @@ namespace ObbeNia
         {
             if (args == null) throw new ArgumentNullException(nameof(args));
             #region 原本對外接口的撰寫方式
-            var c = await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
+            var boxEntity = await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
 
-            var accessor = GetBoxServerAccessor(c.ApiUrl);
+            var accessor = GetBoxServerAccessor(boxEntity.ApiUrl);
             if (accessor == null) throw new ArgumentNullException(nameof(accessor));
             // Same rule as in AddBoxAlarmGroupV2: BoxId always comes from the resolved box, never
             // from the caller.
-            args.BoxId = c.BoxUid;
+            args.BoxId = boxEntity.BoxUid;
 
             var response = await accessor.CallServer1(_boxProcessHelper.RemoveBoxAlarmGroups, args).ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
-                var result = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
-                throw new BoxException(args.BoxNo, result.ToDescription());
+                var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
+                throw new BoxException(args.BoxNo, errorCode.ToDescription());
             }
 
             response.EnsureSuccessStatusCode();
@@ -159,17 +159,17 @@ namespace ObbeNia
         public async Task<IList<AlarmContactDto>> GetAlarmContactsV2()
         {
             #region
-            var processUrl = await GetCommServerUrl();
+            var commServerUrl = await GetCommServerUrl();
 
-            if (!new Dictionary<string, BoxServerAccessor>().TryGetValue(processUrl, out BoxServerAccessor accessor))
+            if (!new Dictionary<string, BoxServerAccessor>().TryGetValue(commServerUrl, out BoxServerAccessor commServerAccessor))
             {
                 // Prepares an accessor for the comm server URL before it is looked up below.
-                ProcessBoxServiceAccess(processUrl);
+                ProcessBoxServiceAccess(commServerUrl);
             }
-            var accessor1 = GetBoxServerAccessor(processUrl);
-            if (accessor1 == null) throw new ArgumentNullException(nameof(accessor));
+            var accessor = GetBoxServerAccessor(commServerUrl);
+            if (accessor == null) throw new ArgumentNullException(nameof(accessor));
 
-            var response = await accessor1.CallServer(_boxProcessHelper.GetContacts, null).ConfigureAwait(false);
+            var response = await accessor.CallServer(_boxProcessHelper.GetContacts, null).ConfigureAwait(false);
 
             response.EnsureSuccessStatusCode();
             return await response.Content.ReadAsAsync<IList<AlarmContactDto>>();
@@ -179,22 +179,22 @@ namespace ObbeNia
         public async Task AddAlarmContactV2(AddAlarmContactArgs args)
         {
             #region
-            var processUrl = await GetCommServerUrl();
-            if (!new Dictionary<string, BoxServerAccessor>().TryGetValue(processUrl, out BoxServerAccessor accessor))
+            var commServerUrl = await GetCommServerUrl();
+            if (!new Dictionary<string, BoxServerAccessor>().TryGetValue(commServerUrl, out BoxServerAccessor commServerAccessor))
             {
-                ProcessBoxServiceAccess(processUrl);
+                ProcessBoxServiceAccess(commServerUrl);
             }
-            var accessor1 = GetBoxServerAccessor(processUrl);
-            if (accessor1 == null) throw new ArgumentNullException(nameof(accessor));
+            var accessor = GetBoxServerAccessor(commServerUrl);
+            if (accessor == null) throw new ArgumentNullException(nameof(accessor));
 
-            var response = await accessor1.CallServer1(_boxProcessHelper.AddContacts, args).ConfigureAwait(false);
+            var response = await accessor.CallServer1(_boxProcessHelper.AddContacts, args).ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
-                var result = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
+                var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
                 // Contact errors have no box number to attach, so a plain Exception carries the
                 // error description.
-                throw new Exception(result.ToDescription());
+                throw new Exception(errorCode.ToDescription());
             }
 
             response.EnsureSuccessStatusCode();
@@ -204,20 +204,20 @@ namespace ObbeNia
         public async Task UpdateAlarmContactV2(UpdateAlarmContactArgs args)
         {
             #region
-            var processUrl = await GetCommServerUrl();
-            if (!new Dictionary<string, BoxServerAccessor>().TryGetValue(processUrl, out BoxServerAccessor accessor))
+            var commServerUrl = await GetCommServerUrl();
+            if (!new Dictionary<string, BoxServerAccessor>().TryGetValue(commServerUrl, out BoxServerAccessor commServerAccessor))
             {
-                ProcessBoxServiceAccess(processUrl);
+                ProcessBoxServiceAccess(commServerUrl);
             }
-            var accessor1 = GetBoxServerAccessor(processUrl);
-            if (accessor1 == null) throw new ArgumentNullException(nameof(accessor));
+            var accessor = GetBoxServerAccessor(commServerUrl);
+            if (accessor == null) throw new ArgumentNullException(nameof(accessor));
 
-            var response = await accessor1.CallServer1(_boxProcessHelper.UpdateContacts, args).ConfigureAwait(false);
+            var response = await accessor.CallServer1(_boxProcessHelper.UpdateContacts, args).ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
-                var result = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
-                throw new Exception(result.ToDescription());
+                var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
+                throw new Exception(errorCode.ToDescription());
             }
 
             response.EnsureSuccessStatusCode();
@@ -227,20 +227,20 @@ namespace ObbeNia
         public async Task RemoveAlarmContactV2(RemoveAlarmContactArgs args)
         {
             #region
-            var processUrl = await GetCommServerUrl();
-            if (!new Dictionary<string, BoxServerAccessor>().TryGetValue(processUrl, out BoxServerAccessor accessor))
+            var commServerUrl = await GetCommServerUrl();
+            if (!new Dictionary<string, BoxServerAccessor>().TryGetValue(commServerUrl, out BoxServerAccessor commServerAccessor))
             {
-                ProcessBoxServiceAccess(processUrl);
+                ProcessBoxServiceAccess(commServerUrl);
             }
-            var accessor1 = GetBoxServerAccessor(processUrl);
-            if (accessor1 == null) throw new ArgumentNullException(nameof(accessor));
+            var accessor = GetBoxServerAccessor(commServerUrl);
+            if (accessor == null) throw new ArgumentNullException(nameof(accessor));
 
-            var response = await accessor1.CallServer1(_boxProcessHelper.DeleteContact, args).ConfigureAwait(false);
+            var response = await accessor.CallServer1(_boxProcessHelper.DeleteContact, args).ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
-                var result = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
-                throw new Exception(result.ToDescription());
+                var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
+                throw new Exception(errorCode.ToDescription());
             }
 
             response.EnsureSuccessStatusCode();
@@ -253,10 +253,10 @@ namespace ObbeNia
         /// </summary>
         private async Task<string> GetCommServerUrl()
         {
-            var r = await _mainBoxServerAccessor.CallServer(_boxProcessHelper.GetCommserverUrl, null);
+            var response = await _mainBoxServerAccessor.CallServer(_boxProcessHelper.GetCommserverUrl, null);
 
-            r.EnsureSuccessStatusCode();
-            return await r.Content.ReadAsStringAsync();
+            response.EnsureSuccessStatusCode();
+            return await response.Content.ReadAsStringAsync();
         }
 
         /// <summary>
@@ -267,19 +267,19 @@ namespace ObbeNia
         {
             if (args == null) throw new ArgumentNullException(nameof(args));
             #region 原本對外接口的撰寫方式
-            var c = await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
+            var boxEntity = await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
 
-            var accessor = GetBoxServerAccessor(c.ApiUrl);
+            var accessor = GetBoxServerAccessor(boxEntity.ApiUrl);
             if (accessor == null) throw new ArgumentNullException(nameof(accessor));
 
             // Unlike the alarm group calls, the original args are passed through unchanged, so the
             // server receives the box number rather than the uid.
-            var response = await accessor.CallServer1(_boxProcessHelper.GetDeviceTagResultsByBox, args, c.CurrentSessionId).ConfigureAwait(false);
+            var response = await accessor.CallServer1(_boxProcessHelper.GetDeviceTagResultsByBox, args, boxEntity.CurrentSessionId).ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
-                var result = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
-                throw new BoxException(args.BoxNo, result.ToDescription());
+                var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
+                throw new BoxException(args.BoxNo, errorCode.ToDescription());
             }
 
             // HTTP 429 (Too Many Requests) has no named member on HttpStatusCode in .NET Standard
@@ -291,9 +291,7 @@ namespace ObbeNia
 
             response.EnsureSuccessStatusCode();
 
-            var result1 = await response.Content.ReadAsAsync<IList<DeviceTagResult>>();
-
-            return result1;
+            return await response.Content.ReadAsAsync<IList<DeviceTagResult>>();
             #endregion
         }
 

@@ -70,8 +70,7 @@ namespace ObbeNia
             response.EnsureSuccessStatusCode();
             // The server answers an add with the ids it assigned to the new tags. The caller gets
             // them in the order the server returns them.
-            var deviceTagList = await response.Content.ReadAsAsync<IList<long>>();
-            return deviceTagList;
+            return await response.Content.ReadAsAsync<IList<long>>();
         }
 
         /// <summary>

@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using ObbeNia.Contract;
+using ObbeNia.Contract.Entity;
 using ObbeNia.NetHttp;
 
 namespace ObbeNia
@@ -174,19 +175,19 @@ namespace ObbeNia
             {
                 return null;
             }
-            IList<HistoryData> value = new List<HistoryData>();
+            IList<HistoryData> historyData = new List<HistoryData>();
             // Each element is expected to carry "t" as a JavaScript epoch time and "v" as the
             // value, for example {"t":1500000000000,"v":3.5} becomes TimeJsEpoch 1500000000000 and
             // Value 3.5.
-            foreach (dynamic dynamic in history)
+            foreach (dynamic sample in history)
             {
-                value.Add(new HistoryData()
+                historyData.Add(new HistoryData()
                 {
-                    TimeJsEpoch = dynamic.t,
-                    Value = dynamic.v
+                    TimeJsEpoch = sample.t,
+                    Value = sample.v
                 });
             }
-            return value;
+            return historyData;
         }
 
         #endregion
@@ -366,7 +367,7 @@ namespace ObbeNia
         {
             // This reads only the local cache, so it makes no network call and lists only boxes
             // the cache currently holds, each with its cached state.
-            return _fBoxCacheManager.GetFBoxEntityList().Select(cach => new BoxStateEntity() { BoxNo = cach.BoxNo, State = cach.State }).ToList();
+            return _fBoxCacheManager.GetFBoxEntityList().Select(entity => new BoxStateEntity() { BoxNo = entity.BoxNo, State = entity.State }).ToList();
         }
 
         /// <summary>获取历史数据
@@ -443,7 +444,7 @@ namespace ObbeNia
 
         #region HD3
 
-        public async Task<IList<Contract.Entity.HdataItem>> GetHdataItems(BoxArgs args)
+        public async Task<IList<HdataItem>> GetHdataItems(BoxArgs args)
         {
             if (args == null)
             {
@@ -466,12 +467,12 @@ namespace ObbeNia
                 throw new Exception(ErrorCode.AccessFrequencyFast.ToDescription());
             }
             message.EnsureSuccessStatusCode();
-            var value = await message.Content.ReadAsAsync<IList<Contract.Entity.HdataItem>>().ConfigureAwait(false);
+            var hdataItems = await message.Content.ReadAsAsync<IList<HdataItem>>().ConfigureAwait(false);
             // The item list is walked after reading so that every mapped device tag carries the
             // channel's tag name; channels without a mapper are left as they are.
-            foreach (var hdataItem in value)
+            foreach (var hdataItem in hdataItems)
             {
-                foreach (Contract.Entity.HdataChannel channel in hdataItem.Channels)
+                foreach (HdataChannel channel in hdataItem.Channels)
                 {
                     if (channel.DeviceTagMapper != null)
                     {
@@ -481,7 +482,7 @@ namespace ObbeNia
                     }
                 }
             }
-            return value;
+            return hdataItems;
         }
 
         public async Task<IList<long>> AddHdataItems(AddHdataItemArgs args)

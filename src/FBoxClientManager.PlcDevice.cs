@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
+using System.Text;
 using System.Threading.Tasks;
 using ObbeNia.Contract;
 using ObbeNia.CustomeException;
 using ObbeNia.NetHttp;
+using Newtonsoft.Json;
 
 namespace ObbeNia
 {
@@ -52,8 +54,7 @@ namespace ObbeNia
             if (args == null) throw new ArgumentNullException(nameof(args.BoxNo));
             // The cached entity is tried first, and GetBoxEntity only runs on a cache miss. If
             // both give null, the box is reported as not found.
-            var entityCache = _fBoxCacheManager.GetFBoxEntity(args.BoxNo) ?? await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
-            var cache = entityCache;
+            var cache = _fBoxCacheManager.GetFBoxEntity(args.BoxNo) ?? await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
             if (cache == null)
             {
                 throw new BoxException(args.BoxNo, "Box not found.");
@@ -79,8 +80,7 @@ namespace ObbeNia
         public async Task<IList<VNCDeviceDto>> GetVNCDevice(BoxArgs args)
         {
             if (args == null) throw new ArgumentNullException(nameof(args.BoxNo));
-            var entityCache = _fBoxCacheManager.GetFBoxEntity(args.BoxNo) ?? await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
-            var cache = entityCache;
+            var cache = _fBoxCacheManager.GetFBoxEntity(args.BoxNo) ?? await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
             if (cache == null)
             {
                 throw new BoxException(args.BoxNo, "Box not found.");
@@ -110,8 +110,7 @@ namespace ObbeNia
         {
             if (args == null) throw new ArgumentNullException(nameof(args.BoxNo));
 
-            var entityCache = _fBoxCacheManager.GetFBoxEntity(args.BoxNo) ?? await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
-            var boxEntity = entityCache;
+            var boxEntity = _fBoxCacheManager.GetFBoxEntity(args.BoxNo) ?? await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
             if (boxEntity == null)
             {
                 throw new BoxException(args.BoxNo, "Box not found.");
@@ -170,7 +169,7 @@ namespace ObbeNia
             // carries the device password, so the browser URL built from it contains that
             // password.
             var vncTokenInfo = new { name = args.BoxNo + "-" + (vnc.Alias ?? vnc.PlcName ?? vnc.PlcId.ToString()), token = token.Token, auto_connect = true, password = vnc.Password };
-            var vncTokenStr = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(vncTokenInfo)));
+            var vncTokenStr = Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(vncTokenInfo)));
             var vncUrl = $"{hostUrl.Scheme}://{hostUrl.Host}/vnc/vnc.html?p={vncTokenStr}";
             // The websocket addresses keep only the host from the main URL, so any port or path in
             // that URL is dropped. The ws and wss forms differ only in scheme.
@@ -235,7 +234,7 @@ namespace ObbeNia
                     // Ethernet PLCs take port numbers from 4096 upward by list position, so the
                     // first entry gets 4096 and the third gets 4098; reordering EthernetPlcs
                     // changes which port a config lands on.
-                    int id = 4096 + i;
+                    int netPortNo = 4096 + i;
                     // Splits the TCP port into low byte first, then high byte. For port 502 that
                     // gives 0xF6 then 0x01.
                     var portBytes = new byte[] { (byte)(netPlc.Port & 0xFF), (byte)((netPlc.Port >> 8) & 0xFF) };
@@ -248,7 +247,7 @@ namespace ObbeNia
 
                     var content = new
                     {
-                        config = Convert.ToBase64String(PlcDownLoadHelper.BuildDownLoad(netPlc.RetryType, netPlc.IsBroadStationNo, 0, id, 0x55,  Convert.ToInt32(int16Order, 16),
+                        config = Convert.ToBase64String(PlcDownLoadHelper.BuildDownLoad(netPlc.RetryType, netPlc.IsBroadStationNo, 0, netPortNo, 0x55,  Convert.ToInt32(int16Order, 16),
                         Convert.ToInt32(floatOrder, 16),
                         portBytes[0], portBytes[1], ipInt, 0, netPlc.PlcType == PlcType.无PLC ? 0 : 1, netPlc.Id, netPlc.PlcResponseTimeout,
                         netPlc.ProtocolTimeout1, netPlc.ProtocolTimeout2, netPlc.DefaultStationNo,
@@ -256,7 +255,7 @@ namespace ObbeNia
                         netPlc.AssembleIntervalWordReg, netPlc.AssembleIntervalBitReg,
                         netPlc.ProtocolInterval, netPlc.AlarmInfDispTms,
                         netPlc.RetryCount, netPlc.BroadcastNo, 2)),
-                        portNo = id,
+                        portNo = netPortNo,
                         plcId = netPlc.Id
                     };
 
@@ -264,8 +263,7 @@ namespace ObbeNia
                 }
             }
 
-            var entityCache = _fBoxCacheManager.GetFBoxEntity(args.BoxNo) ?? await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
-            var cache = entityCache;
+            var cache = _fBoxCacheManager.GetFBoxEntity(args.BoxNo) ?? await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
             if (cache == null)
             {
                 throw new BoxException(args.BoxNo, "Box not found.");
@@ -297,14 +295,13 @@ namespace ObbeNia
             if (args == null) throw new ArgumentNullException(nameof(args));
             // There is no null check on the entity here, so a box that cannot be found fails with
             // NullReferenceException when ApiUrl is read.
-            var entityCache = _fBoxCacheManager.GetFBoxEntity(args.BoxNo) ?? await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
-            var cache = entityCache;
+            var cache = _fBoxCacheManager.GetFBoxEntity(args.BoxNo) ?? await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
             BoxServerAccessor accessor = GetBoxServerAccessor(cache.ApiUrl);
             if (accessor == null) throw new ArgumentNullException(nameof(accessor));
-            var version = new { uid = cache.BoxUid };
+            var payload = new { uid = cache.BoxUid };
             // Sends only the box UID to the UpdateBoxVersion call, which makes the box reload the
             // PLC settings sent by DownLoadPlcs.
-            var response = await accessor.CallServer(_boxProcessHelper.UpdateBoxVersion, version, cache.CurrentSessionId).ConfigureAwait(false);
+            var response = await accessor.CallServer(_boxProcessHelper.UpdateBoxVersion, payload, cache.CurrentSessionId).ConfigureAwait(false);
             if (response.StatusCode == (HttpStatusCode)424)
             {
                 throw new BoxException("盒子连接不存在");

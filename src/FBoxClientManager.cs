@@ -3,7 +3,9 @@ using ObbeNia;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Net;
 using System.Reactive.Linq;
+using System.Security.Claims;
 using System.Threading.Tasks;
 using ObbeNia.Contract;
 using ObbeNia.NetHttp;
@@ -33,8 +35,8 @@ namespace ObbeNia
         private readonly string _mainSignalRUrl;
         private readonly TokenManager _tokenManager;
         private readonly bool _signalrNeedReconnect = true;
-        private readonly object _obj = new object();
-        private Dictionary<string, BoxServerAccessor> _subBoxServiceAccessList = new Dictionary<string, BoxServerAccessor>();
+        private readonly object _boxServerAccessorsLock = new object();
+        private Dictionary<string, BoxServerAccessor> _boxServerAccessors = new Dictionary<string, BoxServerAccessor>();
         private readonly HistoryServiceAccessor _historyServiceAccessor;
         private readonly MainBoxServerAccessor _mainBoxServerAccessor;
         private MainServiceSignalrClient _mainServiceSignalrClient;
@@ -145,7 +147,7 @@ namespace ObbeNia
             // 410 Gone means the box does not support this command. It is checked before
             // EnsureSuccessStatusCode so the caller gets a BoxException instead of an
             // HttpRequestException.
-            if (result.StatusCode ==System.Net.HttpStatusCode.Gone)
+            if (result.StatusCode ==HttpStatusCode.Gone)
             {
                 throw new BoxException(args.BoxNo,"Box version not support this command.");
             }
@@ -226,14 +228,14 @@ namespace ObbeNia
             }
 
             var result = await accessor.CallServer(_boxProcessHelper.GetCellInfo, boxEntity.BoxUid, boxEntity.CurrentSessionId).ConfigureAwait(false);
-            if (result.StatusCode == System.Net.HttpStatusCode.Gone)
+            if (result.StatusCode == HttpStatusCode.Gone)
             {
                 throw new BoxException(args.BoxNo,"Box version not support this command.");
             }
             
             // 411 LengthRequired is the server's signal that the box's network type is not 4G or
             // 2G, so no cell info is available.
-            if (result.StatusCode == System.Net.HttpStatusCode.LengthRequired)
+            if (result.StatusCode == HttpStatusCode.LengthRequired)
             {
                 throw new BoxException(args.BoxNo,"Net work type is not 4G or 2G");
             }
@@ -243,11 +245,11 @@ namespace ObbeNia
             // The body is read as a dynamic object, so the member names must match the JSON
             // exactly. A missing field gives null, and a type mismatch only shows up at runtime
             // when it is assigned.
-            dynamic obj = await result.Content.ReadAsAsync<object>().ConfigureAwait(false);
-            cell.CellId = obj.cellId;
-            cell.Mcc = obj.mcc;
-            cell.Mnc = obj.mnc;
-            cell.Lac = obj.lac;
+            dynamic cellInfo = await result.Content.ReadAsAsync<object>().ConfigureAwait(false);
+            cell.CellId = cellInfo.cellId;
+            cell.Mcc = cellInfo.mcc;
+            cell.Mnc = cellInfo.mnc;
+            cell.Lac = cellInfo.lac;
 
             return cell;
         }
@@ -257,7 +259,7 @@ namespace ObbeNia
             var result = await _mainBoxServerAccessor.CallServer(_boxProcessHelper.GetFeatures).ConfigureAwait(false);
             // 404 from the main server means the server has no feature list. It is turned into a
             // FeatureException carrying that status code.
-            if (result.StatusCode == System.Net.HttpStatusCode.NotFound)
+            if (result.StatusCode == HttpStatusCode.NotFound)
             {
                 throw new FeatureException((int)result.StatusCode, ExceptionConstants.FeatureNotSupported);
             }
@@ -318,7 +320,7 @@ namespace ObbeNia
             // Each subscription attaches its own handler to BoxConnectStateChanged, and disposing
             // the subscription detaches it. Nothing is attached until Subscribe is called, so
             // state changes raised before that are never seen by this observable.
-            return Observable.Create<IList<BoxStateChangedEvent>>(providerArgs =>
+            return Observable.Create<IList<BoxStateChangedEvent>>(observer =>
             {
                 EventHandler<IList<BoxConnectionStateItem>> handler = (sender, args) =>
                 {
@@ -348,7 +350,7 @@ namespace ObbeNia
                     // list.
                     if (changedItems.Count > 0)
                     {
-                        providerArgs.OnNext(changedItems);
+                        observer.OnNext(changedItems);
                     }
                 };
 
@@ -371,7 +373,7 @@ namespace ObbeNia
 
             // Trigger and recover events go into one stream, told apart by ActiveState. Each batch
             // holds only one kind, because each handler emits its own list.
-            return Observable.Create<IList<BoxAlarmEvent>>(providerArgs =>
+            return Observable.Create<IList<BoxAlarmEvent>>(observer =>
             {
                 EventHandler<IList<AlarmTriggerDefinitionArgs>> triggerHandler = (sender, args) =>
                 {
@@ -403,7 +405,7 @@ namespace ObbeNia
 
                     if (triggeredAlarms.Count > 0)
                     {
-                        providerArgs.OnNext(triggeredAlarms);
+                        observer.OnNext(triggeredAlarms);
                     }
                 };
 
@@ -435,7 +437,7 @@ namespace ObbeNia
 
                     if (clearedAlarms.Count > 0)
                     {
-                        providerArgs.OnNext(clearedAlarms);
+                        observer.OnNext(clearedAlarms);
                     }
                 };
 
@@ -474,7 +476,7 @@ namespace ObbeNia
             }
 
             var result = await accessor.CallServer1<MqttSettingArgs>(_boxProcessHelper.MqttSettings, args, boxEntity.CurrentSessionId).ConfigureAwait(false);
-            if (result.StatusCode == System.Net.HttpStatusCode.BadRequest)
+            if (result.StatusCode == HttpStatusCode.BadRequest)
             {
                 //bad requset means got some error code from server when using method of "GetErrorCode" to check what was the error
                 var errorCode = result.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
@@ -482,7 +484,7 @@ namespace ObbeNia
             }
             // 429 is cast from int because HttpStatusCode has no named member for it in .NET
             // Standard 2.0. It throws a plain Exception, not a BoxException.
-            if (result.StatusCode == (System.Net.HttpStatusCode)429)//429 too many connections from same client
+            if (result.StatusCode == (HttpStatusCode)429)//429 too many connections from same client
             {
                 throw new Exception(ErrorCode.AccessFrequencyFast.ToDescription());
             }
@@ -506,13 +508,13 @@ namespace ObbeNia
             }
 
             var result = await accessor.CallServer1<BoxArgs>(_boxProcessHelper.GetMqttSetting, args, boxEntity.CurrentSessionId).ConfigureAwait(false);
-            if (result.StatusCode == System.Net.HttpStatusCode.BadRequest)
+            if (result.StatusCode == HttpStatusCode.BadRequest)
             {
                 //bad requset means got some error code from server when using method of "GetErrorCode" to check what was the error
                 var errorCode = result.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
                 throw new BoxException(args.BoxNo, errorCode.ToDescription());
             }
-            if (result.StatusCode == (System.Net.HttpStatusCode)429)//429 too many connections from same client
+            if (result.StatusCode == (HttpStatusCode)429)//429 too many connections from same client
             {
                 throw new Exception(ErrorCode.AccessFrequencyFast.ToDescription());
             }
@@ -538,13 +540,13 @@ namespace ObbeNia
             }
 
             var result = await accessor.CallServer1<BoxArgs>(_boxProcessHelper.SyncDmonItemToMqtt, args, boxEntity.CurrentSessionId).ConfigureAwait(false);
-            if (result.StatusCode == System.Net.HttpStatusCode.BadRequest)
+            if (result.StatusCode == HttpStatusCode.BadRequest)
             {
                 //bad requset means got some error code from server when using method of "GetErrorCode" to check what was the error
                 var errorCode = result.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
                 throw new BoxException(args.BoxNo, errorCode.ToDescription());
             }
-            if (result.StatusCode == (System.Net.HttpStatusCode)429)//429 too many connections from same client
+            if (result.StatusCode == (HttpStatusCode)429)//429 too many connections from same client
             {
                 throw new Exception(ErrorCode.AccessFrequencyFast.ToDescription());
             }
@@ -568,13 +570,13 @@ namespace ObbeNia
             }
 
             var result = await accessor.CallServer1<BoxArgs>(_boxProcessHelper.SyncAlarmItemToMqtt, args, boxEntity.CurrentSessionId).ConfigureAwait(false);
-            if (result.StatusCode == System.Net.HttpStatusCode.BadRequest)
+            if (result.StatusCode == HttpStatusCode.BadRequest)
             {
                 //bad requset means got some error code from server when using method of "GetErrorCode" to check what was the error
                 var errorCode = result.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
                 throw new BoxException(args.BoxNo, errorCode.ToDescription());
             }
-            if (result.StatusCode == (System.Net.HttpStatusCode)429)//429 too many connections from same client
+            if (result.StatusCode == (HttpStatusCode)429)//429 too many connections from same client
             {
                 throw new Exception(ErrorCode.AccessFrequencyFast.ToDescription());
             }
@@ -582,7 +584,7 @@ namespace ObbeNia
         }
         #endregion
 
-        public Task<IList<System.Security.Claims.Claim>> GetUserInfo()
+        public Task<IList<Claim>> GetUserInfo()
         {
             return _tokenManager.GetUserInfo();
         }

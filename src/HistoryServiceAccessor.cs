@@ -49,9 +49,9 @@ namespace ObbeNia
             {
                 try
                 {
-                    var req = fun(_fakeHttpClient, d);
+                    var fakeRequest = fun(_fakeHttpClient, d);
 
-                    var request = new HttpRequestMessage(req.Method, req.Url);
+                    var request = new HttpRequestMessage(fakeRequest.Method, fakeRequest.Url);
                     if (sessionId.HasValue)
                     {
                         request.Headers.Add("X-BrivaFen-Session", sessionId.ToString());
@@ -61,25 +61,25 @@ namespace ObbeNia
                     // token until a 401 forces a refresh.
                     request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", _accessToken ?? (_accessToken = await _tokenManager.GetToken(_accessToken)));
 
-                    if (req.Args != null)
+                    if (fakeRequest.Args != null)
                     {
-                        if (req.ArgsType == null)
+                        if (fakeRequest.ArgsType == null)
                         {
                             // Arguments without a declared type cannot be serialized, so the
                             // request is rejected before it is sent.
                             throw new NotSupportedException();
                         }
 
-                        request.Content = new ObjectContent(req.ArgsType, req.Args, new JsonMediaTypeFormatter());
+                        request.Content = new ObjectContent(fakeRequest.ArgsType, fakeRequest.Args, new JsonMediaTypeFormatter());
                     }
                     else
                     {
                         request.Content = null;
                     }
 
-                    var r = await _httpClient.SendAsync(request);
+                    var response = await _httpClient.SendAsync(request);
 
-                    if (r.StatusCode == HttpStatusCode.Unauthorized)
+                    if (response.StatusCode == HttpStatusCode.Unauthorized)
                     {
                         // Waits two seconds before refreshing so a persistent 401 does not turn
                         // into a tight loop.
@@ -88,7 +88,7 @@ namespace ObbeNia
                         continue;
                     }
 
-                    return r;
+                    return response;
                 }
                 catch (LoginFailedException)
                 {

@@ -13,9 +13,9 @@ namespace ObbeNia
         public static string ResponseMessageErrorCode(this  HttpResponseMessage response)
         {
             if (response.StatusCode == HttpStatusCode.BadRequest
-                && response.Headers.TryGetValues("X-FBox-Code", out var list))
+                && response.Headers.TryGetValues("X-FBox-Code", out var codeValues))
             {
-                return list.FirstOrDefault();
+                return codeValues.FirstOrDefault();
             }
             return "";
         }

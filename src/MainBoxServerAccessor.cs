@@ -43,12 +43,12 @@ namespace ObbeNia
         /// </summary>
         public async Task<HttpResponseMessage> CallServer1<T>(Func<FakeHttpClient, T, FakeHttpResponseMessage> fun, T d, int? sessionId = null)
         {
-            return await CallServer((h, o) => fun(h, (T)o), d, sessionId);
+            return await CallServer((client, arg) => fun(client, (T)arg), d, sessionId);
         }
 
         public async Task<HttpResponseMessage> CallServer(Func<FakeHttpClient, FakeHttpResponseMessage> fun, int? sessionId = null)
         {
-            return await CallServer((h, o) => fun(h), null, sessionId);
+            return await CallServer((client, arg) => fun(client), null, sessionId);
         }
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace ObbeNia
         /// </summary>
         public async Task<TResult> CallServer<TResult>(Func<FakeHttpClient, FakeHttpResponseMessage> fun, int? sessionId = null)
         {
-            return JsonConvert.DeserializeObject<TResult>(await (await CallServer((h, o) => fun(h), null, sessionId)).Content.ReadAsStringAsync());
+            return JsonConvert.DeserializeObject<TResult>(await (await CallServer((client, arg) => fun(client), null, sessionId)).Content.ReadAsStringAsync());
         }
         /// <summary>
         /// Loops until a response other than 401 arrives. Other statuses are returned unchanged and
@@ -69,9 +69,9 @@ namespace ObbeNia
             {
                 try
                 {
-                    var req = fun(_fakeHttpClient, d);
+                    var fakeRequest = fun(_fakeHttpClient, d);
 
-                    var request = new HttpRequestMessage(req.Method, req.Url);
+                    var request = new HttpRequestMessage(fakeRequest.Method, fakeRequest.Url);
                     if (sessionId.HasValue)
                     {
                         request.Headers.Add("X-BrivaFen-Session", sessionId.ToString());
@@ -80,29 +80,29 @@ namespace ObbeNia
 
                     // Prebuilt content takes priority over Args. When both are set, Args is
                     // ignored.
-                    if (req.HttpContent != null)
+                    if (fakeRequest.HttpContent != null)
                     {
-                        request.Content = req.HttpContent;
+                        request.Content = fakeRequest.HttpContent;
                     }
-                    else if (req.Args != null)
+                    else if (fakeRequest.Args != null)
                     {
-                        if (req.ArgsType == null)
+                        if (fakeRequest.ArgsType == null)
                         {
                             throw new NotSupportedException();
                         }
 
-                        request.Content = new ObjectContent(req.ArgsType, req.Args, new JsonMediaTypeFormatter());
+                        request.Content = new ObjectContent(fakeRequest.ArgsType, fakeRequest.Args, new JsonMediaTypeFormatter());
                     }
                     else
                     {
                         request.Content = null;
                     }
 
-                    var r = await _httpClient.SendAsync(request, ct);
+                    var response = await _httpClient.SendAsync(request, ct);
 
-                    if (r.StatusCode == HttpStatusCode.Unauthorized)
+                    if (response.StatusCode == HttpStatusCode.Unauthorized)
                     {
-                        r.Dispose();
+                        response.Dispose();
                         request.Dispose();
                         // A two-second pause before each token refresh limits how fast repeated
                         // 401s can loop.
@@ -111,7 +111,7 @@ namespace ObbeNia
                         continue;
                     }
 
-                    return r;
+                    return response;
                 }
                 catch (LoginFailedException)
                 {

@@ -31,20 +31,20 @@ namespace ObbeNia
             var hubProxy = conn.CreateHubProxy("clientHub");
             _hubProxy = hubProxy;
             // Handler names must match the server's method names exactly.
-            hubProxy.On("hbr", OnHeartbeartResponse);
+            hubProxy.On("hbr", OnHeartbeatResponse);
             hubProxy.On<long, long>("boxregistered",BoxRegisterMethod);
             hubProxy.On<long, long>("boxUnregistered",BoxUnRegisterMethod);
             hubProxy.On<long>("boxGroupRemoved", BoxGroupRemoveMethod);
             hubProxy.On<long>("boxGroupAdded", BoxGroupAddedMethod);
             hubProxy.On<long>("boxGroupUpdated", BoxGroupUpdatedMethod);
-            hubProxy.On<BoxLocationArgs>("boxlocationNotify",BoxLoactionMethod);
+            hubProxy.On<BoxLocationArgs>("boxlocationNotify",BoxLocationMethod);
         }
  
         public Task SendHeartbeart()
         {
             return _hubProxy.Invoke("hb");
         }
-        private void OnHeartbeartResponse()
+        private void OnHeartbeatResponse()
         {
             HeartbeatResponseEvent?.Invoke(this, EventArgs.Empty);
         }
@@ -101,11 +101,11 @@ namespace ObbeNia
                 BoxRegisterEvent?.Invoke(null, new BoxSignalRArgs(boxRegId, boxUid));
             });
         }
-        private void BoxLoactionMethod(BoxLocationArgs obj)
+        private void BoxLocationMethod(BoxLocationArgs locationArgs)
         {
             Task.Factory.StartNew(() =>
             {
-                BoxLocationEvent?.Invoke(null, obj);
+                BoxLocationEvent?.Invoke(null, locationArgs);
             });
         }
 

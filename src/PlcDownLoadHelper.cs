@@ -21,8 +21,8 @@ namespace ObbeNia
                 // Concatenates the isenborad bit in front of the retryType value as a binary
                 // string, e.g. true with retryType 1 gives "11", so 3. This only parses when
                 // retryType is written as digits 0 and 1.
-                var digit = Convert.ToInt32((isenborad ? 1 : 0) + ((int)retryType).ToString(), 2);
-                AppendUShort(os, digit);
+                var retryFlags = Convert.ToInt32((isenborad ? 1 : 0) + ((int)retryType).ToString(), 2);
+                AppendUShort(os, retryFlags);
 
                 AppendByte(os, plcType);
 
@@ -61,33 +61,32 @@ namespace ObbeNia
                 // ToArray returns the whole buffer regardless of position, so this Seek has no
                 // effect on the result.
                 os.Seek(0, SeekOrigin.Begin);
-                var ret = os.ToArray();
-                return ret;
+                return os.ToArray();
             }
         }
 
-        private static void AppendUInt(MemoryStream ret, int num)
+        private static void AppendUInt(MemoryStream stream, int value)
         {
             // Casting to uint keeps the bit pattern, so a negative int is written as its
             // two's-complement bytes.
-            ret.Write(BitConverter.GetBytes((uint)num), 0, 4);
+            stream.Write(BitConverter.GetBytes((uint)value), 0, 4);
         }
 
-        private static void AppendUShort(MemoryStream ret, int num)
+        private static void AppendUShort(MemoryStream stream, int value)
         {
             // Only the low 16 bits are kept, e.g. 70000 becomes 4464.
-            ret.Write(BitConverter.GetBytes((ushort)num), 0, 2);
+            stream.Write(BitConverter.GetBytes((ushort)value), 0, 2);
         }
 
-        private static void AppendByte(MemoryStream ret, byte b)
+        private static void AppendByte(MemoryStream stream, byte value)
         {
-            ret.WriteByte(b);
+            stream.WriteByte(value);
         }
 
-        private static void AppendByte(MemoryStream ret, int b)
+        private static void AppendByte(MemoryStream stream, int value)
         {
             // Only the low 8 bits are kept, e.g. 300 becomes 44.
-            ret.WriteByte((byte)b);
+            stream.WriteByte((byte)value);
         }
     }
 }

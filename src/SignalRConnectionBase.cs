@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Microsoft.AspNet.SignalR.Client;
 using Microsoft.AspNet.SignalR.Client.Http;
+using Microsoft.AspNet.SignalR.Client.Infrastructure;
 using Microsoft.AspNet.SignalR.Client.Transports;
 using Microsoft.Extensions.Logging;
 using Nito.AsyncEx;
@@ -51,7 +53,7 @@ namespace ObbeNia
             {
                 var httpClient = new DefaultHttpClient();
 
-                var clientTransports = new System.Collections.Generic.List<IClientTransport>();
+                var clientTransports = new List<IClientTransport>();
 
                 if (((int)signalRTransports & (int)SignalRTransportType.ServerSentEvents) > 0)
                 {
@@ -241,7 +243,7 @@ namespace ObbeNia
             }
 
             // Slow-callback warnings are only logged and do not trigger a reconnect.
-            if (ex is Microsoft.AspNet.SignalR.Client.Infrastructure.SlowCallbackException)
+            if (ex is SlowCallbackException)
             {
                 //ignore
                 return;
@@ -265,15 +267,15 @@ namespace ObbeNia
         {
             _hubConnection.Stop();
         }
-        private void HubConnectionStateChanged(StateChange obj)
+        private void HubConnectionStateChanged(StateChange stateChange)
         {
-            _logger.LogInformation($"{Url}|{_clientId} state changed from {obj.OldState} to {obj.NewState}");
+            _logger.LogInformation($"{Url}|{_clientId} state changed from {stateChange.OldState} to {stateChange.NewState}");
             SignalRMessageEvent?.Invoke(null,
-                new SignalRMessageArgs(Url, _hubConnection.ConnectionId, obj.OldState, obj.NewState));
+                new SignalRMessageArgs(Url, _hubConnection.ConnectionId, stateChange.OldState, stateChange.NewState));
 
 
             // Covers a start that finishes after Stop or Dispose by stopping the late connection.
-            if (obj.NewState == ConnectionState.Connected && _disposed)
+            if (stateChange.NewState == ConnectionState.Connected && _disposed)
             {
                 _hubConnection?.Stop();
             }

@@ -4,6 +4,7 @@ using Nito.AsyncEx;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Security.Claims;
 using System.Threading.Tasks;
@@ -150,7 +151,7 @@ namespace ObbeNia
                     throw new HttpRequestException($"Request rate exceeded server limit.");
                 }
                 var httpStatusCode = (int)tokenResponse.HttpStatusCode;
-                if (httpStatusCode >= 400 && httpStatusCode < 500 && httpStatusCode != 404)
+                if (httpStatusCode >= 400 && httpStatusCode < 500 && httpStatusCode != (int)HttpStatusCode.NotFound)
                 {
                     throw new LoginFailedException(
                         $"login failed,please check login parameters. htttpstatuscode:{tokenResponse.HttpStatusCode} , error:{tokenResponse.Error}, exception:{tokenResponse.Exception}");
@@ -184,7 +185,7 @@ namespace ObbeNia
                     throw new HttpRequestException($"Request rate exceeded server limit.");
                 }
                 var httpStatusCode = (int)tokenResponse.HttpStatusCode;
-                if (httpStatusCode >= 400 && httpStatusCode < 500 && httpStatusCode != 404)
+                if (httpStatusCode >= 400 && httpStatusCode < 500 && httpStatusCode != (int)HttpStatusCode.NotFound)
                 {
                     throw new LoginFailedException(
                         $"login failed,please check login parameters. htttpstatuscode:{tokenResponse.HttpStatusCode} , error:{tokenResponse.Error}, exception:{tokenResponse.Exception}");
@@ -229,16 +230,16 @@ namespace ObbeNia
 
         public async Task<IList<Claim>> GetUserInfo()
         {
-            var obj = new UserInfoRequest()
+            var userInfoRequest = new UserInfoRequest()
             {
                 Address = _userInfoEndpoint,
             };
             // Passing the cached token as currentToken makes GetToken fetch a new token whenever
             // one is cached. With no cached token, it behaves as GetToken().
-            obj.Token = await GetToken(AccessToken);
+            userInfoRequest.Token = await GetToken(AccessToken);
             using (var http = new HttpClient())
             {
-                var response = await http.GetUserInfoAsync(obj);
+                var response = await http.GetUserInfoAsync(userInfoRequest);
                 return response.Claims.ToArray();
             }
         }

@@ -8,7 +8,7 @@ namespace ObbeNia.CustomeException
     /// <summary>
     /// 盒子类型不支持下载设备
     /// </summary>
-    public class BoxNotSupportDownloadDeviceException : System.Exception
+    public class BoxNotSupportDownloadDeviceException : Exception
     {
         /// <summary>
         /// Settable after construction and not included in Message.

@@ -47,7 +47,7 @@ namespace ObbeNia.NetHttp {
     /// <param name="item">The item<see cref="object"/>.</param>
     public void Add(object item) {
       // Always throws NotSupportedException, so items cannot be added through this wrapper.
-      throw new System.NotSupportedException();
+      throw new NotSupportedException();
     }
 
     /// <summary>
