@@ -1032,7 +1032,7 @@ namespace ObbeNia
             });
         }
 
-        public FakeHttpResponseMessage WriteValue1(FakeHttpClient httpClient, dynamic obj)
+        public FakeHttpResponseMessage WriteValueInPath(FakeHttpClient httpClient, dynamic obj)
         {
             if (obj == null)
             {

@@ -48,13 +48,13 @@ namespace ObbeNia
             _httpClient.DefaultRequestHeaders.Add("X-FBox-ClientId", _clientId);
         }
 
-        public async Task<HttpResponseMessage> CallServer1<T1>(Func<FakeHttpClient, T1, FakeHttpResponseMessage> fun,
+        public async Task<HttpResponseMessage> CallServerTyped<T1>(Func<FakeHttpClient, T1, FakeHttpResponseMessage> fun,
             T1 args1, int? sessionId = null)
         {
-            return await CallServer1(fun, args1, CancellationToken.None, sessionId);
+            return await CallServerTyped(fun, args1, CancellationToken.None, sessionId);
         }
 
-        public Task<HttpResponseMessage> CallServer1<T1>(Func<FakeHttpClient, T1, FakeHttpResponseMessage> fun,
+        public Task<HttpResponseMessage> CallServerTyped<T1>(Func<FakeHttpClient, T1, FakeHttpResponseMessage> fun,
             T1 args, CancellationToken ct, int? sessionId = null)
         {
             return CallServer(
@@ -68,7 +68,7 @@ namespace ObbeNia
         /// The three arguments travel as a single Tuple through the object parameter and are
         /// unpacked inside the lambda.
         /// </summary>
-        public Task<HttpResponseMessage> CallServer1<T1, T2, T3>(
+        public Task<HttpResponseMessage> CallServerTyped<T1, T2, T3>(
             Func<FakeHttpClient, T1, T2, T3, FakeHttpResponseMessage> fun,
             T1 args1, T2 args2, T3 args3, int? sessionId = null)
         {

@@ -41,7 +41,7 @@ namespace ObbeNia
 
         public event EventHandler<BoxStateChangeSignalRArgs> BoxConnectionStateChangeEvent;
 
-        public event EventHandler<string> ServerInitialzeEvent;
+        public event EventHandler<string> ServerInitializeEvent;
 
         public event EventHandler<DMonDefAddOrUpdateSignalRArgs> DMonDefAddEvent;
 
@@ -136,7 +136,7 @@ namespace ObbeNia
 
         private void ServerInitialize()
         {
-            Task.Factory.StartNew(() => ServerInitialzeEvent?.Invoke(null, Url));
+            Task.Factory.StartNew(() => ServerInitializeEvent?.Invoke(null, Url));
         }
 
         /// <summary>

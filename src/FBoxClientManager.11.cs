@@ -42,7 +42,7 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(accessor));
             }
 
-            var response = await accessor.CallServer1(this._boxProcessHelper.GetSomeHdataItems, args, box.CurrentSessionId);
+            var response = await accessor.CallServerTyped(this._boxProcessHelper.GetSomeHdataItems, args, box.CurrentSessionId);
 
             IList<HdataItem> result;
 
@@ -104,7 +104,7 @@ namespace ObbeNia
 
             // History is queried by uid, not by name, so names are first resolved on the box's own
             // server and the uids are then sent to the shared history service.
-            var response = await accessor.CallServer1(this._boxProcessHelper.HdataItemNameConvertUid, new HistoryUidConverToNameArgs() { BoxNo = args.BoxNo, HdataChannelNames = args.HdataChannelNames, HdataItemName = args.HdataItemName }, box.CurrentSessionId);
+            var response = await accessor.CallServerTyped(this._boxProcessHelper.HdataItemNameConvertUid, new HistoryUidConverToNameArgs() { BoxNo = args.BoxNo, HdataChannelNames = args.HdataChannelNames, HdataItemName = args.HdataItemName }, box.CurrentSessionId);
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
@@ -168,7 +168,7 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(accessor));
             }
 
-            var response = await accessor.CallServer1(this._boxProcessHelper.HdataItemNameConvertUid, new HistoryUidConverToNameArgs() { BoxNo = args.BoxNo, HdataChannelNames = args.HdataChannelNames, HdataItemName = args.HdataItemName }, box.CurrentSessionId);
+            var response = await accessor.CallServerTyped(this._boxProcessHelper.HdataItemNameConvertUid, new HistoryUidConverToNameArgs() { BoxNo = args.BoxNo, HdataChannelNames = args.HdataChannelNames, HdataItemName = args.HdataItemName }, box.CurrentSessionId);
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
@@ -234,7 +234,7 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(accessor));
             }
 
-            var response = await accessor.CallServer1(this._boxProcessHelper.HdataItemNameConvertUid, new HistoryUidConverToNameArgs() { BoxNo = args.BoxNo, HdataChannelNames = args.HdataChannelNames, HdataItemName = args.HdataItemName }, box.CurrentSessionId);
+            var response = await accessor.CallServerTyped(this._boxProcessHelper.HdataItemNameConvertUid, new HistoryUidConverToNameArgs() { BoxNo = args.BoxNo, HdataChannelNames = args.HdataChannelNames, HdataItemName = args.HdataItemName }, box.CurrentSessionId);
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
@@ -427,7 +427,7 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(accessor));
             }
 
-            var response = await accessor.CallServer1(this._boxProcessHelper.GetAllMacroScripts, args, box.CurrentSessionId).ConfigureAwait(false);
+            var response = await accessor.CallServerTyped(this._boxProcessHelper.GetAllMacroScripts, args, box.CurrentSessionId).ConfigureAwait(false);
 
             // A 404 from the script and plan endpoints is treated as the box server not supporting
             // scripts at all, not as a missing item; this check must run before the generic status
@@ -472,7 +472,7 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(accessor));
             }
 
-            var response = await accessor.CallServer1(this._boxProcessHelper.GetSingleMacroScript, args, box.CurrentSessionId).ConfigureAwait(false);
+            var response = await accessor.CallServerTyped(this._boxProcessHelper.GetSingleMacroScript, args, box.CurrentSessionId).ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.NotFound)
             {
@@ -514,7 +514,7 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(accessor));
             }
 
-            var response = await accessor.CallServer1(this._boxProcessHelper.AddMacroScript, args, box.CurrentSessionId).ConfigureAwait(false);
+            var response = await accessor.CallServerTyped(this._boxProcessHelper.AddMacroScript, args, box.CurrentSessionId).ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.NotFound)
             {
@@ -557,7 +557,7 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(accessor));
             }
 
-            var response = await accessor.CallServer1(this._boxProcessHelper.UpdateMacroScript, args, box.CurrentSessionId).ConfigureAwait(false);
+            var response = await accessor.CallServerTyped(this._boxProcessHelper.UpdateMacroScript, args, box.CurrentSessionId).ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.NotFound)
             {
@@ -597,7 +597,7 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(accessor));
             }
 
-            var response = await accessor.CallServer1(this._boxProcessHelper.RemoveMacroScript, args, box.CurrentSessionId).ConfigureAwait(false);
+            var response = await accessor.CallServerTyped(this._boxProcessHelper.RemoveMacroScript, args, box.CurrentSessionId).ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.NotFound)
             {
@@ -637,7 +637,7 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(accessor));
             }
 
-            var response = await accessor.CallServer1(this._boxProcessHelper.GetMacroExecutePlans, args, box.CurrentSessionId).ConfigureAwait(false);
+            var response = await accessor.CallServerTyped(this._boxProcessHelper.GetMacroExecutePlans, args, box.CurrentSessionId).ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.NotFound)
             {
@@ -679,7 +679,7 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(accessor));
             }
 
-            var response = await accessor.CallServer1(this._boxProcessHelper.GetSingleMacroExecutePlan, args, box.CurrentSessionId).ConfigureAwait(false);
+            var response = await accessor.CallServerTyped(this._boxProcessHelper.GetSingleMacroExecutePlan, args, box.CurrentSessionId).ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.NotFound)
             {
@@ -721,7 +721,7 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(accessor));
             }
 
-            var response = await accessor.CallServer1(this._boxProcessHelper.AddMacroExecutePlan, args, box.CurrentSessionId).ConfigureAwait(false);
+            var response = await accessor.CallServerTyped(this._boxProcessHelper.AddMacroExecutePlan, args, box.CurrentSessionId).ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.NotFound)
             {
@@ -764,7 +764,7 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(accessor));
             }
 
-            var response = await accessor.CallServer1(this._boxProcessHelper.UpdateMacorExecutePlan, args, box.CurrentSessionId).ConfigureAwait(false);
+            var response = await accessor.CallServerTyped(this._boxProcessHelper.UpdateMacorExecutePlan, args, box.CurrentSessionId).ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.NotFound)
             {

@@ -32,7 +32,7 @@ namespace ObbeNia
             if (accessor == null)
                 throw new ArgumentNullException(nameof(accessor));
 
-            var response = await accessor.CallServer1(_boxProcessHelper.RemoveMacroExecutePlan, args, cacheObj.CurrentSessionId)
+            var response = await accessor.CallServerTyped(_boxProcessHelper.RemoveMacroExecutePlan, args, cacheObj.CurrentSessionId)
                 .ConfigureAwait(false);
             // 404 here means the server does not offer this operation, not that the plan is
             // missing, so it becomes a not-supported error.
@@ -76,7 +76,7 @@ namespace ObbeNia
             if (accessor == null)
                 throw new ArgumentNullException(nameof(accessor));
 
-            var response = await accessor.CallServer1(_boxProcessHelper.SyncMacroExecutePlan, args, cacheObj.CurrentSessionId)
+            var response = await accessor.CallServerTyped(_boxProcessHelper.SyncMacroExecutePlan, args, cacheObj.CurrentSessionId)
                 .ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.NotFound)
             {
@@ -114,7 +114,7 @@ namespace ObbeNia
             if (accessor == null)
                 throw new ArgumentNullException(nameof(accessor));
 
-            var response = await accessor.CallServer1(_boxProcessHelper.SyncAllMacroExecutePlan, args, cacheObj.CurrentSessionId)
+            var response = await accessor.CallServerTyped(_boxProcessHelper.SyncAllMacroExecutePlan, args, cacheObj.CurrentSessionId)
                 .ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.NotFound)
             {
@@ -150,7 +150,7 @@ namespace ObbeNia
             if (accessor == null)
                 throw new ArgumentNullException(nameof(accessor));
 
-            var response = await accessor.CallServer1(_boxProcessHelper.RemoveAllMacroAndExeutePlan, args, cacheObj.CurrentSessionId)
+            var response = await accessor.CallServerTyped(_boxProcessHelper.RemoveAllMacroAndExeutePlan, args, cacheObj.CurrentSessionId)
                 .ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.NotFound)
             {
@@ -399,7 +399,7 @@ namespace ObbeNia
             if (accessor == null)
                 throw new ArgumentNullException(nameof(accessor));
 
-            var response = await accessor.CallServer1(_boxProcessHelper.AddDataMonitorDefV2, args, cacheObj.CurrentSessionId)
+            var response = await accessor.CallServerTyped(_boxProcessHelper.AddDataMonitorDefV2, args, cacheObj.CurrentSessionId)
                 .ConfigureAwait(false);
             // The batch endpoints report every business failure as 400 with an error code, so no
             // other statuses are mapped specifically.
@@ -441,7 +441,7 @@ namespace ObbeNia
             if (accessor == null)
                 throw new ArgumentNullException(nameof(accessor));
 
-            var response = await accessor.CallServer1(_boxProcessHelper.UpdateDataMonitorDefV2, args, cacheObj.CurrentSessionId)
+            var response = await accessor.CallServerTyped(_boxProcessHelper.UpdateDataMonitorDefV2, args, cacheObj.CurrentSessionId)
                 .ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
@@ -476,7 +476,7 @@ namespace ObbeNia
             if (accessor == null)
                 throw new ArgumentNullException(nameof(accessor));
 
-            var response = await accessor.CallServer1(_boxProcessHelper.DeleteDataMonitorDefV2, args, cacheObj.CurrentSessionId)
+            var response = await accessor.CallServerTyped(_boxProcessHelper.DeleteDataMonitorDefV2, args, cacheObj.CurrentSessionId)
                 .ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
@@ -510,7 +510,7 @@ namespace ObbeNia
             if (accessor == null)
                 throw new ArgumentNullException(nameof(accessor));
 
-            var response = await accessor.CallServer1(_boxProcessHelper.GetDmonGroupDmonsV2, args, cacheObj.CurrentSessionId)
+            var response = await accessor.CallServerTyped(_boxProcessHelper.GetDmonGroupDmonsV2, args, cacheObj.CurrentSessionId)
                 .ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
@@ -565,7 +565,7 @@ namespace ObbeNia
             if (accessor == null)
                 throw new ArgumentNullException(nameof(accessor));
 
-            var response = await accessor.CallServer1(_boxProcessHelper.GetSomeDmonsV2, args, cacheObj.CurrentSessionId)
+            var response = await accessor.CallServerTyped(_boxProcessHelper.GetSomeDmonsV2, args, cacheObj.CurrentSessionId)
                 .ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
@@ -612,7 +612,7 @@ namespace ObbeNia
             if (accessor == null)
                 throw new ArgumentNullException(nameof(accessor));
 
-            var response = await accessor.CallServer1(_boxProcessHelper.GetDmonDataSourceId, args, cacheObj.CurrentSessionId)
+            var response = await accessor.CallServerTyped(_boxProcessHelper.GetDmonDataSourceId, args, cacheObj.CurrentSessionId)
                 .ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {

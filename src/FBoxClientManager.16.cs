@@ -48,7 +48,7 @@ namespace ObbeNia
             {
                 if (entry != null)
                 {
-                    entry.BoxNo = GetBoxInfo(entry.BoxId);
+                    entry.BoxNo = GetBoxNo(entry.BoxId);
                 }
             }
 

@@ -28,7 +28,7 @@ namespace ObbeNia
                     csClient.HeartbeatResponseEvent -= ClientHeartbeatResponseEvent;
                     csClient.DMonUpdateValueEvent -= ClientDMonUpdateValueEvent;
                     csClient.BoxConnectionStateChangeEvent -= ClientBoxConnectionStateChangeEvent;
-                    csClient.ServerInitialzeEvent -= ClientServerInitialzeEvent;
+                    csClient.ServerInitializeEvent -= ClientServerInitializeEvent;
                     csClient.DMonDefAddEvent -= ClientDMonDefAddEvent;
                     csClient.DMonDefUpdateEvent -= ClientDMonDefUpdateEvent;
                     csClient.DMonDefRemoveEvent -= ClientDMonDefRemoveEvent;
@@ -58,7 +58,7 @@ namespace ObbeNia
             {
                 if (_mainServiceSignalrClient != null)
                 {
-                    _mainServiceSignalrClient.HeartbeatResponseEvent -= MainServiceSignalrClientHeartbeartResponseEvent;
+                    _mainServiceSignalrClient.HeartbeatResponseEvent -= MainServiceSignalrClientHeartbeatResponseEvent;
                     _mainServiceSignalrClient.BoxRegisterEvent -= MainServiceSignalrClientBoxRegisterEvent;
                     _mainServiceSignalrClient.BoxUnRegisterEvent -= MainServiceSignalrClientBoxUnRegisterEvent;
 
@@ -80,7 +80,7 @@ namespace ObbeNia
             }
         }
 
-        private void MainServiceSignalrClientHeartbeartResponseEvent(object sender, EventArgs e)
+        private void MainServiceSignalrClientHeartbeatResponseEvent(object sender, EventArgs e)
         {
             MainServerHeartbeartResponse?.Invoke(sender, e);
         }
@@ -97,7 +97,7 @@ namespace ObbeNia
             {
                 throw new ArgumentNullException(nameof(args));
             }
-            var rep = await _mainBoxServerAccessor.CallServer1(_boxProcessHelper.GetBoxStateAlarmCount, args).ConfigureAwait(false);
+            var rep = await _mainBoxServerAccessor.CallServerTyped(_boxProcessHelper.GetBoxStateAlarmCount, args).ConfigureAwait(false);
             rep.EnsureSuccessStatusCode();
             return await rep.Content.ReadAsAsync<IList<BoxStateAlarmDtoV2>>();
         }
@@ -185,7 +185,7 @@ namespace ObbeNia
                         signalRClient.MultiWriteValueEvent += MultiWriteValueEvent;
 
                         signalRClient.BoxConnectionStateChangeEvent += ClientBoxConnectionStateChangeEvent;
-                        signalRClient.ServerInitialzeEvent += ClientServerInitialzeEvent;
+                        signalRClient.ServerInitializeEvent += ClientServerInitializeEvent;
                         signalRClient.DMonDefAddEvent += ClientDMonDefAddEvent;
                         signalRClient.DMonDefUpdateEvent += ClientDMonDefUpdateEvent;
                         signalRClient.DMonDefRemoveEvent += ClientDMonDefRemoveEvent;
@@ -203,7 +203,7 @@ namespace ObbeNia
                         signalRClient.DebugMessageEvent += Client_DebugMessageEvent;
                         signalRClient.NeedReconnect += Client_NeedReconnect;
                         signalRClient.Initialize();
-                        // The reset event starts unset and is set by ClientServerInitialzeEvent
+                        // The reset event starts unset and is set by ClientServerInitializeEvent
                         // when this server reports that it has initialised, which may happen
                         // while the connection is still starting.
                         _signalRClientEventList[signalRUrl] = new AsyncManualResetEvent(false);
@@ -254,7 +254,7 @@ namespace ObbeNia
 
         public Task SendMainServerHeartbeart()
         {
-            return _mainServiceSignalrClient.SendHeartbeart();
+            return _mainServiceSignalrClient.SendHeartbeat();
         }
 
         /// <summary>
@@ -301,7 +301,7 @@ namespace ObbeNia
                             cs.HeartbeatResponseEvent -= ClientHeartbeatResponseEvent;
                             cs.DMonUpdateValueEvent -= ClientDMonUpdateValueEvent;
                             cs.BoxConnectionStateChangeEvent -= ClientBoxConnectionStateChangeEvent;
-                            cs.ServerInitialzeEvent -= ClientServerInitialzeEvent;
+                            cs.ServerInitializeEvent -= ClientServerInitializeEvent;
                             cs.DMonDefAddEvent -= ClientDMonDefAddEvent;
                             cs.DMonDefUpdateEvent -= ClientDMonDefUpdateEvent;
                             cs.DMonDefRemoveEvent -= ClientDMonDefRemoveEvent;
@@ -350,7 +350,7 @@ namespace ObbeNia
         {
             if (_mainServiceSignalrClient != null)
             {
-                _mainServiceSignalrClient.HeartbeatResponseEvent -= MainServiceSignalrClientHeartbeartResponseEvent;
+                _mainServiceSignalrClient.HeartbeatResponseEvent -= MainServiceSignalrClientHeartbeatResponseEvent;
                 _mainServiceSignalrClient.BoxRegisterEvent -= MainServiceSignalrClientBoxRegisterEvent;
                 _mainServiceSignalrClient.BoxUnRegisterEvent -= MainServiceSignalrClientBoxUnRegisterEvent;
 
@@ -366,7 +366,7 @@ namespace ObbeNia
             }
             _mainServiceSignalrClient = new MainServiceSignalrClient(_tokenManager, _mainSignalRUrl, _loggerFactory, SignalRTransports,_signalrNeedReconnect);
 
-            _mainServiceSignalrClient.HeartbeatResponseEvent += MainServiceSignalrClientHeartbeartResponseEvent;
+            _mainServiceSignalrClient.HeartbeatResponseEvent += MainServiceSignalrClientHeartbeatResponseEvent;
             _mainServiceSignalrClient.BoxRegisterEvent += MainServiceSignalrClientBoxRegisterEvent;
             _mainServiceSignalrClient.BoxUnRegisterEvent += MainServiceSignalrClientBoxUnRegisterEvent;
 
@@ -389,7 +389,7 @@ namespace ObbeNia
         {
             if (_mainServiceSignalrClient != null)
             {
-                _mainServiceSignalrClient.HeartbeatResponseEvent -= MainServiceSignalrClientHeartbeartResponseEvent;
+                _mainServiceSignalrClient.HeartbeatResponseEvent -= MainServiceSignalrClientHeartbeatResponseEvent;
                 _mainServiceSignalrClient.BoxRegisterEvent -= MainServiceSignalrClientBoxRegisterEvent;
                 _mainServiceSignalrClient.BoxUnRegisterEvent -= MainServiceSignalrClientBoxUnRegisterEvent;
 
@@ -463,13 +463,13 @@ namespace ObbeNia
         }
 
         /// <summary>
-        /// Resolves the box number from the server on a pool task, because GetBoxInfo blocks.
+        /// Resolves the box number from the server on a pool task, because GetBoxNo blocks.
         /// </summary>
         private Task MainServiceSignalrClientBoxRegisterEventCore(BoxSignalRArgs e)
         {
             return Task.Factory.StartNew(() =>
             {
-                OnBoxRegisterEvent?.Invoke(null, new BoxRegisterArgs(GetBoxInfo(e.BoxUid), e.BoxUid));
+                OnBoxRegisterEvent?.Invoke(null, new BoxRegisterArgs(GetBoxNo(e.BoxUid), e.BoxUid));
             });
         }
 
@@ -493,7 +493,7 @@ namespace ObbeNia
 
         /// <summary>
         /// The work is moved to a pool task because the Core method can block on a synchronous HTTP
-        /// call in GetBoxInfo.
+        /// call in GetBoxNo.
         /// </summary>
         private void ClientDMonDefRemoveEvent(object sender, DMonDefRemoveSignalRArgs e)
         {
@@ -519,7 +519,7 @@ namespace ObbeNia
                 {
                     // Convert.ToInt64 throws on a BoxUid that is not numeric; that exception is
                     // caught below the same way as a server failure.
-                    boxNo = GetBoxInfo(Convert.ToInt64(e.BoxUid));
+                    boxNo = GetBoxNo(Convert.ToInt64(e.BoxUid));
                 }
                 catch (Exception exception)
                 {
@@ -561,7 +561,7 @@ namespace ObbeNia
             {
                 try
                 {
-                    boxNo = GetBoxInfo(Convert.ToInt64(e.BoxUid));
+                    boxNo = GetBoxNo(Convert.ToInt64(e.BoxUid));
                 }
                 catch (Exception exception)
                 {
@@ -576,7 +576,7 @@ namespace ObbeNia
             }
         }
 
-        private async Task ClientServerInitialzeEventCore(string url)
+        private async Task ClientServerInitializeEventCore(string url)
         {
             if (_signalRClientEventList.ContainsKey(url))
             {
@@ -587,7 +587,7 @@ namespace ObbeNia
         /// <summary>
         /// A URL with no entry is ignored, for example after a reconnect has removed it.
         /// </summary>
-        private void ClientServerInitialzeEvent(object sender, string url)
+        private void ClientServerInitializeEvent(object sender, string url)
         {
             if (_signalRClientEventList.ContainsKey(url))
             {
@@ -630,7 +630,7 @@ namespace ObbeNia
         /// is why the callers run it on pool tasks. A Forbidden response is reported as a box that
         /// does not exist.
         /// </summary>
-        private string GetBoxInfo(long id)
+        private string GetBoxNo(long id)
         {
             var info = _fBoxCacheManager.GetBoxCache(id);
             if (info != null)

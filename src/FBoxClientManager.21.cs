@@ -209,7 +209,7 @@ namespace ObbeNia
             // The by-bit endpoint needs the box uid, which is filled from the resolved entity and
             // overwrites any value the caller set on args.
             args.BoxId = context.BoxUid;
-            var response = await accessor.CallServer1(
+            var response = await accessor.CallServerTyped(
                 _boxProcessHelper.WriteValueByBit,
                 args,
                 context.CurrentSessionId

@@ -50,7 +50,7 @@ namespace ObbeNia
                             // A failed remote lookup is logged at trace level only and leaves
                             // BoxNo unset. The item is then dropped by the filter when the event
                             // is raised, so one unknown box never stops the rest of the batch.
-                            changedValue.BoxNo = GetBoxInfo(item.BoxUid);
+                            changedValue.BoxNo = GetBoxNo(item.BoxUid);
                         }
                         catch (Exception ex)
                         {
@@ -103,7 +103,7 @@ namespace ObbeNia
                 {
                     // On failure BoxNo keeps whatever value it already had. If that value is
                     // empty, the item is excluded from both the cache update and the event.
-                    item.BoxNo = GetBoxInfo(item.BoxUid);
+                    item.BoxNo = GetBoxNo(item.BoxUid);
                 }
                 catch (Exception ex)
                 {
@@ -151,7 +151,7 @@ namespace ObbeNia
                         //从FBox云生服务器获取数据
                         try
                         {
-                            boxNo = GetBoxInfo(item.BoxId);
+                            boxNo = GetBoxNo(item.BoxId);
                         }
                         catch (Exception ex)
                         {
@@ -216,7 +216,7 @@ namespace ObbeNia
                         //从FBox云生服务器获取数据
                         try
                         {
-                            boxNo = GetBoxInfo(item.BoxId);
+                            boxNo = GetBoxNo(item.BoxId);
                         }
                         catch (Exception ex)
                         {
@@ -286,7 +286,7 @@ namespace ObbeNia
                         //从FBox云生服务器获取数据
                         try
                         {
-                            boxNo = GetBoxInfo(item.BoxId);
+                            boxNo = GetBoxNo(item.BoxId);
                         }
                         catch (Exception ex)
                         {
@@ -382,7 +382,7 @@ namespace ObbeNia
                 throw new ArgumentNullException("accessor");
             }
 
-            var response = await accessor.CallServer1(_boxProcessHelper.GetAddressTagResult, args, box.CurrentSessionId)
+            var response = await accessor.CallServerTyped(_boxProcessHelper.GetAddressTagResult, args, box.CurrentSessionId)
                 .ConfigureAwait(false);
 
             // A 400 response carries a server error code. That code is parsed into ErrorCode and
@@ -422,7 +422,7 @@ namespace ObbeNia
             }
 
             var response = await accessor
-                .CallServer1(_boxProcessHelper.GetSingleAddressTag, args, box.CurrentSessionId)
+                .CallServerTyped(_boxProcessHelper.GetSingleAddressTag, args, box.CurrentSessionId)
                 .ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
@@ -457,7 +457,7 @@ namespace ObbeNia
                 throw new ArgumentNullException("accessor");
             }
 
-            var response = await accessor.CallServer1(_boxProcessHelper.AddAddressTag, args, box.CurrentSessionId)
+            var response = await accessor.CallServerTyped(_boxProcessHelper.AddAddressTag, args, box.CurrentSessionId)
                 .ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
@@ -493,7 +493,7 @@ namespace ObbeNia
             }
 
             var response = await accessor
-                .CallServer1(_boxProcessHelper.UpdateAddressTag, args, box.CurrentSessionId)
+                .CallServerTyped(_boxProcessHelper.UpdateAddressTag, args, box.CurrentSessionId)
                 .ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
@@ -527,7 +527,7 @@ namespace ObbeNia
             }
 
             var response = await accessor
-                .CallServer1(_boxProcessHelper.RemoveAddressTag, args, box.CurrentSessionId)
+                .CallServerTyped(_boxProcessHelper.RemoveAddressTag, args, box.CurrentSessionId)
                 .ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.BadRequest)

@@ -29,7 +29,7 @@ namespace ObbeNia
             // A box whose ApiUrl has no accessor is reported as an argument error rather than a
             // missing server.
             if (accessor == null) throw new ArgumentNullException(nameof(accessor));
-            var response = await accessor.CallServer1(_boxProcessHelper.AddAlarmDefV2, args, box.CurrentSessionId).ConfigureAwait(false);
+            var response = await accessor.CallServerTyped(_boxProcessHelper.AddAlarmDefV2, args, box.CurrentSessionId).ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
                 // A 400 response carries an error code in its body, which is parsed into ErrorCode
@@ -58,7 +58,7 @@ namespace ObbeNia
             var box = await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
             var accessor = GetBoxServerAccessor(box.ApiUrl);
             if (accessor == null) throw new ArgumentNullException(nameof(accessor));
-            var response = await accessor.CallServer1(_boxProcessHelper.UpdateAlarmDefV2, args, box.CurrentSessionId).ConfigureAwait(false);
+            var response = await accessor.CallServerTyped(_boxProcessHelper.UpdateAlarmDefV2, args, box.CurrentSessionId).ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
                 var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
@@ -78,7 +78,7 @@ namespace ObbeNia
             var box = await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
             var accessor = GetBoxServerAccessor(box.ApiUrl);
             if (accessor == null) throw new ArgumentNullException(nameof(accessor));
-            var response = await accessor.CallServer1(_boxProcessHelper.RemoveAlarmDefV2, args, box.CurrentSessionId).ConfigureAwait(false);
+            var response = await accessor.CallServerTyped(_boxProcessHelper.RemoveAlarmDefV2, args, box.CurrentSessionId).ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
                 var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
@@ -99,7 +99,7 @@ namespace ObbeNia
             var box = await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
             var accessor = GetBoxServerAccessor(box.ApiUrl);
             if (accessor == null) throw new ArgumentNullException(nameof(accessor));
-            var response = await accessor.CallServer1(_boxProcessHelper.GetSomeAlarmDefinitionDtosV2, args, box.CurrentSessionId).ConfigureAwait(false);
+            var response = await accessor.CallServerTyped(_boxProcessHelper.GetSomeAlarmDefinitionDtosV2, args, box.CurrentSessionId).ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
                 var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
@@ -132,7 +132,7 @@ namespace ObbeNia
             var box = await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
             var accessor = GetBoxServerAccessor(box.ApiUrl);
             if (accessor == null) throw new ArgumentNullException(nameof(accessor));
-            var response = await accessor.CallServer1(_boxProcessHelper.GetAllAlarmDefinitionsV2, args, box.CurrentSessionId).ConfigureAwait(false);
+            var response = await accessor.CallServerTyped(_boxProcessHelper.GetAllAlarmDefinitionsV2, args, box.CurrentSessionId).ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
                 var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();
@@ -164,7 +164,7 @@ namespace ObbeNia
             var box = await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
             var accessor = GetBoxServerAccessor(box.ApiUrl);
             if (accessor == null) throw new ArgumentNullException(nameof(accessor));
-            var response = await accessor.CallServer1(_boxProcessHelper.ConfirmAlarm, args, box.CurrentSessionId).ConfigureAwait(false);
+            var response = await accessor.CallServerTyped(_boxProcessHelper.ConfirmAlarm, args, box.CurrentSessionId).ConfigureAwait(false);
             // Unlike the other alarm calls, a 400 or 429 here is not translated into a box error.
             // Every failure status comes out of EnsureSuccessStatusCode.
             response.EnsureSuccessStatusCode();
@@ -194,7 +194,7 @@ namespace ObbeNia
             ProcessBoxServiceAccess(url);
             var accessor = GetBoxServerAccessor(url);
             if (accessor == null) throw new ArgumentNullException(nameof(accessor));
-            var response = await accessor.CallServer1(_boxProcessHelper.BatchGroupWriteValue, request).ConfigureAwait(false);
+            var response = await accessor.CallServerTyped(_boxProcessHelper.BatchGroupWriteValue, request).ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
                 // These calls have no single box number to report, so a 400 becomes a plain
@@ -213,7 +213,7 @@ namespace ObbeNia
             ProcessBoxServiceAccess(url);
             var accessor = GetBoxServerAccessor(url);
             if (accessor == null) throw new ArgumentNullException(nameof(accessor));
-            var response = await accessor.CallServer1(_boxProcessHelper.GetBatchWriteValueLastRecord, request).ConfigureAwait(false);
+            var response = await accessor.CallServerTyped(_boxProcessHelper.GetBatchWriteValueLastRecord, request).ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
                 var errorDescription = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>().ToDescription();
@@ -229,7 +229,7 @@ namespace ObbeNia
             ProcessBoxServiceAccess(url);
             var accessor = GetBoxServerAccessor(url);
             if (accessor == null) throw new ArgumentNullException(nameof(accessor));
-            var response = await accessor.CallServer1(_boxProcessHelper.BatchGroupWriteSingleValueAgain, request).ConfigureAwait(false);
+            var response = await accessor.CallServerTyped(_boxProcessHelper.BatchGroupWriteSingleValueAgain, request).ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
                 var errorDescription = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>().ToDescription();
@@ -246,7 +246,7 @@ namespace ObbeNia
             if (accessor == null) throw new ArgumentNullException(nameof(accessor));
             // The whole list is sent in one request, and the server's combined response is
             // returned as one object.
-            var response = await accessor.CallServer1(_boxProcessHelper.MultiWriteValue, requests).ConfigureAwait(false);
+            var response = await accessor.CallServerTyped(_boxProcessHelper.MultiWriteValue, requests).ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
                 var errorDescription = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>().ToDescription();
@@ -262,7 +262,7 @@ namespace ObbeNia
             ProcessBoxServiceAccess(url);
             var accessor = GetBoxServerAccessor(url);
             if (accessor == null) throw new ArgumentNullException(nameof(accessor));
-            var response = await accessor.CallServer1(_boxProcessHelper.MultiWriteValueAgain, request).ConfigureAwait(false);
+            var response = await accessor.CallServerTyped(_boxProcessHelper.MultiWriteValueAgain, request).ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
                 var errorDescription = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>().ToDescription();
@@ -280,7 +280,7 @@ namespace ObbeNia
             if (accessor == null) throw new ArgumentNullException(nameof(accessor));
             // requestId identifies an earlier multi-box write whose per-box log entries are
             // returned.
-            var response = await accessor.CallServer1(_boxProcessHelper.MultiWriteValueLog, requestId).ConfigureAwait(false);
+            var response = await accessor.CallServerTyped(_boxProcessHelper.MultiWriteValueLog, requestId).ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
                 var errorDescription = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>().ToDescription();
@@ -422,7 +422,7 @@ namespace ObbeNia
             var box = await GetBoxEntity(args.BoxNo).ConfigureAwait(false);
             var accessor = GetBoxServerAccessor(box.ApiUrl);
             if (accessor == null) throw new ArgumentNullException(nameof(accessor));
-            var response = await accessor.CallServer1(_boxProcessHelper.GetBoxSettingV2, args,
+            var response = await accessor.CallServerTyped(_boxProcessHelper.GetBoxSettingV2, args,
                 box.CurrentSessionId).ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
@@ -499,7 +499,7 @@ namespace ObbeNia
 
             // The enabled flag is written through the box's settings operation on its own API
             // server, using the box's session id.
-            var response = await accessor.CallServer1(_boxProcessHelper.UpdateBoxSetting, args, box.CurrentSessionId).ConfigureAwait(false);
+            var response = await accessor.CallServerTyped(_boxProcessHelper.UpdateBoxSetting, args, box.CurrentSessionId).ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
                 var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();

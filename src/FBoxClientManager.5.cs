@@ -32,7 +32,7 @@ namespace ObbeNia
                 if (accessor == null)
                     throw new ArgumentNullException(nameof(accessor));
 
-                var response = await accessor.CallServer1(_boxProcessHelper.ChangeBoxOwnerV2, args).ConfigureAwait(false);
+                var response = await accessor.CallServerTyped(_boxProcessHelper.ChangeBoxOwnerV2, args).ConfigureAwait(false);
 
                 if (response.StatusCode == HttpStatusCode.BadRequest)
                 {
@@ -60,7 +60,7 @@ namespace ObbeNia
 
             // Location lookup takes several box numbers in one call and goes through the main
             // server, so no per-box entity is needed.
-            var response = await _mainBoxServerAccessor.CallServer1(_boxProcessHelper.GetBoxLocation, args.BoxNos).ConfigureAwait(false);
+            var response = await _mainBoxServerAccessor.CallServerTyped(_boxProcessHelper.GetBoxLocation, args.BoxNos).ConfigureAwait(false);
 
             response.EnsureSuccessStatusCode();
             return await response.Content.ReadAsAsync<IList<BoxLocation>>();
@@ -71,7 +71,7 @@ namespace ObbeNia
             if (args == null)
                 throw new ArgumentNullException(nameof(args));
 
-            var response = await _mainBoxServerAccessor.CallServer1(_boxProcessHelper.CheckBoxBelongs, args.BoxNo);
+            var response = await _mainBoxServerAccessor.CallServerTyped(_boxProcessHelper.CheckBoxBelongs, args.BoxNo);
 
             // The server answers 406 when the box is unknown.
             if (response.StatusCode == HttpStatusCode.NotAcceptable)
@@ -89,7 +89,7 @@ namespace ObbeNia
             if (args == null)
                 throw new ArgumentNullException(nameof(args));
 
-            var response = await _mainBoxServerAccessor.CallServer1(_boxProcessHelper.UpdateBoxAliasV2, args);
+            var response = await _mainBoxServerAccessor.CallServerTyped(_boxProcessHelper.UpdateBoxAliasV2, args);
 
             response.EnsureSuccessStatusCode();
         }

@@ -89,7 +89,7 @@ namespace ObbeNia
             // any value the caller set is replaced.
             args.BoxId = boxEntity.BoxUid;
 
-            var response = await accessor.CallServer1(_boxProcessHelper.AddBoxAlarmGroups, args).ConfigureAwait(false);
+            var response = await accessor.CallServerTyped(_boxProcessHelper.AddBoxAlarmGroups, args).ConfigureAwait(false);
 
             // A 400 carries a server error code in the body; it is turned into a BoxException with
             // its description before EnsureSuccessStatusCode, which would otherwise throw a
@@ -116,7 +116,7 @@ namespace ObbeNia
             // from the caller.
             args.BoxId = boxEntity.BoxUid;
 
-            var response = await accessor.CallServer1(_boxProcessHelper.UpdateBoxAlarmGroups, args).ConfigureAwait(false);
+            var response = await accessor.CallServerTyped(_boxProcessHelper.UpdateBoxAlarmGroups, args).ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
@@ -140,7 +140,7 @@ namespace ObbeNia
             // from the caller.
             args.BoxId = boxEntity.BoxUid;
 
-            var response = await accessor.CallServer1(_boxProcessHelper.RemoveBoxAlarmGroups, args).ConfigureAwait(false);
+            var response = await accessor.CallServerTyped(_boxProcessHelper.RemoveBoxAlarmGroups, args).ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
@@ -187,7 +187,7 @@ namespace ObbeNia
             var accessor = GetBoxServerAccessor(commServerUrl);
             if (accessor == null) throw new ArgumentNullException(nameof(accessor));
 
-            var response = await accessor.CallServer1(_boxProcessHelper.AddContacts, args).ConfigureAwait(false);
+            var response = await accessor.CallServerTyped(_boxProcessHelper.AddContacts, args).ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
@@ -212,7 +212,7 @@ namespace ObbeNia
             var accessor = GetBoxServerAccessor(commServerUrl);
             if (accessor == null) throw new ArgumentNullException(nameof(accessor));
 
-            var response = await accessor.CallServer1(_boxProcessHelper.UpdateContacts, args).ConfigureAwait(false);
+            var response = await accessor.CallServerTyped(_boxProcessHelper.UpdateContacts, args).ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
@@ -235,7 +235,7 @@ namespace ObbeNia
             var accessor = GetBoxServerAccessor(commServerUrl);
             if (accessor == null) throw new ArgumentNullException(nameof(accessor));
 
-            var response = await accessor.CallServer1(_boxProcessHelper.DeleteContact, args).ConfigureAwait(false);
+            var response = await accessor.CallServerTyped(_boxProcessHelper.DeleteContact, args).ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
@@ -274,7 +274,7 @@ namespace ObbeNia
 
             // Unlike the alarm group calls, the original args are passed through unchanged, so the
             // server receives the box number rather than the uid.
-            var response = await accessor.CallServer1(_boxProcessHelper.GetDeviceTagResultsByBox, args, boxEntity.CurrentSessionId).ConfigureAwait(false);
+            var response = await accessor.CallServerTyped(_boxProcessHelper.GetDeviceTagResultsByBox, args, boxEntity.CurrentSessionId).ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {

@@ -41,7 +41,7 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(accessor));
             }
             var response = await accessor
-                .CallServer1(_boxProcessHelper.AddDeviceTagList, args, boxEntity.CurrentSessionId)
+                .CallServerTyped(_boxProcessHelper.AddDeviceTagList, args, boxEntity.CurrentSessionId)
                 .ConfigureAwait(false);
             // The 400 and 429 checks must come before EnsureSuccessStatusCode. That way callers
             // get a BoxException carrying the server's error description, or a plain Exception for
@@ -91,7 +91,7 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(accessor));
             }
             var response = await accessor
-                .CallServer1(_boxProcessHelper.UpdateDeviceTagList, args, boxEntity.CurrentSessionId)
+                .CallServerTyped(_boxProcessHelper.UpdateDeviceTagList, args, boxEntity.CurrentSessionId)
                 .ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
@@ -122,7 +122,7 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(accessor));
             }
             var response = await accessor
-                .CallServer1(_boxProcessHelper.RemoveDeviceTagList, args, boxEntity.CurrentSessionId)
+                .CallServerTyped(_boxProcessHelper.RemoveDeviceTagList, args, boxEntity.CurrentSessionId)
                 .ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
@@ -153,7 +153,7 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(accessor));
             }
             var response = await accessor
-                .CallServer1(_boxProcessHelper.SyncDeviceTag, args, boxEntity.CurrentSessionId)
+                .CallServerTyped(_boxProcessHelper.SyncDeviceTag, args, boxEntity.CurrentSessionId)
                 .ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
@@ -348,7 +348,7 @@ namespace ObbeNia
             // The BoxUid from the entity identifies the box to the server. BoxNo is used only for
             // the local lookup and for the exception message.
             var responseMessage = await accessor
-                .CallServer1(_boxProcessHelper.StartBoxMonitorEntries, boxEntity.BoxUid, boxEntity.CurrentSessionId)
+                .CallServerTyped(_boxProcessHelper.StartBoxMonitorEntries, boxEntity.BoxUid, boxEntity.CurrentSessionId)
                 .ConfigureAwait(false);
             if ((int)responseMessage.StatusCode == 425)
             {
@@ -393,7 +393,7 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(accessor));
             }
             var responseMessage = await accessor
-                .CallServer1(_boxProcessHelper.StopBoxMonitorEntries, boxEntity.BoxUid, boxEntity.CurrentSessionId)
+                .CallServerTyped(_boxProcessHelper.StopBoxMonitorEntries, boxEntity.BoxUid, boxEntity.CurrentSessionId)
                 .ConfigureAwait(false);
             if ((int)responseMessage.StatusCode == 425)
             {
@@ -494,7 +494,7 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(accessor));
             }
             var responseMessage = await accessor
-                .CallServer1(_boxProcessHelper.StartDmonItemByNames, args, boxEntity.CurrentSessionId);
+                .CallServerTyped(_boxProcessHelper.StartDmonItemByNames, args, boxEntity.CurrentSessionId);
 
             // Status 421 means the server has no push client registered for this session. It is
             // surfaced as ClientNotFound rather than as an offline box.
@@ -529,7 +529,7 @@ namespace ObbeNia
             }
 
             var responseMessage = await accessor
-                .CallServer1(_boxProcessHelper.StopDmonItemByNames, args, boxEntity.CurrentSessionId);
+                .CallServerTyped(_boxProcessHelper.StopDmonItemByNames, args, boxEntity.CurrentSessionId);
             if ((int)responseMessage.StatusCode == 421)
             {
                 throw new BoxException(args.BoxNo, ExceptionConstants.ClientNotFound);

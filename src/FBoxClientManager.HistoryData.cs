@@ -211,9 +211,9 @@ namespace ObbeNia
             {
                 throw new ArgumentNullException(nameof(accessor));
             }
-            // The V2 definition calls use CallServer1 while the older calls use CallServer; both
+            // The V2 definition calls use CallServerTyped while the older calls use CallServer; both
             // pass the box session id.
-            var message = await accessor.CallServer1(_boxProcessHelper.GetHdataDefinitionsV2, args, entity.CurrentSessionId).ConfigureAwait(false);
+            var message = await accessor.CallServerTyped(_boxProcessHelper.GetHdataDefinitionsV2, args, entity.CurrentSessionId).ConfigureAwait(false);
             if (message.StatusCode == HttpStatusCode.BadRequest)
             {
                 // For the V2 calls a BadRequest carries an error code in the body; it is parsed
@@ -250,7 +250,7 @@ namespace ObbeNia
             {
                 throw new ArgumentNullException(nameof(accessor));
             }
-            var message = await accessor.CallServer1(_boxProcessHelper.GetSomeHdataDefinitionV2, args, entity.CurrentSessionId).ConfigureAwait(false);
+            var message = await accessor.CallServerTyped(_boxProcessHelper.GetSomeHdataDefinitionV2, args, entity.CurrentSessionId).ConfigureAwait(false);
             if (message.StatusCode == HttpStatusCode.BadRequest)
             {
                 var errCode = HttpResponseMessageExtension.ResponseMessageErrorCode(message).ParseEnum<ErrorCode>();
@@ -281,7 +281,7 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(accessor));
             }
             // The returned list holds the ids assigned to the added definitions.
-            var message = await accessor.CallServer1(_boxProcessHelper.AddHdataDefinitionV2, args, entity.CurrentSessionId).ConfigureAwait(false);
+            var message = await accessor.CallServerTyped(_boxProcessHelper.AddHdataDefinitionV2, args, entity.CurrentSessionId).ConfigureAwait(false);
             if (message.StatusCode == HttpStatusCode.BadRequest)
             {
                 var errCode = HttpResponseMessageExtension.ResponseMessageErrorCode(message).ParseEnum<ErrorCode>();
@@ -310,7 +310,7 @@ namespace ObbeNia
             {
                 throw new ArgumentNullException(nameof(accessor));
             }
-            var message = await accessor.CallServer1(_boxProcessHelper.UpdateHdataDefinitionV2, args, entity.CurrentSessionId).ConfigureAwait(false);
+            var message = await accessor.CallServerTyped(_boxProcessHelper.UpdateHdataDefinitionV2, args, entity.CurrentSessionId).ConfigureAwait(false);
             if (message.StatusCode == HttpStatusCode.BadRequest)
             {
                 var errCode = HttpResponseMessageExtension.ResponseMessageErrorCode(message).ParseEnum<ErrorCode>();
@@ -341,7 +341,7 @@ namespace ObbeNia
 
             // Removal has no box-offline check of its own; any failure other than BadRequest and
             // 429 surfaces from EnsureSuccessStatusCode as HttpRequestException.
-            var message = await accessor.CallServer1(_boxProcessHelper.RemoveHdataDefinitionV2, args, entity.CurrentSessionId).ConfigureAwait(false);
+            var message = await accessor.CallServerTyped(_boxProcessHelper.RemoveHdataDefinitionV2, args, entity.CurrentSessionId).ConfigureAwait(false);
 
             if (message.StatusCode == HttpStatusCode.BadRequest)
             {
@@ -456,7 +456,7 @@ namespace ObbeNia
             {
                 throw new ArgumentNullException(nameof(accessor));
             }
-            var message = await accessor.CallServer1(_boxProcessHelper.GetHdataItems, args, entity.CurrentSessionId);
+            var message = await accessor.CallServerTyped(_boxProcessHelper.GetHdataItems, args, entity.CurrentSessionId);
             if (message.StatusCode == HttpStatusCode.BadRequest)
             {
                 var errCode = HttpResponseMessageExtension.ResponseMessageErrorCode(message).ParseEnum<ErrorCode>();
@@ -497,7 +497,7 @@ namespace ObbeNia
             {
                 throw new ArgumentNullException(nameof(accessor));
             }
-            var message = await accessor.CallServer1(_boxProcessHelper.AddHdataItems, args, entity.CurrentSessionId);
+            var message = await accessor.CallServerTyped(_boxProcessHelper.AddHdataItems, args, entity.CurrentSessionId);
             if (message.StatusCode == HttpStatusCode.BadRequest)
             {
                 var errCode = HttpResponseMessageExtension.ResponseMessageErrorCode(message).ParseEnum<ErrorCode>();
@@ -526,7 +526,7 @@ namespace ObbeNia
             }
             // The helper member used for updates is named in the singular while the method takes
             // UpdateHdataItemArgs, so one request carries whatever the args hold.
-            var message = await accessor.CallServer1(_boxProcessHelper.UpdateHdataItem, args, entity.CurrentSessionId);
+            var message = await accessor.CallServerTyped(_boxProcessHelper.UpdateHdataItem, args, entity.CurrentSessionId);
             if (message.StatusCode == HttpStatusCode.BadRequest)
             {
                 var errCode = HttpResponseMessageExtension.ResponseMessageErrorCode(message).ParseEnum<ErrorCode>();
@@ -553,7 +553,7 @@ namespace ObbeNia
             }
             // Removal passes the whole args to RemoveHdataItems, so several items can be removed
             // by one request if the args list them.
-            var message = await accessor.CallServer1(_boxProcessHelper.RemoveHdataItems, args, entity.CurrentSessionId);
+            var message = await accessor.CallServerTyped(_boxProcessHelper.RemoveHdataItems, args, entity.CurrentSessionId);
             if (message.StatusCode == HttpStatusCode.BadRequest)
             {
                 var errCode = HttpResponseMessageExtension.ResponseMessageErrorCode(message).ParseEnum<ErrorCode>();

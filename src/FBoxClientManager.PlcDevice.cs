@@ -23,7 +23,7 @@ namespace ObbeNia
             var accessor = GetBoxServerAccessor(cache.ApiUrl);
             if (accessor == null) throw new ArgumentNullException(nameof(accessor));
 
-            var response = await accessor.CallServer1(_boxProcessHelper.DownLoadPlcsV2, args, cache.CurrentSessionId).
+            var response = await accessor.CallServerTyped(_boxProcessHelper.DownLoadPlcsV2, args, cache.CurrentSessionId).
                         ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
@@ -60,7 +60,7 @@ namespace ObbeNia
                 throw new BoxException(args.BoxNo, "Box not found.");
             }
             var response = await GetBoxServerAccessor(cache.ApiUrl)
-                .CallServer1(_boxProcessHelper.GetPlcDeviceByBox, args, cache.CurrentSessionId).ConfigureAwait(false);
+                .CallServerTyped(_boxProcessHelper.GetPlcDeviceByBox, args, cache.CurrentSessionId).ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
@@ -89,7 +89,7 @@ namespace ObbeNia
             var accessor = GetBoxServerAccessor(cache.ApiUrl);
             if (accessor == null) throw new ArgumentNullException(nameof(accessor));
             var response = await accessor
-                .CallServer1(_boxProcessHelper.GetVNCDeviceByBox, args, cache.CurrentSessionId).ConfigureAwait(false);
+                .CallServerTyped(_boxProcessHelper.GetVNCDeviceByBox, args, cache.CurrentSessionId).ConfigureAwait(false);
 
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
@@ -122,7 +122,7 @@ namespace ObbeNia
             // The relay token comes from the main server, not from the box's own API server. The
             // box accessor fetched above is only used for the OpenVNC call below.
             var response = await _mainBoxServerAccessor
-                .CallServer1(_boxProcessHelper.GetOpenVNCToken, args, boxEntity.CurrentSessionId).ConfigureAwait(false);
+                .CallServerTyped(_boxProcessHelper.GetOpenVNCToken, args, boxEntity.CurrentSessionId).ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
                 throw new BoxException(args.BoxNo, "VNC服务器获取失败");
@@ -143,7 +143,7 @@ namespace ObbeNia
                 vncArgs = new OpenVncArgs(vnc.Ip, vnc.Port, token.IP, token.Port, token.Token);
             }
 
-            response = await accessor.CallServer1(_boxProcessHelper.OpenVNC, (args, vncArgs), boxEntity.CurrentSessionId).ConfigureAwait(false);
+            response = await accessor.CallServerTyped(_boxProcessHelper.OpenVNC, (args, vncArgs), boxEntity.CurrentSessionId).ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
                 var errorCode = response.ResponseMessageErrorCode().ParseEnum<ErrorCode>();

@@ -475,7 +475,7 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(accessor));
             }
 
-            var result = await accessor.CallServer1<MqttSettingArgs>(_boxProcessHelper.MqttSettings, args, boxEntity.CurrentSessionId).ConfigureAwait(false);
+            var result = await accessor.CallServerTyped<MqttSettingArgs>(_boxProcessHelper.MqttSettings, args, boxEntity.CurrentSessionId).ConfigureAwait(false);
             if (result.StatusCode == HttpStatusCode.BadRequest)
             {
                 //bad requset means got some error code from server when using method of "GetErrorCode" to check what was the error
@@ -507,7 +507,7 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(accessor));
             }
 
-            var result = await accessor.CallServer1<BoxArgs>(_boxProcessHelper.GetMqttSetting, args, boxEntity.CurrentSessionId).ConfigureAwait(false);
+            var result = await accessor.CallServerTyped<BoxArgs>(_boxProcessHelper.GetMqttSetting, args, boxEntity.CurrentSessionId).ConfigureAwait(false);
             if (result.StatusCode == HttpStatusCode.BadRequest)
             {
                 //bad requset means got some error code from server when using method of "GetErrorCode" to check what was the error
@@ -539,7 +539,7 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(accessor));
             }
 
-            var result = await accessor.CallServer1<BoxArgs>(_boxProcessHelper.SyncDmonItemToMqtt, args, boxEntity.CurrentSessionId).ConfigureAwait(false);
+            var result = await accessor.CallServerTyped<BoxArgs>(_boxProcessHelper.SyncDmonItemToMqtt, args, boxEntity.CurrentSessionId).ConfigureAwait(false);
             if (result.StatusCode == HttpStatusCode.BadRequest)
             {
                 //bad requset means got some error code from server when using method of "GetErrorCode" to check what was the error
@@ -569,7 +569,7 @@ namespace ObbeNia
                 throw new ArgumentNullException(nameof(accessor));
             }
 
-            var result = await accessor.CallServer1<BoxArgs>(_boxProcessHelper.SyncAlarmItemToMqtt, args, boxEntity.CurrentSessionId).ConfigureAwait(false);
+            var result = await accessor.CallServerTyped<BoxArgs>(_boxProcessHelper.SyncAlarmItemToMqtt, args, boxEntity.CurrentSessionId).ConfigureAwait(false);
             if (result.StatusCode == HttpStatusCode.BadRequest)
             {
                 //bad requset means got some error code from server when using method of "GetErrorCode" to check what was the error

@@ -64,15 +64,15 @@ namespace ObbeNia
         }
 
         /// <summary>
-        /// Takes a request, not a response; the request itself is kept in Response and its URI must
+        /// Takes a request, not a response; the request itself is kept in Request and its URI must
         /// be set, since RequestUri.OriginalString is read.
         /// </summary>
-        public FakeHttpResponseMessage(HttpRequestMessage httpResponseMessage)
+        public FakeHttpResponseMessage(HttpRequestMessage httpRequestMessage)
         {
-            this.Method = httpResponseMessage.Method;
-            this.Url = httpResponseMessage.RequestUri.OriginalString;
-            this.HttpContent = httpResponseMessage.Content;
-            this.Response = httpResponseMessage;
+            this.Method = httpRequestMessage.Method;
+            this.Url = httpRequestMessage.RequestUri.OriginalString;
+            this.HttpContent = httpRequestMessage.Content;
+            this.Request = httpRequestMessage;
         }
 
         public HttpMethod Method { get; set; }
@@ -85,7 +85,7 @@ namespace ObbeNia
 
         public HttpContent HttpContent { get; set; }
 
-        public HttpRequestMessage Response { get; set; }
+        public HttpRequestMessage Request { get; set; }
     }
 
     /// <summary>

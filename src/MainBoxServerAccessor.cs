@@ -41,7 +41,7 @@ namespace ObbeNia
         /// <summary>
         /// Typed wrapper that boxes the argument and casts it back inside the request builder.
         /// </summary>
-        public async Task<HttpResponseMessage> CallServer1<T>(Func<FakeHttpClient, T, FakeHttpResponseMessage> fun, T d, int? sessionId = null)
+        public async Task<HttpResponseMessage> CallServerTyped<T>(Func<FakeHttpClient, T, FakeHttpResponseMessage> fun, T d, int? sessionId = null)
         {
             return await CallServer((client, arg) => fun(client, (T)arg), d, sessionId);
         }

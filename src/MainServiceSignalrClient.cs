@@ -24,7 +24,7 @@ namespace ObbeNia
 
         /// <summary>
         /// The base class calls this from Initialize before the connection starts, so _hubProxy is
-        /// null until then. SendHeartbeart will fail if it is called earlier.
+        /// null until then. SendHeartbeat will fail if it is called earlier.
         /// </summary>
         protected override void SubscribeHubEvents(HubConnection conn)
         {
@@ -40,7 +40,7 @@ namespace ObbeNia
             hubProxy.On<BoxLocationArgs>("boxlocationNotify",BoxLocationMethod);
         }
  
-        public Task SendHeartbeart()
+        public Task SendHeartbeat()
         {
             return _hubProxy.Invoke("hb");
         }
